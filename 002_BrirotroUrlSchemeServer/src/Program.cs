@@ -38,7 +38,7 @@ namespace Brirotro.UrlSchemeServer
                             break;
                         //opens a file or directory, secondValue is the path value.
                         case "path":
-                            Process.Start(secondValue);
+                            Process.Start(secondValue.IsUrlEncoded() ? StringHelper.UrlDecode(secondValue) : secondValue);
                             break;
                         default:
                             break;
