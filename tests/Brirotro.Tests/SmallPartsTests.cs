@@ -7,6 +7,8 @@ using System.Web;
 using MethodTimeLogger;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Brirotro.Tests
 {
     public class SmallPartsTests

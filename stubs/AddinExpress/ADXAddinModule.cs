@@ -1,0 +1,66 @@
+// Stand-in for Add-in Express (AddinExpress.MSO): the add-in module that an Office host loads.
+// The host calls OnConnection and OnStartupComplete as Office does through IDTExtensibility2, and
+// OnAction for a click on a ribbon or backstage control, which the module hands to the component
+// with that Id.
+using System;
+using System.ComponentModel;
+using System.Linq;
+
+namespace AddinExpress.MSO
+{
+    [Flags]
+    public enum ADXOfficeHostApp
+    {
+        ohaExcel = 1,
+        ohaWord = 2,
+        ohaPowerPoint = 8
+    }
+
+    public delegate void ADXEvents_EventHandler(object sender, EventArgs e);
+
+    public class ADXAddinModule : Component
+    {
+        public static ADXAddinModule CurrentInstance { get; private set; }
+
+        public object HostApplication { get; private set; }
+        public string AddinName { get; set; }
+        public bool RegisterForAllUsers { get; set; }
+        public ADXOfficeHostApp SupportedApps { get; set; }
+
+        public event ADXEvents_EventHandler AddinStartupComplete;
+
+        public ADXAddinModule()
+        {
+            CurrentInstance = this;
+        }
+
+        public virtual IContainer GetContainer()
+        {
+            return null;
+        }
+
+        protected static void ADXRegister(Type t)
+        {
+        }
+
+        protected static void ADXUnregister(Type t)
+        {
+        }
+
+        public void OnConnection(object application)
+        {
+            HostApplication = application;
+        }
+
+        public void OnStartupComplete()
+        {
+            AddinStartupComplete?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void OnAction(IRibbonControl control)
+        {
+            foreach (var button in GetContainer().Components.OfType<ADXBackstageRegularButton>().Where(b => b.Id == control.Id).ToList())
+                button.Click(control);
+        }
+    }
+}
