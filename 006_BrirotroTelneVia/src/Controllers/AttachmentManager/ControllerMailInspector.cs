@@ -14,7 +14,6 @@ using Brirotro.TelneVia.Controllers.TransferDialog;
 using Brirotro.TelneVia.Custom;
 using Brirotro.TelneVia.Custom.Main;
 using Brirotro.TelneVia.Custom.Redemption;
-using Brirotro.TelneVia.Main;
 using Brirotro.TelneVia.Models;
 using Brirotro.TelneVia.Models.EmailClassification;
 using Brirotro.TelneVia.Models.Main;

@@ -219,7 +219,7 @@ namespace Brirotro.TelneVia.Custom.Helpers
               }
               catch (NullReferenceException ex)
               {
-                _ = ControllerExceptionsStatic.ProcessException(ex);
+                ControllerExceptionsStatic.ProcessException(ex);
               }
             }
             _ = Marshal.ReleaseComObject(recipients);
@@ -238,7 +238,7 @@ namespace Brirotro.TelneVia.Custom.Helpers
       catch (Exception ex)
       {
         _logger.Error(ex, "An error occurred while resolving the recipients address.");
-        _ = ControllerExceptionsStatic.ProcessException(ex);
+        ControllerExceptionsStatic.ProcessException(ex);
       }
 
       // Remove possible duplicates
@@ -411,7 +411,7 @@ namespace Brirotro.TelneVia.Custom.Helpers
         }
         catch (Exception ex)
         {
-          _ = ControllerExceptionsStatic.ProcessException(ex);
+          ControllerExceptionsStatic.ProcessException(ex);
         }
         return retVal;
       }

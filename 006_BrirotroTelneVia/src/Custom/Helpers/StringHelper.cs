@@ -58,7 +58,7 @@ namespace Brirotro.TelneVia.Custom.Helpers
     /// </summary>
     /// <param name="utf8_String">A UTF8 string.</param>
     /// <returns>Returns an encoded string.</returns>
-    internal static string DecodeFromUtf8(string utf8_String)
+    internal static string DecodeFromUtf8(this string utf8_String)
     {
       _logger.Trace("Decoding from UTF8 string...");
       byte[] utf8Bytes = System.Text.Encoding.Default.GetBytes(utf8_String);
@@ -115,7 +115,7 @@ namespace Brirotro.TelneVia.Custom.Helpers
     /// <param name="strings">A list of strings.</param>
     /// <param name="prefix">A given prefix.</param>
     /// <returns>The prepended list of strings.</returns>
-    internal static List<string> PrependToListOfStrings(List<string> strings, string prefix)
+    internal static List<string> PrependToListOfStrings(this List<string> strings, string prefix)
     {
       _logger.Trace("Adding prefixes to list of strings...");
 
@@ -145,7 +145,7 @@ namespace Brirotro.TelneVia.Custom.Helpers
     /// </summary>
     /// <param name="input">The char[] that should be converted.</param>
     /// <returns>The result SecureString.</returns>
-    internal static SecureString ConvertCharArrayToSecureString(char[] input)
+    internal static SecureString ConvertCharArrayToSecureString(this char[] input)
     {
       _logger.Trace("Converting char array to SecureString...");
       if (input == null)
@@ -208,7 +208,7 @@ namespace Brirotro.TelneVia.Custom.Helpers
     /// </summary>
     /// <param name="email">A address.</param>
     /// <returns>True if address is a valid SMTP address.</returns>
-    internal static bool IsValidSmtpAddress(string email)
+    internal static bool IsValidSmtpAddress(this string email)
     {
       _logger.Trace($"Validating if '{email}' is SMTP address...");
       try

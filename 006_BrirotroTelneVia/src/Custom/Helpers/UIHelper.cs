@@ -18,7 +18,7 @@ namespace Brirotro.TelneVia.Custom.Helpers
     /// <typeparam name="T">Any class object instance</typeparam>
     /// <param name="child">Any Dependency object out an visual tree with a parent referrer</param>
     /// <returns>The looked up parent visual tree object.</returns>
-    public static T FindVisualParent<T>(DependencyObject child) where T : DependencyObject
+    public static T FindVisualParent<T>(this DependencyObject child) where T : DependencyObject
     {
       //get parent item
       DependencyObject parentObject = VisualTreeHelper.GetParent(child);

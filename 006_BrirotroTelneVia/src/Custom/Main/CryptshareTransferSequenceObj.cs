@@ -8,7 +8,6 @@ using Brirotro.TelneVia.Controllers.TransferManager;
 using Brirotro.TelneVia.Custom.Helpers;
 using Brirotro.TelneVia.Custom.Password;
 using Brirotro.TelneVia.Custom.Redemption;
-using Brirotro.TelneVia.Custom.UnhandledExceptiondHandling;
 using Brirotro.TelneVia.Models.EmailClassification;
 using Brirotro.TelneVia.Models.EmailClassification.DataObjects;
 using Brirotro.TelneVia.Models.Main;

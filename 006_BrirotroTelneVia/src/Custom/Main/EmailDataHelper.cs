@@ -1,12 +1,10 @@
 using Microsoft.Office.Interop.Outlook;
 using NLog;
-using Brirotro.TelneVia.controllers.collectionHandling;
 using Brirotro.TelneVia.Controllers.Main;
 using Brirotro.TelneVia.Controllers.SettingsDialog;
 using Brirotro.TelneVia.Custom.Password;
 using Brirotro.TelneVia.Custom.Redemption;
 using Brirotro.TelneVia.Models.Main;
-using Brirotro.TelneVia.Models.Profiles.dataobjects;
 using Brirotro.TelneVia.Models.SettingsDialog.dataobjects;
 using Redemption;
 using System;
@@ -27,13 +25,12 @@ using Window = System.Windows.Window;
 using Exception = System.Exception;
 using System.Windows.Threading;
 using System.Windows.Input;
-using Brirotro.TelneVia.Models.OptionsDialog;
 using System.Windows.Forms;
 using System.Windows.Media;
 using Brirotro.TelneVia.Custom.Helpers;
 
 namespace Brirotro.TelneVia.Custom.Main {
-    internal class EmailDataHelper {
+    internal static class EmailDataHelper {
 
         //Logger
         private static Logger log = LogManager.GetCurrentClassLogger();
@@ -881,7 +878,7 @@ namespace Brirotro.TelneVia.Custom.Main {
         /// <remarks>
         /// Works just in a received mail (drafts don't have that kind of header information yet).
         /// </remarks>
-        internal static MailAddress GetRecipientFromMailItem(Microsoft.Office.Interop.Outlook.MailItem mail) {
+        internal static MailAddress GetRecipientFromMailItem(this Microsoft.Office.Interop.Outlook.MailItem mail) {
             log.Info("Get recipients from Outlook mail items...");
             MailAddress retRecipient = null;
             try {

@@ -20,11 +20,9 @@ using System.Text;
 using Brirotro.TelneVia.Controllers.EmailClasssification;
 using Brirotro.TelneVia.Models.EmailClassification.DataObjects;
 using System.Runtime.Caching;
-using Brirotro.TelneVia.Controllers.TransferDialog.Status;
 using MethodTimeLogger;
 using Tomers.WPF.Localization;
 using System.Web;
-using Brirotro.TelneVia.UserControls;
 
 namespace Brirotro.TelneVia.Custom.Main
 {

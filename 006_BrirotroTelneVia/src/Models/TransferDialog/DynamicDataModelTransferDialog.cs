@@ -5,9 +5,7 @@ namespace Brirotro.TelneVia.Models.TransferDialog
     using System.Collections.ObjectModel;
     using System.Net.Http;
     using Cryptshare.API;
-    using Dialogs;
     using EmailClassification.DataObjects;
-    using Helpers;
     using Microsoft.Office.Interop.Outlook;
     using NLog;
     using TransferDialog.dataobjects;

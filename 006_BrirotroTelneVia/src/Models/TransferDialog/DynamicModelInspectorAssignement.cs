@@ -1,13 +1,9 @@
 using Microsoft.Office.Interop.Outlook;
-using Brirotro.TelneVia.Custom.Classification;
 using Brirotro.TelneVia.Models.EmailClassification.DataObjects;
 using Brirotro.TelneVia.Windows;
 using System.Collections.Generic;
 
-using Brirotro.TelneVia.Extensions;
-using Brirotro.TelneVia.Models.DeleteOrKeepAttachments;
 
-using Brirotro.TelneVia.Models.UploadFooter;
 
 namespace Brirotro.TelneVia.Models.TransferDialog
 {

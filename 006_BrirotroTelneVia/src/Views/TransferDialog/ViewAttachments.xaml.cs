@@ -1,6 +1,5 @@
 using Brirotro.TelneVia.Commands.TransferDialog;
 using Brirotro.TelneVia.Controllers.TransferDialog;
-using Brirotro.TelneVia.Properties;
 using Brirotro.TelneVia.Themes;
 using Brirotro.TelneVia.Windows;
 using System.Windows;

@@ -6,7 +6,6 @@ using Brirotro.TelneVia.Commands.TransferDialog;
 using Brirotro.TelneVia.Controllers.TransferDialog;
 using Brirotro.TelneVia.Custom.Helpers;
 using Brirotro.TelneVia.Windows;
-using Brirotro.TelneVia.Core.Property;
 
 namespace Brirotro.TelneVia.Views.TransferDialog
 {

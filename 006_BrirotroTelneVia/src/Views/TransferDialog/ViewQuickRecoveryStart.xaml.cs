@@ -5,7 +5,6 @@ using Brirotro.TelneVia.Custom.Helpers;
 using Brirotro.TelneVia.Models.TransferDialog;
 using Brirotro.TelneVia.Windows;
 using Brirotro.TelneVia.Controllers.Main;
-using Brirotro.TelneVia.Custom.Constants;
 using Brirotro.TelneVia.Controllers.TransferDialog;
 using Brirotro.TelneVia.ViewModels;
 

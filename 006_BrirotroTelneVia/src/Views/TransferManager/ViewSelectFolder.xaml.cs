@@ -1,5 +1,4 @@
 using Brirotro.TelneVia.Controllers.TransferManager;
-using Brirotro.TelneVia.Core.Property;
 using Brirotro.TelneVia.Custom.Helpers;
 using Brirotro.TelneVia.ViewModels;
 using System.Collections.Generic;

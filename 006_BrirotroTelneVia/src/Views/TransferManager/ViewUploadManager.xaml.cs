@@ -1,4 +1,3 @@
-using Brirotro.TelneVia.Core.Property;
 using Brirotro.TelneVia.Themes;
 using Brirotro.TelneVia.ViewModels;
 using System.Windows;

@@ -1,4 +1,3 @@
-using Brirotro.TelneVia.Core.Property;
 using Brirotro.TelneVia.Models.Main;
 using Brirotro.TelneVia.Models.TrasnferManager;
 using Brirotro.TelneVia.Themes;

@@ -1,6 +1,4 @@
-using Brirotro.TelneVia.Custom.Classification;
 using Brirotro.TelneVia.Custom.Helpers;
-using Brirotro.TelneVia.Models.CryptoshareOutlookSettings.Enums;
 using Brirotro.TelneVia.Models.EmailClassification.DataObjects;
 using System.IO;
 
