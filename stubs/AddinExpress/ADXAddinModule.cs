@@ -1,7 +1,7 @@
 // Stand-in for Add-in Express (AddinExpress.MSO): the add-in module that an Office host loads.
 // The host calls OnConnection and OnStartupComplete as Office does through IDTExtensibility2, and
-// OnAction for a click on a ribbon or backstage control, which the module hands to the component
-// with that Id.
+// OnAction for a click on a ribbon or backstage button, which the module hands to the button with
+// that Id unless a disabled menu holds it.
 using System;
 using System.ComponentModel;
 using System.Linq;
@@ -23,6 +23,7 @@ namespace AddinExpress.MSO
         public static ADXAddinModule CurrentInstance { get; private set; }
 
         public object HostApplication { get; private set; }
+        public int HostMajorVersion => int.Parse(((string)((dynamic)HostApplication).Version).Split('.')[0]);
         public string AddinName { get; set; }
         public bool RegisterForAllUsers { get; set; }
         public ADXOfficeHostApp SupportedApps { get; set; }
@@ -59,8 +60,10 @@ namespace AddinExpress.MSO
 
         public void OnAction(IRibbonControl control)
         {
-            foreach (var button in GetContainer().Components.OfType<ADXBackstageRegularButton>().Where(b => b.Id == control.Id).ToList())
-                button.Click(control);
+            var components = GetContainer().Components.OfType<ADXRibbonComponent>().ToList();
+            foreach (var button in components.OfType<ADXRibbonButton>().Where(b => b.Id == control.Id).ToList())
+                if (!components.OfType<ADXRibbonMenu>().Any(m => !m.Enabled && m.Controls.Contains(button)))
+                    button.Click(control);
         }
     }
 }

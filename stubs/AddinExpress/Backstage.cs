@@ -1,5 +1,5 @@
-// Stand-in for Add-in Express (AddinExpress.MSO): the ribbon and backstage components with the
-// properties that the add-ins' designer code sets.
+// Stand-in for Add-in Express (AddinExpress.MSO): the backstage components with the properties that
+// the add-ins' designer code sets (their base and buttons: see Ribbon.cs).
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
@@ -26,9 +26,9 @@ namespace AddinExpress.MSO
 
     public delegate void ADXRibbonOnClick_EventHandler(object sender, IRibbonControl control);
 
-    public class ADXBackstageComponent : Component
+    public class ADXRibbonComponent : Component
     {
-        public ADXBackstageComponent(IContainer container)
+        public ADXRibbonComponent(IContainer container)
         {
             container.Add(this);
         }
@@ -44,27 +44,17 @@ namespace AddinExpress.MSO
         public List<Component> Controls { get; } = new List<Component>();
     }
 
-    public class ADXBackstageRegularButton : ADXBackstageComponent
+    public class ADXBackstageRegularButton : ADXRibbonButton
     {
         public ADXBackstageRegularButton(IContainer container) : base(container) { }
-
-        public bool Enabled { get; set; } = true;
-
-        public event ADXRibbonOnClick_EventHandler OnClick;
-
-        internal void Click(IRibbonControl control)
-        {
-            if (Enabled)
-                OnClick?.Invoke(this, control);
-        }
     }
 
-    public class ADXBackstageTaskFormGroupTask : ADXBackstageComponent
+    public class ADXBackstageTaskFormGroupTask : ADXRibbonComponent
     {
         public ADXBackstageTaskFormGroupTask(IContainer container) : base(container) { }
     }
 
-    public class ADXBackstageGroup : ADXBackstageComponent
+    public class ADXBackstageGroup : ADXRibbonComponent
     {
         public ADXBackstageGroup(IContainer container) : base(container) { }
 
@@ -73,29 +63,29 @@ namespace AddinExpress.MSO
         public bool ShowCaption { get; set; } = true;
     }
 
-    public class ADXBackstageTaskFormGroupCategory : ADXBackstageComponent
+    public class ADXBackstageTaskFormGroupCategory : ADXRibbonComponent
     {
         public ADXBackstageTaskFormGroupCategory(IContainer container) : base(container) { }
     }
 
-    public class ADXBackstageView : ADXBackstageComponent
+    public class ADXBackstageView : ADXRibbonComponent
     {
         public ADXBackstageView(IContainer container) : base(container) { }
     }
 
-    public class ADXBackstageTab : ADXBackstageComponent
+    public class ADXBackstageTab : ADXRibbonComponent
     {
         public ADXBackstageTab(IContainer container) : base(container) { }
 
         public List<Component> FirstColumn { get; } = new List<Component>();
     }
 
-    public class ADXBackstageTaskFormGroup : ADXBackstageComponent
+    public class ADXBackstageTaskFormGroup : ADXRibbonComponent
     {
         public ADXBackstageTaskFormGroup(IContainer container) : base(container) { }
     }
 
-    public class ADXBackstageLayoutContainer : ADXBackstageComponent
+    public class ADXBackstageLayoutContainer : ADXRibbonComponent
     {
         public ADXBackstageLayoutContainer(IContainer container) : base(container) { }
 
@@ -103,12 +93,12 @@ namespace AddinExpress.MSO
         public ADXBackstageControlExpandStyle Expand { get; set; }
     }
 
-    public class ADXBackstageImageControl : ADXBackstageComponent
+    public class ADXBackstageImageControl : ADXRibbonComponent
     {
         public ADXBackstageImageControl(IContainer container) : base(container) { }
     }
 
-    public class ADXBackstageLabelControl : ADXBackstageComponent
+    public class ADXBackstageLabelControl : ADXRibbonComponent
     {
         public ADXBackstageLabelControl(IContainer container) : base(container) { }
     }
