@@ -51,7 +51,7 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
         private static readonly object _checkIncomingMailForCryptshareDownloadLockObject = new object();
         private static BackgroundWorker _bgW;
 
-        public static IUserSettingsService UserSettings { get; set; }
+        public static IUserSettingsService UserSettings { get; set; } = PersistentDataModelUserSettings.Instance;
 
         public static void StopDownload(string notificationMailId)
         {

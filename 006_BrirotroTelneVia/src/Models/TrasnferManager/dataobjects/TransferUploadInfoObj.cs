@@ -10,7 +10,6 @@ using System.Windows;
 using System.Xml.Serialization;
 using Cryptshare.API;
 using NLog;
-using Brirotro.TelneVia.Controllers.TransferManager;
 using Brirotro.TelneVia.Custom.Helpers;
 using Brirotro.TelneVia.controllers;
 using Brirotro.TelneVia.Models.Main;
