@@ -22,7 +22,7 @@ namespace Brirotro.TelneVia.Services {
             Args.AsRequired(language, nameof(language));
 
             var senderEmailAddress = DynamicDataModelTransferManagerList.Instance.ListOfUploads.FirstOrDefault(upload => upload.TrackingId != null && upload.TrackingId.Equals(replacement.TrackingId))?.SenderSmtpAddress;
-            AccountSettingsObj senderAccount = PersistentDataModelUserSettings.Instance.UserAccounts.FirstOrDefault(userAccount => userAccount.SenderEmailAddress.Equals(senderEmailAddress, System.StringComparison.OrdinalIgnoreCase));
+            AccountSettingsObj senderAccount = PersistentDataModelUserSettings.Instance.UserAccounts.FirstOrDefault(userAccount => userAccount.EMailAddress.Equals(senderEmailAddress, System.StringComparison.OrdinalIgnoreCase));
 
             Args.AsRequiredAndNotEmpty(senderEmailAddress, "senderEmailAddress");
             Args.AsRequired(senderAccount, "senderAccount");

@@ -784,7 +784,7 @@ namespace Brirotro.TelneVia.Controllers.Main
                     throw new ArgumentNullException("The server URL may not be null or empty.");
 
                 CS4OutlookConnection connection = new CS4OutlookConnection(new WebServiceUri(accountSettingsObj.ServerUrl));
-                client = new Client(accountSettingsObj.SenderEmailAddress, connection, PersistentDataModelUserSettings.Instance.ClientStoreLocation, ProtectionScope.Machine);
+                client = new Client(accountSettingsObj.EMailAddress, connection, PersistentDataModelUserSettings.Instance.ClientStoreLocation, ProtectionScope.Machine);
             }
             catch (Exception ex)
             {

@@ -25,7 +25,7 @@ namespace Brirotro.TelneVia.Controllers.PasswordInput
             switch (sender)
             {
                 case "rbNoPw":
-                    PersistentDataModelUserSettings.Instance.LastTransferSettings.PasswordOption = PasswordOptions.None;
+                    PersistentDataModelUserSettings.Instance.LastTransferSettings.PasswordOption = PasswordOptions.SendWithoutPassword;
                     break;
                 case "rbOwnPw":
                     PersistentDataModelUserSettings.Instance.LastTransferSettings.PasswordOption = PasswordOptions.Own;

@@ -32,7 +32,7 @@ namespace Brirotro.TelneVia.Custom.Helpers
       }
       catch (Exception ex)
       {
-        transferUploadInfoObj.ErrorState = UploadErrorState.Cancelled;
+        transferUploadInfoObj.ErrorState = UploadErrorState.Canceled;
         RedemptionHelper.DeleteMailItem(transferUploadInfoObj.SentMessageEntryID);
         ControllerExceptionsStatic.ProcessException(ex, "Failed to process notification emails for resumed transfer. The transfer has been cancelled.");
       }
@@ -118,7 +118,7 @@ namespace Brirotro.TelneVia.Custom.Helpers
     {
       if (transferUploadInfoObj.ErrorState != UploadErrorState.PendingUserInput)
         return;
-      transferUploadInfoObj.ErrorState = UploadErrorState.Cancelled;
+      transferUploadInfoObj.ErrorState = UploadErrorState.Canceled;
       try
       {
         PreprocessingFileDialogHelper.DeleteTemporaryMailFiles(transferUploadInfoObj);

@@ -494,7 +494,7 @@ namespace Brirotro.TelneVia.Custom.Main
                         if (!string.IsNullOrEmpty(this.TransUplInfObj.SentOnBehalfSmtpAddress))
                         {
                             DelegationType? onBehalfDelegationType = this.AccSettingsObj.SendOnBehalfDelegationType;
-                            type = onBehalfDelegationType.HasValue ? onBehalfDelegationType.GetValueOrDefault() : DelegationType.Sent;
+                            type = onBehalfDelegationType.HasValue ? onBehalfDelegationType.GetValueOrDefault() : DelegationType.SendOnBehalfOf;
                         }
                         RDOMail rdoMail = ConfidentialMessageHelper.CreateConfidentialMessage(RedemptionHelper.GetDefaultFolderFromSmtpAddress(mailAddress1, rdoDefaultFolders.olFolderDrafts), this._rdoMail, type, this.TransUplInfObj, this._transSettingsObj, attachmentList, PersistentDataModelUserSettings.Instance.UserAccounts);
                         attachmentList.Add(new AttachmentObj(RedemptionHelper.SaveEmlToTemp(rdoMail, this._transSettingsObj)));

@@ -545,7 +545,7 @@ namespace Brirotro.TelneVia.Custom.Main
                 {
                     mailItem.SenderName = "";
 
-                    var delegationType = accSetObj.SendOnBehalfDelegationType ?? DelegationType.Delegen;
+                    var delegationType = accSetObj.SendOnBehalfDelegationType ?? DelegationType.SendOnBehalfOf;
                     ConfidentialMessageHelper.SetDelegationFields(mailItem, delegationType, transUplInfoObj, PersistentDataModelUserSettings.Instance.UserAccounts);
                 }
 

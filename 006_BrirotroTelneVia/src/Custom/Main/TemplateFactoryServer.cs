@@ -70,7 +70,7 @@ namespace Brirotro.TelneVia.Custom.Main
             if (transInfObj.QuickEnabledRecipients.Any(x => x.Value))
             {
                 var allQuickEstablishedSmtpToLower = GetAllQuickEstablishedRecipients(quickConnectionUserStates);
-                if ((IsPureQuickTransfer(quickConnectionUserStates) || transSetObj.PasswordOption != PasswordOptions.Random && allQuickEstablishedSmtpToLower.Count > 0)
+                if ((IsPureQuickTransfer(quickConnectionUserStates) || transSetObj.PasswordOption != PasswordOptions.SendWithoutPassword && allQuickEstablishedSmtpToLower.Count > 0)
                 )
                 {
                     var quickTemplateReplacementHashSet = CreateGeneralTemplateReplacementHashSet(accSettingsObj, attachmentList, transSetObj, transInfObj, recipients, subject, "QUICK");
@@ -126,7 +126,7 @@ namespace Brirotro.TelneVia.Custom.Main
                 .Where(x =>
                     x.IsSelected &&
                     PersistentDataModelUserSettings.Instance.SmsGatewaySettings.ActivateSmsGatewayFeature &&
-                    transSetObj.PasswordOption != PasswordOptions.Random &&
+                    transSetObj.PasswordOption != PasswordOptions.SendWithoutPassword &&
                     transSetObj.SendPasswordViaSmsGateway)
                 .Select(y => y.SmtpAddress)
                 .Where(z => z != null)
@@ -224,7 +224,7 @@ namespace Brirotro.TelneVia.Custom.Main
             return tempHashSet;
         }
 
-        private static string PasswordOptionsToTemplateLiteral(PasswordOptions passwordOption) => passwordOption == PasswordOptions.Random ? "No password required" : "";
+        private static string PasswordOptionsToTemplateLiteral(PasswordOptions passwordOption) => passwordOption == PasswordOptions.SendWithoutPassword ? "No password required" : "";
 
         internal static string CreateReplyLink(string serverUrl, string recipientSmtp, string subject) => $"{serverUrl}/upload?to={HttpUtility.UrlEncode(recipientSmtp)}&notificationSubject=Re%3a+{HttpUtility.UrlEncode(subject)}";
 

@@ -38,8 +38,8 @@ namespace Brirotro.TelneVia.Custom.TransferManager.Download
             var folderBrowserDialog = new FolderBrowserDialog();
             if (folderBrowserDialog.ShowDialog() == DialogResult.OK)
             {
-                PersistentDataModelUserSettings.Instance.LastTransferSettings.DownloadTargertDirectory = folderBrowserDialog.SelectedPath + "\\";
-                tbFolderName.Text = PersistentDataModelUserSettings.Instance.LastTransferSettings.DownloadTargertDirectory;
+                PersistentDataModelUserSettings.Instance.DownloadSettings.FolderLocation = folderBrowserDialog.SelectedPath + "\\";
+                tbFolderName.Text = PersistentDataModelUserSettings.Instance.DownloadSettings.FolderLocation;
             
             }
         }
