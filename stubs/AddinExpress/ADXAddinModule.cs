@@ -13,6 +13,7 @@ namespace AddinExpress.MSO
     {
         ohaExcel = 1,
         ohaWord = 2,
+        ohaOutlook = 4,
         ohaPowerPoint = 8
     }
 
