@@ -1,7 +1,6 @@
 using Cryptshare.API;
 using Cryptshare.API.Generic.Const;
 using NLog;
-using Brirotro.TelneVia.Custom.Custom_Exceptions;
 using Brirotro.TelneVia.Custom.Helpers;
 using Brirotro.TelneVia.Custom.Main;
 using Brirotro.TelneVia.Custom.Password;
