@@ -2,6 +2,7 @@
 // (NameSpace), windows, accounts, categories and folders; called members only.
 // Items are kept as files in the store folder (see Store), where other readers find them by EntryID.
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -60,7 +61,10 @@ namespace Microsoft.Office.Interop.Outlook
             new XElement("Name", Store.Account.Get("DisplayName")), new XElement("Address", Store.Account.Get("SmtpAddress"))));
 
         public OlExchangeConnectionMode ExchangeConnectionMode => OlExchangeConnectionMode.olNoExchange;
+        public Accounts Accounts => new Accounts();
         public Folders Folders => new Folders();
+        // The session's MAPI object, which Redemption's RDOSession takes over.
+        public object MAPIOBJECT => this;
         public Categories Categories => new Categories();
 
         public Recipient CreateRecipient(string RecipientName)
@@ -159,6 +163,14 @@ namespace Microsoft.Office.Interop.Outlook
     public class Inspector : _Inspector
     {
         internal Inspector(object item) : base(item) { }
+    }
+
+    // The profile's accounts: its one account.
+    public class Accounts : IEnumerable
+    {
+        internal Accounts() { }
+
+        public IEnumerator GetEnumerator() => new[] { new Account() }.GetEnumerator();
     }
 
     public class Account

@@ -14,6 +14,7 @@ namespace Redemption
     public enum rdoRecipientType { olOriginator = 0, olTo = 1, olCC = 2, olBCC = 3 }
     public enum rdoMailRecipientType { olOriginator = 0, olTo = 1, olCC = 2, olBCC = 3 }
     public enum rdoUserPropertyType { olText = 1, olYesNo = 6 }
+    public enum redDeleteFlags { dfSoftDelete = 0, dfMoveToDeletedItems = 1 }
 
     public interface IRDOMail
     {
@@ -38,6 +39,7 @@ namespace Redemption
         public string HTMLBody { get => Mail.HTMLBody; set => Mail.HTMLBody = value; }
         public string RTFBody { get => X.Get("RTFBody") ?? ""; set => X.Set("RTFBody", value); }
         public int BodyFormat { get => (int)Mail.BodyFormat; set => Mail.BodyFormat = (OlBodyFormat)value; }
+        public string Categories { get => Mail.Categories; set => Mail.Categories = value; }
         public string SenderName { get => X.Get("SenderName"); set => X.Set("SenderName", value); }
         public string SenderEmailAddress { get => X.Get("SenderEmailAddress"); set => X.Set("SenderEmailAddress", value); }
         public string SentOnBehalfOfName { get => X.Get("SentOnBehalfOfName"); set => X.Set("SentOnBehalfOfName", value); }
@@ -74,7 +76,13 @@ namespace Redemption
 
         public void Save() => Mail.Save();
         public void Send() => Mail.Submit();
-        public void Delete() => Store.Delete(Mail.Folder, EntryID);
+        public void Delete(redDeleteFlags DeleteFlags = redDeleteFlags.dfSoftDelete)
+        {
+            if (DeleteFlags == redDeleteFlags.dfMoveToDeletedItems)
+                Mail.MoveTo(Store.DefaultFolders[(int)rdoDefaultFolders.olFolderDeletedItems]);
+            else
+                Store.Delete(Mail.Folder, EntryID);
+        }
         public void Display(object Modal = null, object ParentWnd = null) => Mail.Display(Modal);
         public void Import(string Path, object Type = null) => Mime.Read(this, Path);
         public void SaveAs(string Path, object Type = null) => Mime.Write(this, Path);

@@ -3,6 +3,7 @@
 // default folders, the profile's one account, the address book of its Contacts folder).
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using Microsoft.Office.Interop.Outlook;
@@ -20,6 +21,8 @@ namespace Redemption
             Store.Open();
         }
 
+        // Outlook's MAPI session to share; the stand-in works on the one store either way.
+        public object MAPIOBJECT { get; set; }
         public RDOStores Stores => new RDOStores();
         public RDOAccounts Accounts => new RDOAccounts();
         public RDOAddressBook AddressBook => new RDOAddressBook();
@@ -27,6 +30,13 @@ namespace Redemption
         public RDOFolder GetDefaultFolder(rdoDefaultFolders FolderType)
         {
             return new RDOFolder(Store.DefaultFolders[(int)FolderType]);
+        }
+
+        public RDOStore GetStoreFromID(string StoreID)
+        {
+            if (StoreID != Store.StoreID)
+                throw new COMException("The store with the StoreID " + StoreID + " was not found.", -2147221233);
+            return new RDOStore();
         }
 
         public RDOMail GetMessageFromID(string EntryID)
@@ -52,6 +62,8 @@ namespace Redemption
 
         public TxStoreKind StoreKind => TxStoreKind.skPstUnicode;
         public RDOAccount StoreAccount => new RDOAccount();
+        // The root of the folder tree: the store folder, whose subfolders are the Outlook folders.
+        public RDOFolder IPMRootFolder => new RDOFolder("");
 
         public RDOFolder GetDefaultFolder(rdoDefaultFolders FolderType)
         {
@@ -94,6 +106,8 @@ namespace Redemption
         }
 
         public RDOItems Items => new RDOItems(_name);
+        public IEnumerable Folders => Directory.GetDirectories(Path.Combine(Store.Root, _name)).Where(d => !d.EndsWith(".files"))
+            .Select(d => new RDOFolder(Path.Combine(_name, Path.GetFileName(d)))).ToList();
     }
 
     public class RDOItems
@@ -149,6 +163,7 @@ namespace Redemption
         public string Name => _entry.Name;
         public string Type => _entry.Type;
         public string SMTPAddress => _entry.Address;
+        public string Address => _entry.Address;
         public RDOAddressEntries Members => _entry.Members == null ? null : new RDOAddressEntries(_entry.Members.Entries);
         public string FirstName => _entry.Contact?.Get("FirstName");
         public string LastName => _entry.Contact?.Get("LastName");
