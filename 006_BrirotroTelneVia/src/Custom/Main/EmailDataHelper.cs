@@ -372,7 +372,7 @@ namespace Brirotro.TelneVia.Custom.Main {
                 inspector = AddinModule.CurrentInstance.OutlookApp.ActiveInspector() as Inspector;
                 mailItem = inspector.CurrentItem as MailItem;
                 string sentOnBehalfEmailAddress = GetSentOnBehalfEmailAddress(mailItem);
-                currentUsedSmtpAddress = ExtractFromSmtpAddress(mailItem, PersistentDataModelUserSettings.Instance.AvailableOutlookAccounts, RedemptionHelper.GetStandardAccount(), sentOnBehalfEmailAddress, getResponsibleAccount, PersistentDataModelUserSettings.Instance.UseDefaultEmailAccountOnly);
+                currentUsedSmtpAddress = ExtractFromSmtpAddress(mailItem, PersistentDataModelUserSettings.Instance.AvailableOutlookAccounts, RedemptionHelper.GetStandardAccountSMTPAddress(), sentOnBehalfEmailAddress, getResponsibleAccount, PersistentDataModelUserSettings.Instance.UseDefaultEmailAccountOnly);
                 log.Debug("Current used SMTP address is " + currentUsedSmtpAddress + ".");
             } catch (Exception ex) {
                 log.Error(ex, "Failed to get current user smtp address!");
