@@ -53,7 +53,7 @@ namespace AddinExpress.MSO
     }
 
     // The events of one Outlook item, once connected to it.
-    public abstract class ADXOutlookItemEvents
+    public class ADXOutlookItemEvents
     {
         protected ADXOutlookItemEvents(ADXAddinModule module)
         {
@@ -73,11 +73,11 @@ namespace AddinExpress.MSO
             ItemObj = null;
         }
 
-        public abstract void ProcessOpen(ADXCancelEventArgs e);
-        public abstract void ProcessClose(ADXCancelEventArgs e);
-        public abstract void ProcessSend(ADXCancelEventArgs e);
-        public abstract void ProcessReply(object response, ADXCancelEventArgs e);
-        public abstract void ProcessReplyAll(object response, ADXCancelEventArgs e);
-        public abstract void ProcessForward(object forward, ADXCancelEventArgs e);
+        public virtual void ProcessOpen(ADXCancelEventArgs e) { }
+        public virtual void ProcessClose(ADXCancelEventArgs e) { }
+        public virtual void ProcessSend(ADXCancelEventArgs e) { }
+        public virtual void ProcessReply(object response, ADXCancelEventArgs e) { }
+        public virtual void ProcessReplyAll(object response, ADXCancelEventArgs e) { }
+        public virtual void ProcessForward(object forward, ADXCancelEventArgs e) { }
     }
 }
