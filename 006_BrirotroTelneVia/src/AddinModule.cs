@@ -65,6 +65,58 @@ namespace Brirotro.TelneVia
 
         #endregion
 
+        #region ribbon
+
+        /// <summary>
+        /// 'Send with Cryptshare' of the compose window's ribbon (also started by the classification with (null, null)).
+        /// </summary>
+        public void StartSendWithCryptshare(object sender, IRibbonControl control)
+        {
+            log.Info("Starting 'Send with Cryptshare'...");
+            Outlook.Inspector inspector = OutlookApp.ActiveInspector();
+            adxOlFormsCollection_mailInspector.ApplyTo(inspector);
+            Controllers.AttachmentManager.ControllerMailInspectorStatic.SendWithCryptshareButtonPressed(adxOlFormsCollection_mailInspector, adxOlFormsCollection_mailInspector.GetForm(inspector) as Views.AttachmentManager.InspectorSubpaneHost);
+        }
+
+        /// <summary>
+        /// Shows the selected classification on the classification menu.
+        /// </summary>
+        public void SetEmailClassificationButtons(int colorId, string label)
+        {
+            log.Debug($"Setting classification menu to '{label}' (color {colorId})...");
+            adxRibbonMenu_EmailClassification.Caption = label;
+        }
+
+        /// <summary>
+        /// Builds the items of the classification menu from the classification sets.
+        /// </summary>
+        public void LoadEmailClassificationButton()
+        {
+            log.Info("Loading classification menu...");
+            adxRibbonMenu_EmailClassification.Controls.Clear();
+            foreach (var classificationSet in Models.EmailClassification.PersistentDataModelEmailClassification.Instance.ListOfClassificationSets.Values)
+            {
+                foreach (var classification in classificationSet.ClassificationSettingsList)
+                {
+                    var button = new ADXRibbonButton(components)
+                    {
+                        Caption = classification.Label,
+                        Id = "adxRibbonButton_EmailClassification" + adxRibbonMenu_EmailClassification.Controls.Count
+                    };
+                    button.OnClick += (s, c) =>
+                    {
+                        log.Info("Classification '" + classification.Label + "' selected.");
+                        Models.EmailClassification.PersistentDataModelEmailClassification.Instance.SelectedClassification = classification;
+                        Controllers.Main.ControllerInspectorUiStateStatic.SetStateProperty("Classification", classification.ID);
+                        SetEmailClassificationButtons(classification.ColorId, classification.Label);
+                    };
+                    adxRibbonMenu_EmailClassification.Controls.Add(button);
+                }
+            }
+        }
+
+        #endregion
+
         #region Component Designer generated code
         protected override void Dispose(bool disposing)
         {
@@ -119,6 +171,7 @@ namespace Brirotro.TelneVia
             // 
             this.adxRibbonButton_sendWithCryptshare.Caption = "Send with Cryptshare";
             this.adxRibbonButton_sendWithCryptshare.Id = "adxRibbonButton_sendWithCryptshare";
+            this.adxRibbonButton_sendWithCryptshare.OnClick += new AddinExpress.MSO.ADXRibbonOnClick_EventHandler(this.StartSendWithCryptshare);
             // 
             // adxRibbonMenu_EmailClassification
             // 

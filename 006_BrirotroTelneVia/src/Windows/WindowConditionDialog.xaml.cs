@@ -25,7 +25,7 @@ namespace Brirotro.TelneVia.Windows
             DataContext = condition.Message;
             Icon = new CryptshareResourceManager().CryptShareWindowIcon;
 
-            if (condition.ConditionType == Custom.ConditionType.Enabled)
+            if (condition.ConditionType == Custom.ConditionType.CantActivateCondition)
             {
                 lbHeader.Content = Tomers.WPF.Localization.LanguageDictionary.Current.Translate<string>("ConditionDialogEnabledHeader", nameof(lbHeader.Content));
                 tbDiscription.Text = Tomers.WPF.Localization.LanguageDictionary.Current.Translate<string>("ConditionDialogEnableInfoMsg", nameof(tbDiscription.Text));

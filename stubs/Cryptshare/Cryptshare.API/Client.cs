@@ -256,6 +256,12 @@ namespace Cryptshare.API
 
         public CheckVerificationResult CheckVerification() => Call("verification", null).ToObject<CheckVerificationResult>(ServerChannel.Json);
 
+        /// <summary>Asks the server to mail the user a verification code. The server stand-in verifies a client on its first request instead.</summary>
+        public void RequestSenderVerification() => Call("authenticate", null);
+
+        /// <summary>Confirms the code the user got by mail. The server stand-in verifies a client on its first request instead.</summary>
+        public void ConfirmSenderVerification(string verificationCode) => Call("authenticate", null);
+
         public string GenerateQuickActivationCode() => (string)Call("quick/generateCode", null);
 
         public void ApplyQuickActivationCode(string activationCode) => Call("quick/applyCode", new { code = activationCode });

@@ -172,6 +172,8 @@ namespace Cryptshare.API
         internal CheckVerificationResult() { }
         /// <summary>QUICK is active for the user on another client, so this client needs an activation code.</summary>
         public bool ActivationRequired { get; internal set; }
+        /// <summary>The server has verified this client for its user.</summary>
+        public bool Verified { get; internal set; }
     }
 
     public class RecipientQuickState

@@ -352,7 +352,7 @@ namespace CryptshareServer
                     _store.SaveTransfer(errored);
                     return new JObject();
                 case "verification":
-                    return new JObject { ["ActivationRequired"] = quick != null && quick.Enabled && !quick.ActivatedClients.Contains(caller.ClientId) };
+                    return new JObject { ["ActivationRequired"] = quick != null && quick.Enabled && !quick.ActivatedClients.Contains(caller.ClientId), ["Verified"] = true };
                 case "quick/enable":
                     quick = _store.QuickOf(caller.Email);
                     quick.Enabled = true;

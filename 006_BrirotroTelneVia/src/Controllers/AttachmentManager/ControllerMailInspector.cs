@@ -390,7 +390,7 @@ namespace Brirotro.TelneVia.Controllers.AttachmentManager
 
                     log.Debug("Checking if the filename '" + fileInfo.Name + " is an encrypted message...");
                     //Check if this is the encrypted message -> nope
-                    if (ControllerMailInspectorStatic.AttachmentNameIsEncryptedMessageName(fileInfo.Name))
+                    if (Custom.Helpers.ConfidentialMessageHelper.IsConfidentialMessage(fileInfo.Name))
                     {
                         log.Warn("File " + fileInfo.Name + " was identified as encrypted message! Operation will be aborted.");
                         WindowInfo w = new WindowInfo(string.Format(LanguageDictionary.Current.Translate<string>("InfoWindowEncryptedMessageFileForbiddenText", "Text"), fileInfo.Name));
@@ -501,7 +501,7 @@ namespace Brirotro.TelneVia.Controllers.AttachmentManager
                     ZipWorker.WorkerSupportsCancellation = true;
 
                     log.Debug("Creating object ZipFile...");
-                    using (ZipFile zipFile = this.zip = new ZipFile())
+                    this.zip = new ZipFile(); // disposed when the worker saving it has completed
                     {
                         zip.CompressionLevel = Ionic.Zlib.CompressionLevel.BestCompression;
                         log.Trace("Compression level: " + zip.CompressionLevel.ToString());
@@ -567,6 +567,7 @@ namespace Brirotro.TelneVia.Controllers.AttachmentManager
                         ZipWorker.RunWorkerCompleted += (sender, e) =>
                         {
                             log.Info("Zip file creation thread completed.");
+                            zip?.Dispose();
                             this._wpfSubPaneHost.DynamicModelAttachmentManager.CircularProgressBarIsVisible = false;
                             this._wpfSubPaneHost.DynamicModelAttachmentManager.CircularProgressBarContent2 = "";
                             if (e.Error != null)

@@ -145,6 +145,8 @@ namespace Brirotro.TelneVia.Custom.Main
                 };
 
                 ObjectHelper.CopyProperties(policy, wrapper);
+                if (ControllerEmailClassificationStatic.IsClassificationActiveForThisRun())
+                    ControllerEmailClassificationStatic.RecorrectDynamicModelTransferDialogByClassificationSetting(wrapper, PersistentDataModelEmailClassification.Instance.SelectedClassification);
                 DynamicDataModelTransferDialog.PolicyRuleDto = wrapper;
 
                 //Classification-Stuff...
