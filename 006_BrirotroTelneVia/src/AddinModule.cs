@@ -52,6 +52,9 @@ namespace Brirotro.TelneVia
         /// <summary>The thread of Outlook that the add-in runs on.</summary>
         public Thread MainThread { get; private set; }
 
+        /// <summary>Logging to the Cryptshare server; null until it is configured.</summary>
+        public Logging.RemoteLogging RemoteLogging { get; private set; }
+
         public bool _isOutlook2007;
         #endregion
 

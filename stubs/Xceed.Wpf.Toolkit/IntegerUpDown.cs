@@ -1,5 +1,5 @@
 // Stand-in for Xceed's WPF toolkit: IntegerUpDown as a text box holding a whole number between
-// Minimum and Maximum.
+// Minimum and Maximum; ValueChanged reports each new value.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
@@ -14,8 +14,17 @@ namespace Xceed.Wpf.Toolkit.Primitives
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(
             nameof(Value), typeof(int?), typeof(UpDownBase),
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
-                (d, e) => ((UpDownBase)d).Text = e.NewValue?.ToString() ?? "",
+                (d, e) => ((UpDownBase)d).OnValueChanged(e),
                 (d, v) => ((UpDownBase)d).Clamp((int?)v)));
+
+        public static readonly RoutedEvent ValueChangedEvent = EventManager.RegisterRoutedEvent(
+            nameof(ValueChanged), RoutingStrategy.Bubble, typeof(RoutedPropertyChangedEventHandler<object>), typeof(UpDownBase));
+
+        public event RoutedPropertyChangedEventHandler<object> ValueChanged
+        {
+            add { AddHandler(ValueChangedEvent, value); }
+            remove { RemoveHandler(ValueChangedEvent, value); }
+        }
 
         public int Minimum { get; set; } = int.MinValue;
         public int Maximum { get; set; } = int.MaxValue;
@@ -32,6 +41,12 @@ namespace Xceed.Wpf.Toolkit.Primitives
             int number;
             if (int.TryParse(Text, out number))
                 Value = number;
+        }
+
+        private void OnValueChanged(DependencyPropertyChangedEventArgs e)
+        {
+            Text = e.NewValue?.ToString() ?? "";
+            RaiseEvent(new RoutedPropertyChangedEventArgs<object>(e.OldValue, e.NewValue, ValueChangedEvent));
         }
 
         private int? Clamp(int? value)

@@ -115,6 +115,7 @@ namespace Brirotro.TelneVia.Commands.SettingsDialog
 
             // 1.) Bind Checkbox again to the Model
             ControllerSettingsStatic.SaveBindObject(PersistentDataModelUserSettings.Instance.ActiveUserAccount.EMailAddress);
+            PersistentDataModelUserSettings.Instance.GlobalUserSettings.ProxyType = PersistentDataModelUserSettings.Instance.GlobalUserSettings.CurrentProxyType;
             
             // 2.) Assign Dialog UI to model
             ControllerSettingsDialog.SaveCurrentAccountObjectToPersistentDataModel(PersistentDataModelUserSettings.Instance.ActiveUserAccount);

@@ -469,6 +469,7 @@ namespace Brirotro.TelneVia.Controllers.Main
 
                 //LL
                 DynamicDataModelSettings.Instance.SettingsBindObj.LogLevel = DynamicDataModelSettings.Instance.GetDictValue<int>(smtpAddress, "logLevel");
+                DynamicDataModelSettings.Instance.SettingsBindObj.LogLevelBool = DynamicDataModelSettings.Instance.SettingsBindObj.LogLevel > 0;
                 if (DynamicDataModelSettings.Instance.SettingsList[smtpAddress]["logLevel"].Restriction == AddonOptionRestriction.Enforced)
                 {
                     DynamicDataModelSettings.Instance.SettingsBindObj.LogLevelIsEnabled = false;

@@ -230,7 +230,7 @@ namespace Brirotro.TelneVia.Controllers.SettingsWizard
         public static void NextTab(TabControl tabCtrl)
         {
             _logger.Debug("Switching to next tab");
-            if (tabCtrl.SelectedIndex < tabCtrl.Items.Count)
+            if (tabCtrl.SelectedIndex < tabCtrl.Items.Count - 1)
             {
                 tabCtrl.SelectedIndex += 1;
             }

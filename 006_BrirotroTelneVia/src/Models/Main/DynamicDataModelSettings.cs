@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using Brirotro.TelneVia.Models.Main.DataObjects;
+using Brirotro.TelneVia.Models.SettingsDialog.dataobjects;
 
 namespace Brirotro.TelneVia.Models.Main
 {
@@ -21,6 +22,11 @@ namespace Brirotro.TelneVia.Models.Main
             new Dictionary<string, SerializableDictionary<string, ServerOptionValue>>(StringComparer.OrdinalIgnoreCase);
 
         public bool SettingsSyncIsBusy { get; set; }
+
+        /// <summary>
+        /// The settings of the account shown in the settings dialog.
+        /// </summary>
+        public SettingsBindObj SettingsBindObj { get; } = new SettingsBindObj();
 
         public int GlobLogLevel { get; set; }
 

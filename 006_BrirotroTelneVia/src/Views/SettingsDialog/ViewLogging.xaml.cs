@@ -25,7 +25,6 @@ namespace Brirotro.TelneVia.Views.SettingsDialog
         public ViewLogging()
         {
             InitializeComponent();
-            DataContext = this;
 
             if (_remoteLogging == null)
             {
@@ -33,6 +32,7 @@ namespace Brirotro.TelneVia.Views.SettingsDialog
             }
 
             ClientId = _remoteLogging.ClientId ?? LanguageDictionary.Current.Translate<string>("ClientIdCouldNotBeGeneratedLabel", "Text");
+            DataContext = this;
 
             if (_remoteLogging.IsRemoteLoggingEnabled)
             {
