@@ -303,6 +303,9 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
                             DynamicDataModelTransferManagerList.Instance.ListOfDownloads = 
                                 new ObservableCollection<TransferDownloadInfoObj>(DynamicDataModelTransferManagerList.Instance.ListOfDownloads.OrderByDescending(x => x.ReceivedDate));
                             ControllerSystemIOStatic.ValidateTransferHistory(null, DynamicDataModelTransferManagerList.Instance.ListOfDownloads);
+
+                            var host = AddinModule.CurrentInstance.adxOlFormsCollection_mailExplorer.GetForm(AddinModule.CurrentInstance.OutlookApp.ActiveExplorer()) as ExplorerSubpaneHost;
+                            (host?.WPFSubpaneHostExplorer.DataContext as WPFSubpaneHostExplorerViewModel)?.SetNewDownloadResourceList(DynamicDataModelTransferManagerList.Instance.ListOfDownloads);
                         }
 
                     });
@@ -329,7 +332,7 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
                     Process.Start(transDownInfObj.FolderPath);
                 }
             }
-            else if (type == ContentShowType.Eml)
+            else if (type == ContentShowType.Import)
             {
                 EmailDataHelper.ShowEmailByEntryID(transDownInfObj.ImportedMessageId);
             }

@@ -317,7 +317,7 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
                         continue;
                     }
 
-                    var uploadProgressItem = UIHelper.FindChild<Custom.UploadProgressItem>(itemsControlUi);
+                    var uploadProgressItem = UIHelper.FindChild<UploadProgressItem>(itemsControlUi);
                     if (uploadProgressItem == null)
                     {
                         _logger.Debug("uploadProgressItem is null. Continue loop.");

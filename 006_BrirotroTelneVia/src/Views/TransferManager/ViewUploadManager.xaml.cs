@@ -1,3 +1,4 @@
+using Brirotro.TelneVia.Controllers.TransferManager;
 using Brirotro.TelneVia.Themes;
 using Brirotro.TelneVia.ViewModels;
 using System.Windows;
@@ -27,6 +28,11 @@ namespace Brirotro.TelneVia.Views.TransferManager
                     viewModel.DeleteUploadListCommand.Execute(null);
                 }
             }
+        }
+
+        private void CbAvailableAccounts_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ControllerUploadManagerStatic.FilterUploadManagerByEmailAddress(cbAvailableAccounts.SelectedItem as string ?? "*", ScrollViewer);
         }
 
     }

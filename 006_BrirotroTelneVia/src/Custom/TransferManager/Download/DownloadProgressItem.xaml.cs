@@ -63,6 +63,12 @@ namespace Brirotro.TelneVia.Custom.TransferManager.Download
             CustomCommands.ExecuteStartDownloadCommand(this, null);
         }
 
+        private void TbCloseButton_OnClick(object sender, RoutedEventArgs e)
+        {
+            var vm = this.DataContext as DownloadProgressItemViewModel;
+            vm?.CancelDownload();
+        }
+
         private void ButtonBase_RestartQuickInvitation(object sender, RoutedEventArgs e)
         {
             var vm = this.DataContext as DownloadProgressItemViewModel;

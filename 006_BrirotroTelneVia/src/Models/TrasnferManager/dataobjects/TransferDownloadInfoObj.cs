@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Security;
 using System.Xml.Serialization;
+using Brirotro.TelneVia.Controllers.Main;
 using Cryptshare.API;
 
 namespace Brirotro.TelneVia.Models.TrasnferManager.dataobjects
@@ -88,6 +89,14 @@ namespace Brirotro.TelneVia.Models.TrasnferManager.dataobjects
         public bool WasDeleteNotficationMail { get; set; }
         public bool AttachmentSizeExceedsPromtThreashold { get; set; }
         public DateTime RevokedDate { get; set; }
+
+        /// <summary>
+        /// The Cryptshare client of the recipient on the server the transfer lies on.
+        /// </summary>
+        public Client GetClient()
+        {
+            return ControllerServerIOStatic.GenerateClient(RecipientAccount, new Uri(RequestUrl).GetLeftPart(UriPartial.Authority));
+        }
 
         public bool InProgress
         {

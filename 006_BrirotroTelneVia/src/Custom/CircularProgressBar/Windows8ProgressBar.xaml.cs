@@ -4,11 +4,11 @@ using System.Windows.Controls;
 namespace Brirotro.TelneVia.Custom.CircularProgressBar
 {
     /// <summary>
-    /// Interaction logic for CircularProgressBar.xaml
+    /// Interaction logic for Windows8ProgressBar.xaml
     /// </summary>
-    public partial class CircularProgressBar : UserControl
+    public partial class Windows8ProgressBar : UserControl
     {
-        public CircularProgressBar()
+        public Windows8ProgressBar()
         {
             InitializeComponent();
         }
