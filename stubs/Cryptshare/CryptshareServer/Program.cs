@@ -2,6 +2,7 @@
 // Public addresses (the ones the Outlook add-in calls directly):
 //   GET /Compatibility?version=<v>&product=<p>     "true" / "false"
 //   GET /download?id=<recipient id>[&password=<pw>]  &get → file info JSON, &get=all → zip, &get=<file id> → one file
+//   POST /smsgateway  (JSON message with RecipientNumber)  the SMS gateway: keeps the message in <data>/sms/
 // Everything else is the private protocol of the Cryptshare.API stand-in: POST /service/client/<operation>.
 // The licence answer always says that the product licence is not valid; there is no setting for it.
 using System;
@@ -100,6 +101,8 @@ namespace CryptshareServer
                     Write(response, 200, Encoding.UTF8.GetBytes(Compatible(query) ? "true" : "false"), "text/plain; charset=utf-8");
                 else if (path.Equals("/download", StringComparison.OrdinalIgnoreCase))
                     Download(context, query);
+                else if (path.Equals("/smsgateway", StringComparison.OrdinalIgnoreCase) && request.HttpMethod == "POST")
+                    Sms(context);
                 else if (path.Equals(ServicePath, StringComparison.OrdinalIgnoreCase))
                     Write(response, 200, Encoding.UTF8.GetBytes("Cryptshare server stand-in"), "text/plain; charset=utf-8");
                 else if (path.StartsWith(ServicePath + "/", StringComparison.OrdinalIgnoreCase) && request.HttpMethod == "POST")
@@ -209,6 +212,23 @@ namespace CryptshareServer
         }
 
         private static ZipArchive ZipFile(string path) => new ZipArchive(File.Create(path), ZipArchiveMode.Create);
+
+        // ---- SMS gateway ---------------------------------------------------------------------------
+
+        /// <summary>Takes an SMS message for a telephone number ("+" and digits) and keeps it as sms/&lt;time&gt;-&lt;number&gt;.json.</summary>
+        private void Sms(HttpListenerContext context)
+        {
+            JObject message;
+            using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+                message = JObject.Parse(reader.ReadToEnd());
+            var number = (string)message["RecipientNumber"] ?? "";
+            if (!Regex.IsMatch(number, @"^\+?[0-9]{3,}$")) throw new ServerError(400, 160, "Not a telephone number: " + number);
+            var folder = Path.Combine(_store.Folder, "sms");
+            Directory.CreateDirectory(folder);
+            lock (_lock)
+                File.WriteAllText(Path.Combine(folder, DateTime.Now.ToString("yyyyMMddHHmmssfff") + "-" + number + ".json"), message.ToString());
+            WriteJson(context.Response, 200, new JObject());
+        }
 
         // ---- client operations -----------------------------------------------------------------
 

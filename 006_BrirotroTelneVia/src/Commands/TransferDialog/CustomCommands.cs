@@ -221,11 +221,10 @@ namespace Brirotro.TelneVia.Commands.TransferDialog
 
             // Check if we have a selection in smslist.
 		    var smsWrapperList = _winTransDia.ControllerNavigationTransferDialog.ViewNumberSelection.ItemsControlDownload.DataContext as List<RecipientAddressBookEntryWrapperObj>;
-		    if (smsWrapperList == null) return;
 
             // Check, if there are empty fields without a checkbox checked. If there are emtpy fields with checked checkboxes, it's a valid entry.
             // An empty field with a checked checkbox means, that the address will not recieve a sms. But this doesn`t have to end in an error.
-            var smsListValid = smsWrapperList.All(x => x.HasContent || !x.HasContent && !x.IsSelected) || 
+            var smsListValid = smsWrapperList == null || smsWrapperList.All(x => x.HasContent || !x.HasContent && !x.IsSelected) || 
                                !PersistentDataModelUserSettings.Instance.SmsGatewaySettings.ForceSmsNumberSelection;
 
 		    e.CanExecute = (_winTransDia.ControllerNavigationTransferDialog.ViewTransferSettings.DynamicDataModelPasswordInput.PasswordFulfillRequirements && _winTransDia.ControllerNavigationTransferDialog.ViewTransferSettings.DynamicDataModelPasswordInput.PasswordsEqual

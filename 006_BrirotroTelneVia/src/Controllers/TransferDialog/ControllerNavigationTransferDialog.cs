@@ -112,7 +112,7 @@ namespace Brirotro.TelneVia.Controllers.TransferDialog
         public void PreviousPage()
         {
             _logger.Trace("Showing previous page...");
-            if (CurrentPage <= _viewChain.Count - 1)
+            if (CurrentPage > 0)
             {
                 CurrentPage--;
                 _winTransDia.PageTransitionControl.ShowPage(_viewChain[CurrentPage]);

@@ -691,15 +691,13 @@ namespace Brirotro.TelneVia.Custom.Main
                 {
                     this._winTransDia.Close();
                     item.Close(OlInspectorClose.olSave);
+                    if (item != null)
+                        Marshal.ReleaseComObject((object)item);
                 }));
                 if (userProperty != null)
                     Marshal.ReleaseComObject((object)userProperty);
                 if (this._inspector != null)
                     Marshal.ReleaseComObject((object)this._inspector);
-                if (item != null)
-                    Marshal.ReleaseComObject((object)item);
-                if (inspector != null)
-                    Marshal.ReleaseComObject((object)inspector);
             }
         }
 

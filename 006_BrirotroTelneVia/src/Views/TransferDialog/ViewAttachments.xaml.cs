@@ -41,5 +41,23 @@ namespace Brirotro.TelneVia.Views.TransferDialog
             userControl.CommandBindings.Add(new CommandBinding(CustomCommands.PreviousCommand, CustomCommands.ExecutePreviousCommand, CustomCommands.CanExecutePreviousCommand));
             userControl.CommandBindings.Add(new CommandBinding(CustomCommands.AddCommand, CustomCommands.ExecuteAddCommand, CustomCommands.CanExecuteAddCommand));
         }
+
+        /// <summary>
+        /// A click on an attachment selects it, so that it is switched on or off together with the next one.
+        /// </summary>
+        private void ListViewItem_OnLoaded(object sender, RoutedEventArgs e)
+        {
+            ListViewItem item = (ListViewItem)sender;
+            item.CommandBindings.Add(new CommandBinding(CustomCommands.ListBoxItemSelectCommand, CustomCommands.ExecuteListBoxItemSelectCommand, CustomCommands.CanExecuteListBoxItemSelectCommand));
+            item.InputBindings.Add(new MouseBinding(CustomCommands.ListBoxItemSelectCommand, new MouseGesture(MouseAction.LeftClick)));
+        }
+
+        /// <summary>
+        /// The remove command needs the button of the attachment as sender.
+        /// </summary>
+        private void RemoveAttachmentButton_OnLoaded(object sender, RoutedEventArgs e)
+        {
+            ((Button)sender).CommandBindings.Add(new CommandBinding(CustomCommands.RemoveAttachmentCommand, CustomCommands.ExecuteRemoveAttachmentCommand, CustomCommands.CanExecuteRemoveAttachmentCommand));
+        }
     }
 }

@@ -46,6 +46,24 @@ namespace Brirotro.TelneVia.Views.TransferDialog
             userControl.CommandBindings.Add(new CommandBinding(CustomCommands.PreviousCommand, CustomCommands.ExecutePreviousCommand, CustomCommands.CanExecutePreviousCommand));
             userControl.CommandBindings.Add(new CommandBinding(CustomCommands.AddCommand, CustomCommands.ExecuteAddCommand, CustomCommands.CanExecuteAddCommand));
         }
+
+        /// <summary>
+        /// A click on a recipient marks it for removal together with the next removed one.
+        /// </summary>
+        private void ListBoxItem_OnLoaded(object sender, RoutedEventArgs e)
+        {
+            ListBoxItem item = (ListBoxItem)sender;
+            item.CommandBindings.Add(new CommandBinding(CustomCommands.ListBoxItemSelectCommand, CustomCommands.ExecuteListBoxItemSelectCommand, CustomCommands.CanExecuteListBoxItemSelectCommand));
+            item.InputBindings.Add(new MouseBinding(CustomCommands.ListBoxItemSelectCommand, new MouseGesture(MouseAction.LeftClick)));
+        }
+
+        /// <summary>
+        /// The remove command needs the button of the recipient as sender.
+        /// </summary>
+        private void RemoveRecipientButton_OnLoaded(object sender, RoutedEventArgs e)
+        {
+            ((Button)sender).CommandBindings.Add(new CommandBinding(CustomCommands.RemoveRecipientCommand, CustomCommands.ExecuteRemoveRecipientCommand, CustomCommands.CanExecuteRemoveRecipientCommand));
+        }
         #endregion Methods
     }
 }
