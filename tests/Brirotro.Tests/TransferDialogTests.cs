@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Brirotro.TelneVia.Controllers.Main;
+using Brirotro.TelneVia.Controllers.PasswordInput;
+using Brirotro.TelneVia.Controllers.TransferDialog;
+using Brirotro.TelneVia.Models.Main;
+using Brirotro.TelneVia.Models.Main.DataObjects;
+using Brirotro.TelneVia.Models.SMS.dataobjects;
+using Brirotro.TelneVia.Models.SettingsDialog.dataobjects;
+using Brirotro.TelneVia.ViewModels;
+using Xunit;
+
+namespace Brirotro.Tests
+{
+    /// <summary>
+    /// The parts of the transfer dialog, the password, the SMS numbers and QUICK recovery that run without WPF.
+    /// </summary>
+    public class TransferDialogTests : IDisposable
+    {
+        private readonly string _home = Path.Combine(Path.GetTempPath(), "brirotro-" + Guid.NewGuid().ToString("N"));
+        private Process _server;
+        private string _serverUrl;
+
+        public TransferDialogTests()
+        {
+            Environment.SetEnvironmentVariable("OUTLOOK_STUB_STORE", Path.Combine(_home, "store"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_home, "config"));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(_home, "data"));
+            PersistentDataModelUserSettings.Instance.ClientStoreLocation = Path.Combine(_home, "client1");
+        }
+
+        public void Dispose()
+        {
+            if (_server != null && !_server.HasExited)
+            {
+                _server.Kill();
+                _server.WaitForExit();
+            }
+            PersistentDataModelUserSettings.Instance.LastTransferSettings.PasswordOption = PasswordOptions.Generated;
+            if (Directory.Exists(_home))
+                Directory.Delete(_home, true);
+        }
+
+        private void StartServer()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            var root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Brirotro.sln")))
+                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+            var exe = Path.Combine(root, "stubs", "Cryptshare", "CryptshareServer", "bin", "Debug", "net48", "CryptshareServer.exe");
+
+            _server = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" --port {port} --data \"{Path.Combine(_home, "server")}\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            });
+            string line;
+            while ((line = _server.StandardOutput.ReadLine()) != null && !line.Contains("listening")) { }
+            Assert.NotNull(line);
+            _serverUrl = "http://127.0.0.1:" + port;
+        }
+
+        [Fact]
+        public void NextNumberProposedIsTheFirstNotChosenYetRegardlessOfItsFormatting()
+        {
+            var numbers = new List<string> { "+49 (0) 30 1234", "0170/555 66", "0171-777" };
+
+            Assert.Equal(1, ControllerViewNumberSelection.SmartNumberSelection(numbers, new List<string> { "+49301234" }));
+            Assert.Equal(2, ControllerViewNumberSelection.SmartNumberSelection(numbers, new List<string> { "017055566", "+49 30 1234" }));
+            // all chosen: no number of the list is proposed
+            Assert.True(ControllerViewNumberSelection.SmartNumberSelection(numbers, numbers) >= numbers.Count);
+            Assert.Equal("+49 30-1234", ControllerViewNumberSelection.EscapeForbiddenCharactersInNumber("Tel +49 30-1234").Trim());
+        }
+
+        [Fact]
+        public void ChosenPasswordModeIsKeptForTheTransfer()
+        {
+            var lastSettings = PersistentDataModelUserSettings.Instance.LastTransferSettings;
+
+            ControllerPasswordInputStatic.SetSelectionForLastSelectedUserSettings("rbNoPw");
+            Assert.Equal(PasswordOptions.SendWithoutPassword, lastSettings.PasswordOption);
+            ControllerPasswordInputStatic.SetSelectionForLastSelectedUserSettings("rbOwnPw");
+            Assert.Equal(PasswordOptions.Own, lastSettings.PasswordOption);
+            ControllerPasswordInputStatic.SetSelectionForLastSelectedUserSettings("rbGenPw");
+            Assert.Equal(PasswordOptions.Generated, lastSettings.PasswordOption);
+            ControllerPasswordInputStatic.SetSelectionForLastSelectedUserSettings("unknown");
+            Assert.Equal(PasswordOptions.Generated, lastSettings.PasswordOption);
+        }
+
+        [Fact]
+        public void RecoveryCodeOfAQuickClientRecoversAnotherClientOfTheUser()
+        {
+            StartServer();
+            var account = new AccountSettingsObj { EMailAddress = "jane.doe@example.com", ServerUrl = _serverUrl };
+            var viewModel = new WindowQuickRecoveryGenerateViewModel(new ObservableCollection<AccountSettingsObj> { account });
+
+            viewModel.CheckIfClientIsRecoverable(null);
+            Assert.False(viewModel.UserIsAbleToCreateRecoveryCode);
+
+            ControllerServerIOStatic.EnableVerificationForQuick(ControllerServerIOStatic.GenerateClient(account));
+            viewModel.CheckIfClientIsRecoverable(null);
+            Assert.True(viewModel.UserIsAbleToCreateRecoveryCode);
+            viewModel.RequestAndShowRecoveryCode(null);
+            Assert.False(string.IsNullOrEmpty(viewModel.RecoveryCode));
+
+            // another client of the user: QUICK needs the recovery code there
+            PersistentDataModelUserSettings.Instance.ClientStoreLocation = Path.Combine(_home, "client2");
+            viewModel.CheckIfClientIsRecoverable(null);
+            Assert.False(viewModel.UserIsAbleToCreateRecoveryCode);
+            Assert.Throws<Cryptshare.API.CryptshareServerException>(() => ControllerServerIOStatic.ApplyQuickRecoveryCode(ControllerServerIOStatic.GenerateClient(account), "XX-XX-XX-XX"));
+            Assert.True(ControllerServerIOStatic.ApplyQuickRecoveryCode(ControllerServerIOStatic.GenerateClient(account), viewModel.RecoveryCode));
+            viewModel.CheckIfClientIsRecoverable(null);
+            Assert.True(viewModel.UserIsAbleToCreateRecoveryCode);
+        }
+
+        [Fact]
+        public void SmsWithThePasswordGoesToTheGatewayOfTheServerAndARefusedOneComesBack()
+        {
+            StartServer();
+            var message = new SmsGatewayMessageObj("Jane Doe", "+49301234", "jane.doe@example.com", "john@example.org", "+491701234567",
+                "31.12.2030", "20301231-ABCDEF", "T-1", _serverUrl, "Offer", "Secret-123");
+
+            Assert.Null(ControllerSmsGatewayStatic.SendSms(_serverUrl, message, "John Smith"));
+            var sent = Assert.Single(Directory.GetFiles(Path.Combine(_home, "server", "sms")));
+            Assert.Contains("Secret-123", File.ReadAllText(sent));
+
+            message.RecipientNumber = "";
+            var refused = ControllerSmsGatewayStatic.SendSms(_serverUrl, message, "John Smith");
+            Assert.Equal("John Smith", refused.DisplayName);
+            Assert.StartsWith("400", refused.Result);
+        }
+    }
+}
