@@ -1,9 +1,27 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
+using System.IO;
+using System.IO.Pipes;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Windows.Forms;
 using AddinExpress.MSO;
+using Brirotro.TelneVia.controllers;
+using Brirotro.TelneVia.Controllers;
+using Brirotro.TelneVia.Controllers.AttachmentManager;
+using Brirotro.TelneVia.Controllers.EmailClasssification;
+using Brirotro.TelneVia.Controllers.Main;
+using Brirotro.TelneVia.Controllers.TransferManager;
+using Brirotro.TelneVia.Custom.Helpers;
+using Brirotro.TelneVia.Custom.Main;
+using Brirotro.TelneVia.Models.Main;
+using Brirotro.TelneVia.Views.AttachmentManager;
+using Brirotro.TelneVia.Views.TransferManager;
 using NLog;
+using NLog.Config;
+using Tomers.WPF.Localization;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace Brirotro.TelneVia
@@ -60,10 +78,204 @@ namespace Brirotro.TelneVia
 
         #region add-in events
 
+        /// <summary>The named pipe that the URL-scheme handler (cryptshare:reroute:&lt;EntryID&gt;) writes to.</summary>
+        internal const string ProtocolPipeName = "TelneViaProtocolPipe";
+
+        private SynchronizationContext _addinContext;
+
         private void AddinModule_AddinStartupComplete(object sender, EventArgs e)
         {
             MainThread = Thread.CurrentThread;
             _isOutlook2007 = HostMajorVersion == 12;
+            _addinContext = SynchronizationContext.Current ?? new WindowsFormsSynchronizationContext();
+
+            Run("Configuring the logging", () => LogManager.Configuration = new XmlLoggingConfiguration(Path.Combine(ApplicationPathController.GetApplicationLocation(), "NLog.config")));
+            Run("Loading the user settings", ControllerSystemIOStatic.LoadSettings);
+            Run("Registering the UI languages", () =>
+            {
+                foreach (var languageFile in LanguageController.GetUILanguageFiles())
+                    LanguageDictionary.RegisterDictionary(languageFile.Key, languageFile.Value);
+                LanguageContext.Instance.Culture = CultureInfo.GetCultureInfo(LanguageController.GetSupportedUILanguage());
+            });
+            Run("Loading the server settings", ControllerSettingsStatic.LoadServerSettingsOnStartupAsync);
+            Run("Activating the e-mail classification", ControllerEmailClassificationStatic.ActivateEmailClassification);
+            new AddinModuleEvents(this);
+            Run("Reading the Outlook accounts", () =>
+            {
+                PersistentDataModelUserSettings.Instance.AvailableOutlookAccounts.Clear();
+                foreach (var account in EmailDataHelper.GetAllAvailableUserAccount())
+                {
+                    PersistentDataModelUserSettings.Instance.AvailableOutlookAccounts.Add(account);
+                    if (account.IsDelegateMailbox)
+                        ControllerDelegateMailboxes.RegisterDelegateMailbox(account.AccountEmail, PersistentDataModelUserSettings.Instance.DateOfLastOutlookShutdown, AddinModuleEvents.Instance.adxOutlookEvents_NewMailEx);
+                }
+            });
+            Run("Starting the protocol pipe server", StartProtocolPipeServer);
+            Run("Configuring the remote logging", () =>
+            {
+                RemoteLogging = new Logging.RemoteLogging();
+                RemoteLogging.Configure();
+            });
+            Run("Loading the transfer history", ControllerSystemIOStatic.LoadTransferHistory);
+            Run("Searching the notifications received while Outlook was closed", ControllerDownloadManagerStatic.CheckForNotificationEmailsWhileOutlookWasShutdown);
+        }
+
+        private static void Run(string step, Action action)
+        {
+            try
+            {
+                log.Info(step + "...");
+                action();
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex, step + " failed!");
+            }
+        }
+
+        private void AddinModule_AddinBeginShutdown(object sender, EventArgs e)
+        {
+            log.Info("Outlook shuts down.");
+            try
+            {
+                foreach (var upload in ControllerUploadManagerStatic.CheckForRunningUploads()?.Values.ToList() ?? Enumerable.Empty<Tuple<Models.TrasnferManager.dataobjects.TransferUploadInfoObj, Cryptshare.API.Client>>())
+                    ControllerUploadManagerStatic.StopUpload(upload.Item1);
+                foreach (var download in ControllerDownloadManagerStatic.CheckForRunningDownloads()?.Keys.ToList() ?? Enumerable.Empty<string>())
+                    ControllerDownloadManagerStatic.StopDownload(download);
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex, "Failed to stop the running transfers!");
+            }
+
+            PersistentDataModelUserSettings.Instance.DateOfLastOutlookShutdown = DateTime.Now;
+            Run("Saving the user settings", ControllerSystemIOStatic.SaveSettings);
+            Run("Saving the transfer history", ControllerSystemIOStatic.SaveTransferHistory);
+        }
+
+        /// <summary>
+        /// Serves the named pipe of the URL-scheme handler: each line is the EntryID of a notification mail,
+        /// whose download is started on the add-in's thread.
+        /// </summary>
+        private void StartProtocolPipeServer()
+        {
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    try
+                    {
+                        using (var pipe = new NamedPipeServerStream(ProtocolPipeName))
+                        {
+                            pipe.WaitForConnection();
+                            var entryId = new StreamReader(pipe).ReadLine();
+                            _addinContext.Post(_ => StartDownloadByEntryId(entryId), null);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex, "The protocol pipe server failed!");
+                    }
+                }
+            }) { IsBackground = true, Name = ProtocolPipeName }.Start();
+        }
+
+        private void StartDownloadByEntryId(string entryId)
+        {
+            log.Info("Download requested through the protocol pipe: " + entryId);
+            try
+            {
+                ShowTransferManagerAndStartDownload(entryId);
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex, "Failed to start the download of " + entryId + "!");
+            }
+        }
+
+        private void ShowTransferManagerAndStartDownload(string entryId)
+        {
+            ControllerTransferManagerStatic.ShowTransManager(0, true);
+            var host = adxOlFormsCollection_mailExplorer.GetForm(OutlookApp.ActiveExplorer()) as ExplorerSubpaneHost;
+            if (host != null)
+                ControllerTransferManagerStatic.StartDownloadByEntryId(entryId, host.WPFSubpaneHostExplorer);
+        }
+
+        #endregion
+
+        #region Outlook events
+
+        private void adxOutlookEvents_NewInspector(object sender, object inspector, string folderName)
+        {
+            try
+            {
+                var mail = (inspector as Outlook.Inspector)?.CurrentItem as Outlook.MailItem;
+                if (mail == null)
+                    return;
+
+                AddinModuleEvents.Instance.OutlookItemEvents.RemoveConnection();
+                AddinModuleEvents.Instance.OutlookItemEvents.ConnectTo(mail, true);
+
+                // The file list of a draft made by VelneDor (004/005) or of an earlier Cryptshare transfer
+                var files = EmailDataHelper.GetCS4OPROPS<string>(mail, "CS4OPROPS");
+                if (string.IsNullOrEmpty(files) && !mail.HasSensitiveInformation())
+                    return;
+
+                ShowAttachmentManager(inspector, files);
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex, "Failed to handle the new inspector!");
+            }
+        }
+
+        private void ShowAttachmentManager(object inspector, string files)
+        {
+            adxOlFormsCollection_mailInspector.ApplyTo(inspector);
+            var form = adxOlFormsCollection_mailInspector.GetForm(inspector) as InspectorSubpaneHost;
+            ControllerMailInspectorStatic.SendWithCryptshareButtonPressed(adxOlFormsCollection_mailInspector, form);
+            if (!string.IsNullOrEmpty(files))
+                form?.WPFSubPaneHost.ControllerMailInspector.DropFilesToAttachmentManager(files.GetListFromDelimitedString(";"));
+        }
+
+        private void adxOutlookEvents_InspectorActivate(object sender, object inspector, string folderName)
+        {
+            try
+            {
+                ControllerEmailClassificationStatic.ShowOrDeactivateEmailClassification(inspector);
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex, "Failed to show the classification of the mail!");
+            }
+        }
+
+        private void adxOutlookEvents_ItemSend(object sender, ADXOlItemSendEventArgs e)
+        {
+            try
+            {
+                e.Cancel = CryptshareHasToStayActivated(e.Item);
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex, "Failed to check the close conditions of the sent mail!");
+            }
+        }
+
+        /// <summary>
+        /// A mail sent by Outlook itself, not with Cryptshare: a close condition may forbid that.
+        /// </summary>
+        private bool CryptshareHasToStayActivated(object item)
+        {
+            var inspector = OutlookApp.ActiveInspector();
+            var form = inspector?.CurrentItem == item ? adxOlFormsCollection_mailInspector.GetForm(inspector) as InspectorSubpaneHost : null;
+            var condition = form?.WPFSubPaneHost.ControllerMailInspector.CryptshareHasToStayActivated;
+            if (condition == null || !condition.Condition)
+                return false;
+
+            log.Info("The mail may not be sent without Cryptshare.");
+            new Windows.WindowConditionDialog(condition).ShowDialog();
+            return true;
         }
 
         #endregion
@@ -188,6 +400,14 @@ namespace Brirotro.TelneVia
             this.RegisterForAllUsers = true;
             this.SupportedApps = AddinExpress.MSO.ADXOfficeHostApp.ohaOutlook;
             this.AddinStartupComplete += new AddinExpress.MSO.ADXEvents_EventHandler(this.AddinModule_AddinStartupComplete);
+            this.AddinBeginShutdown += new AddinExpress.MSO.ADXEvents_EventHandler(this.AddinModule_AddinBeginShutdown);
+            // 
+            // adxOutlookEvents
+            // 
+            this.adxOutlookEvents.NewMailEx += new AddinExpress.MSO.ADXOlNewMailEx_EventHandler((s, entryIDs) => AddinModuleEvents.Instance.adxOutlookEvents_NewMailEx(s, entryIDs));
+            this.adxOutlookEvents.NewInspector += new AddinExpress.MSO.ADXOlInspector_EventHandler(this.adxOutlookEvents_NewInspector);
+            this.adxOutlookEvents.InspectorActivate += new AddinExpress.MSO.ADXOlInspector_EventHandler(this.adxOutlookEvents_InspectorActivate);
+            this.adxOutlookEvents.ItemSend += new AddinExpress.MSO.ADXOlItemSend_EventHandler(this.adxOutlookEvents_ItemSend);
         }
 
         private System.ComponentModel.IContainer components;

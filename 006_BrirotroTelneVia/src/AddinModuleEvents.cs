@@ -1,6 +1,9 @@
+using System;
 using AddinExpress.MSO;
 using Brirotro.TelneVia.Controllers.TransferManager;
+using Brirotro.TelneVia.Custom.Helpers;
 using NLog;
+using MailItem = Microsoft.Office.Interop.Outlook.MailItem;
 
 namespace Brirotro.TelneVia
 {
@@ -32,18 +35,39 @@ namespace Brirotro.TelneVia
             foreach (var entryId in entryIDCollection.Split(','))
             {
                 log.Debug("New mail " + entryId);
-                ControllerDownloadManagerStatic.CheckIncomingMailForCryptshareDownload(entryId);
+                try
+                {
+                    ControllerDownloadManagerStatic.CheckIncomingMailForCryptshareDownload(entryId);
+                }
+                catch (Exception ex)
+                {
+                    log.Error(ex, "Failed to check the new mail " + entryId + " for a Cryptshare download!");
+                }
             }
         }
     }
 
     /// <summary>
-    /// The events of one Outlook mail item.
+    /// The events of one Outlook mail item: a reply to or forward of a mail with sensitive information
+    /// carries that mark, so that it is sent with Cryptshare as well.
     /// </summary>
     public class OutlookItemEvents : ADXOutlookItemEvents
     {
         public OutlookItemEvents(ADXAddinModule module) : base(module)
         {
+        }
+
+        public override void ProcessReply(object response, ADXCancelEventArgs e) => MarkResponse(response);
+
+        public override void ProcessReplyAll(object response, ADXCancelEventArgs e) => MarkResponse(response);
+
+        public override void ProcessForward(object forward, ADXCancelEventArgs e) => MarkResponse(forward);
+
+        private void MarkResponse(object response)
+        {
+            var mail = ItemObj as MailItem;
+            if (mail != null && mail.HasSensitiveInformation())
+                (response as MailItem)?.MarkAsSensitiveInformation();
         }
     }
 }

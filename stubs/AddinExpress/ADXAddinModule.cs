@@ -1,5 +1,5 @@
 // Stand-in for Add-in Express (AddinExpress.MSO): the add-in module that an Office host loads.
-// The host calls OnConnection and OnStartupComplete as Office does through IDTExtensibility2, and
+// The host calls OnConnection, OnStartupComplete and OnBeginShutdown as Office does through IDTExtensibility2, and
 // OnAction for a click on a ribbon or backstage button, which the module hands to the button with
 // that Id unless a disabled menu holds it.
 using System;
@@ -30,6 +30,7 @@ namespace AddinExpress.MSO
         public ADXOfficeHostApp SupportedApps { get; set; }
 
         public event ADXEvents_EventHandler AddinStartupComplete;
+        public event ADXEvents_EventHandler AddinBeginShutdown;
 
         public ADXAddinModule()
         {
@@ -57,6 +58,11 @@ namespace AddinExpress.MSO
         public void OnStartupComplete()
         {
             AddinStartupComplete?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void OnBeginShutdown()
+        {
+            AddinBeginShutdown?.Invoke(this, EventArgs.Empty);
         }
 
         public void OnAction(IRibbonControl control)

@@ -7,7 +7,6 @@ namespace AddinExpress.MSO
 {
     public delegate void ADXOlNewMailEx_EventHandler(object sender, string entryIDCollection);
     public delegate void ADXOlInspector_EventHandler(object sender, object inspector, string folderName);
-    public delegate void ADXOlExplorer_EventHandler(object sender, object explorer);
     public delegate void ADXOlItemSend_EventHandler(object sender, ADXOlItemSendEventArgs e);
 
     public class ADXCancelEventArgs
@@ -35,13 +34,11 @@ namespace AddinExpress.MSO
         public event ADXOlNewMailEx_EventHandler NewMailEx;
         public event ADXOlInspector_EventHandler NewInspector;
         public event ADXOlInspector_EventHandler InspectorActivate;
-        public event ADXOlExplorer_EventHandler ExplorerSelectionChange;
         public event ADXOlItemSend_EventHandler ItemSend;
 
         public void OnNewMailEx(string entryIDCollection) => NewMailEx?.Invoke(this, entryIDCollection);
         public void OnNewInspector(object inspector, string folderName) => NewInspector?.Invoke(this, inspector, folderName);
         public void OnInspectorActivate(object inspector, string folderName) => InspectorActivate?.Invoke(this, inspector, folderName);
-        public void OnExplorerSelectionChange(object explorer) => ExplorerSelectionChange?.Invoke(this, explorer);
 
         // Returns whether a handler cancelled the sending.
         public bool OnItemSend(object item)
@@ -73,9 +70,6 @@ namespace AddinExpress.MSO
             ItemObj = null;
         }
 
-        public virtual void ProcessOpen(ADXCancelEventArgs e) { }
-        public virtual void ProcessClose(ADXCancelEventArgs e) { }
-        public virtual void ProcessSend(ADXCancelEventArgs e) { }
         public virtual void ProcessReply(object response, ADXCancelEventArgs e) { }
         public virtual void ProcessReplyAll(object response, ADXCancelEventArgs e) { }
         public virtual void ProcessForward(object forward, ADXCancelEventArgs e) { }
