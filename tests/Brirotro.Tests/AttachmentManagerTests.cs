@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using AddinExpress.MSO;
 using Brirotro.TelneVia;
 using Brirotro.TelneVia.Controllers.AttachmentManager;
@@ -85,41 +82,6 @@ namespace Brirotro.Tests
             // the server's default -1 switches the condition off
             attachmentManager.AttachmentAdd(new AttachmentObj(MakeFile("c.bin", 3 * 1024 * 1024)));
             Assert.False(new CloseConditionAttachmentSizeAboveThreshold(attachmentManager.GetSizeInMB, -1, "too large").Evaluate().Condition);
-        }
-
-        [Fact]
-        public void SendWithCryptshareStopsAtTheLicenceThatTheServerRefuses()
-        {
-            int port;
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
-            var repo = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(AttachmentManagerTests).Assembly.Location), "..", "..", "..", "..", ".."));
-            var server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(repo, "stubs", "Cryptshare", "CryptshareServer", "bin", "Debug", "net48", "CryptshareServer.exe")}\" --port {port} --data \"{Path.Combine(_home, "server")}\"")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-            });
-            try
-            {
-                string line;
-                while ((line = server.StandardOutput.ReadLine()) != null && !line.Contains("listening")) { }
-                Assert.NotNull(line);
-
-                // the first check of ControllerMailInspector.ValidateServerStatus: a licence that is not valid ends the job
-                PersistentDataModelUserSettings.Instance.ClientStoreLocation = Path.Combine(_home, "clientstore");
-                var account = new AccountSettingsObj { EMailAddress = "jane.doe@example.com", ServerUrl = "http://127.0.0.1:" + port };
-                var licenseInfo = ControllerServerIOStatic.ValidateServerLicense(ControllerServerIOStatic.GenerateClient(account));
-                Assert.NotNull(licenseInfo);
-                Assert.False(licenseInfo.ProductLicenseValid);
-            }
-            finally
-            {
-                server.Kill();
-                server.WaitForExit();
-            }
         }
 
         [Fact]

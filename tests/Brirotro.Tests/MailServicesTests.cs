@@ -14,9 +14,9 @@ using Xunit;
 
 namespace Brirotro.Tests
 {
-    // 006's mail services over the Outlook and Redemption stand-ins. EmailFactory and its TemplateFactoryServer are
-    // not in the build yet, and ConfidentialMessageHelper.CreateConfidentialMessage takes a TransferUploadInfoObj,
-    // which Mono cannot load (WPF): these tests cover the RedemptionHelper parts their callers use.
+    // 006's mail services over the Outlook and Redemption stand-ins. EmailFactory and
+    // ConfidentialMessageHelper.CreateConfidentialMessage take a TransferUploadInfoObj, which Mono cannot load (WPF):
+    // these tests cover the RedemptionHelper parts their callers use.
     public class MailServicesTests : IDisposable
     {
         private const string Account = "john.doe@example.com";

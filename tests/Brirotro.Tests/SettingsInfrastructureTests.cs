@@ -3,8 +3,6 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using Brirotro.TelneVia;
@@ -29,7 +27,7 @@ namespace Brirotro.Tests
         private readonly string _home = Path.Combine(Path.GetTempPath(), "brirotro-" + Guid.NewGuid().ToString("N"));
         private readonly string _appData;
         private readonly LoggingConfiguration _previousLogging = LogManager.Configuration;
-        private Process _server;
+        private CryptshareTestServer _server;
 
         public SettingsInfrastructureTests()
         {
@@ -46,8 +44,7 @@ namespace Brirotro.Tests
 
         public void Dispose()
         {
-            if (_server != null && !_server.HasExited)
-                _server.Kill();
+            _server?.Dispose();
             LogManager.Configuration = _previousLogging;
             PersistentDataModelUserSettings.Instance.UserAccounts.Clear();
             PersistentDataModelUserSettings.Instance.AvailableOutlookAccounts.Clear();
@@ -192,24 +189,8 @@ namespace Brirotro.Tests
 
         private string StartServer(string settingsJson)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
-            var settingsFile = Path.Combine(_home, "server.json");
-            File.WriteAllText(settingsFile, settingsJson);
-            var root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(SettingsInfrastructureTests).Assembly.Location), "..", "..", "..", "..", ".."));
-            var exe = Path.Combine(root, "stubs", "Cryptshare", "CryptshareServer", "bin", "Debug", "net48", "CryptshareServer.exe");
-            _server = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" --settings \"{settingsFile}\" --port {port} --data \"{Path.Combine(_home, "server")}\"")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-            });
-            string line;
-            while ((line = _server.StandardOutput.ReadLine()) != null && !line.Contains("listening")) { }
-            Assert.NotNull(line);
-            return $"http://127.0.0.1:{port}/";
+            _server = new CryptshareTestServer(Path.Combine(_home, "server"), settingsJson);
+            return _server.Url + "/";
         }
     }
 }

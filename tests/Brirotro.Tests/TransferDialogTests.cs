@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using Brirotro.TelneVia.Controllers.Main;
 using Brirotro.TelneVia.Controllers.PasswordInput;
 using Brirotro.TelneVia.Controllers.TransferDialog;
@@ -23,7 +20,7 @@ namespace Brirotro.Tests
     public class TransferDialogTests : IDisposable
     {
         private readonly string _home = Path.Combine(Path.GetTempPath(), "brirotro-" + Guid.NewGuid().ToString("N"));
-        private Process _server;
+        private CryptshareTestServer _server;
         private string _serverUrl;
 
         public TransferDialogTests()
@@ -36,11 +33,7 @@ namespace Brirotro.Tests
 
         public void Dispose()
         {
-            if (_server != null && !_server.HasExited)
-            {
-                _server.Kill();
-                _server.WaitForExit();
-            }
+            _server?.Dispose();
             PersistentDataModelUserSettings.Instance.LastTransferSettings.PasswordOption = PasswordOptions.Generated;
             if (Directory.Exists(_home))
                 Directory.Delete(_home, true);
@@ -48,25 +41,8 @@ namespace Brirotro.Tests
 
         private void StartServer()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
-            var root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Brirotro.sln")))
-                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            var exe = Path.Combine(root, "stubs", "Cryptshare", "CryptshareServer", "bin", "Debug", "net48", "CryptshareServer.exe");
-
-            _server = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" --port {port} --data \"{Path.Combine(_home, "server")}\"")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-            });
-            string line;
-            while ((line = _server.StandardOutput.ReadLine()) != null && !line.Contains("listening")) { }
-            Assert.NotNull(line);
-            _serverUrl = "http://127.0.0.1:" + port;
+            _server = new CryptshareTestServer(Path.Combine(_home, "server"));
+            _serverUrl = _server.Url;
         }
 
         [Fact]

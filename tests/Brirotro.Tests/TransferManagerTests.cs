@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Web;
 using Brirotro.TelneVia.Controllers.Main;
@@ -32,7 +30,7 @@ namespace Brirotro.Tests
         private const string Password = "Secret-2024";
 
         private readonly string _home = Path.Combine(Path.GetTempPath(), "brirotro-tm-" + Guid.NewGuid().ToString("N"));
-        private Process _server;
+        private CryptshareTestServer _server;
 
         public TransferManagerTests()
         {
@@ -43,11 +41,7 @@ namespace Brirotro.Tests
 
         public void Dispose()
         {
-            if (_server != null && !_server.HasExited)
-            {
-                _server.Kill();
-                _server.WaitForExit();
-            }
+            _server?.Dispose();
             if (Directory.Exists(_home))
                 Directory.Delete(_home, true);
         }
@@ -206,24 +200,8 @@ namespace Brirotro.Tests
 
         private string StartServer()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
-            var exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/Cryptshare/CryptshareServer/bin/Debug/net48/CryptshareServer.exe"));
-            _server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" --port " + port + " --data \"" + Path.Combine(_home, "server") + "\"")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true
-            });
-            string line;
-            while ((line = _server.StandardOutput.ReadLine()) != null && !line.Contains("listening"))
-            {
-            }
-            Assert.NotNull(line);
-            _server.StandardOutput.BaseStream.CopyToAsync(Stream.Null);
-            return "http://127.0.0.1:" + port;
+            _server = new CryptshareTestServer(Path.Combine(_home, "server"));
+            return _server.Url;
         }
     }
 }
