@@ -88,6 +88,7 @@ namespace Brirotro.TelneVia
             MainThread = Thread.CurrentThread;
             _isOutlook2007 = HostMajorVersion == 12;
             _addinContext = SynchronizationContext.Current ?? new WindowsFormsSynchronizationContext();
+            new AddinModuleEvents(this);
 
             Run("Configuring the logging", () => LogManager.Configuration = new XmlLoggingConfiguration(Path.Combine(ApplicationPathController.GetApplicationLocation(), "NLog.config")));
             Run("Loading the user settings", ControllerSystemIOStatic.LoadSettings);
@@ -99,7 +100,6 @@ namespace Brirotro.TelneVia
             });
             Run("Loading the server settings", ControllerSettingsStatic.LoadServerSettingsOnStartupAsync);
             Run("Activating the e-mail classification", ControllerEmailClassificationStatic.ActivateEmailClassification);
-            new AddinModuleEvents(this);
             Run("Reading the Outlook accounts", () =>
             {
                 PersistentDataModelUserSettings.Instance.AvailableOutlookAccounts.Clear();
