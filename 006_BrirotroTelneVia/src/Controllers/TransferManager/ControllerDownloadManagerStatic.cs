@@ -1402,7 +1402,7 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
             string productKey = CS4OutlookConnection.PRODUCT_KEY;
             webClient.Headers.Add("X-CS-ProductKey", productKey);
             webClient.Headers.Add("X-CS-ClientVersion", VersionInfo.Addin);
-            webClient.Headers.Add("X-CS-ClientPlatform", VersionInfo.Outlook + ", " + VersionInfo.Windows);
+            webClient.Headers.Add("X-CS-ClientPlatform", VersionInfo.Outlook + ", " + SharedResources.OSVersionInfo.Name);
             if (transferDownload.IsQuickTransfer)
             {
                 if (transferDownload.QuickState.QuickConnectionState == default(QuickConnectionState))
