@@ -106,6 +106,7 @@ namespace Brirotro.CryptshareForOffice
             }
             catch (Exception exception)
             {
+                SetSendWithCryptshareButtonActivityStatus(true);
                 MessageBox.Show(exception.Message, @"EXCEPTION", MessageBoxButtons.OK);
             }
         }
