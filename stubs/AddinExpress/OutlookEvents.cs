@@ -54,10 +54,8 @@ namespace AddinExpress.MSO
     {
         protected ADXOutlookItemEvents(ADXAddinModule module)
         {
-            Module = module;
         }
 
-        public ADXAddinModule Module { get; }
         public object ItemObj { get; private set; }
 
         public void ConnectTo(object anObject, bool eventClassReleasesComObject)
