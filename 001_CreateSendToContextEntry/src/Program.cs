@@ -46,7 +46,7 @@ namespace CreateSendToContextEntry
                 string linkTarget = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) +
                                     @"\Microsoft\Windows\SendTo\" +
                                     description + @".lnk";
-                string linkSource = GetAssemblyDirectory + @"\Pointsharp.VelneDor.exe";
+                string linkSource = GetAssemblyDirectory + @"\Brirotro.VelneDor.exe";
                 string linkDescription = "Send with VALRENOR secure. share.";
                 string iconLocation = GetAssemblyDirectory + @"\logo_valrenor_64x64_blue.ico";
 

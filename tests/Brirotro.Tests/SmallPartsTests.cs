@@ -34,7 +34,10 @@ namespace Brirotro.Tests
 
             var link = Assert.Single(sendTo.GetFiles("*.lnk"));
             var exeDir = Path.GetDirectoryName(typeof(CreateSendToContextEntry.Program).Assembly.Location);
-            Assert.Contains("TargetPath=" + exeDir + @"\Pointsharp.VelneDor.exe", File.ReadAllLines(link.FullName));
+            var lines = File.ReadAllLines(link.FullName);
+            Assert.Contains("TargetPath=" + exeDir + @"\Brirotro.VelneDor.exe", lines);
+            foreach (var line in new[] { "TargetPath=", "IconLocation=" })
+                Assert.True(File.Exists(Array.Find(lines, l => l.StartsWith(line)).Substring(line.Length)), line);
         }
 
         [Fact]
