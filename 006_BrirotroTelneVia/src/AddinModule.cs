@@ -17,6 +17,7 @@ using Brirotro.TelneVia.Controllers.TransferManager;
 using Brirotro.TelneVia.Custom.Helpers;
 using Brirotro.TelneVia.Custom.Main;
 using Brirotro.TelneVia.Models.Main;
+using Brirotro.TelneVia.Models.TrasnferManager;
 using Brirotro.TelneVia.Views.AttachmentManager;
 using Brirotro.TelneVia.Views.TransferManager;
 using NLog;
@@ -98,8 +99,6 @@ namespace Brirotro.TelneVia
                     LanguageDictionary.RegisterDictionary(languageFile.Key, languageFile.Value);
                 LanguageContext.Instance.Culture = CultureInfo.GetCultureInfo(LanguageController.GetSupportedUILanguage());
             });
-            Run("Loading the server settings", ControllerSettingsStatic.LoadServerSettingsOnStartupAsync);
-            Run("Activating the e-mail classification", ControllerEmailClassificationStatic.ActivateEmailClassification);
             Run("Reading the Outlook accounts", () =>
             {
                 PersistentDataModelUserSettings.Instance.AvailableOutlookAccounts.Clear();
@@ -110,6 +109,15 @@ namespace Brirotro.TelneVia
                         ControllerDelegateMailboxes.RegisterDelegateMailbox(account.AccountEmail, PersistentDataModelUserSettings.Instance.DateOfLastOutlookShutdown, AddinModuleEvents.Instance.adxOutlookEvents_NewMailEx);
                 }
             });
+            Run("Listing the accounts for the upload manager's filter", () =>
+            {
+                DynamicDataModelTransferManagerList.Instance.AvailableAccounts.Clear();
+                DynamicDataModelTransferManagerList.Instance.AvailableAccounts.Add("*");
+                foreach (var account in PersistentDataModelUserSettings.Instance.AvailableOutlookAccounts)
+                    DynamicDataModelTransferManagerList.Instance.AvailableAccounts.Add(account.AccountEmail);
+            });
+            Run("Loading the server settings", ControllerSettingsStatic.LoadServerSettingsOnStartupAsync);
+            Run("Activating the e-mail classification", ControllerEmailClassificationStatic.ActivateEmailClassification);
             Run("Starting the protocol pipe server", StartProtocolPipeServer);
             Run("Configuring the remote logging", () =>
             {

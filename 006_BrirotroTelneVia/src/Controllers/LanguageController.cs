@@ -215,7 +215,7 @@ namespace Brirotro.TelneVia.Controllers
 
                 foreach (FileInfo fileInfo in new DirectoryInfo($"{Path.Combine(ApplicationPathController.GetApplicationLocation(), "languages/")}").GetFiles("*.xml"))
                 {
-                    File.Copy($"{Path.Combine(ApplicationPathController.GetApplicationLocation(), "languages/")}{fileInfo?.ToString()}", $"{Path.Combine(ApplicationPathController.GetAppDataFolder(), "languages/")}{fileInfo?.ToString()}");
+                    File.Copy($"{Path.Combine(ApplicationPathController.GetApplicationLocation(), "languages/")}{fileInfo?.Name}", $"{Path.Combine(ApplicationPathController.GetAppDataFolder(), "languages/")}{fileInfo?.Name}");
                 }
             }
             catch (Exception e)
