@@ -40,21 +40,6 @@ namespace Brirotro.Tests
             return addinModule;
         }
 
-        private static void EndVelneDorAndOutlook()
-        {
-            foreach (var dir in Directory.GetDirectories("/proc"))
-            {
-                int pid;
-                if (!int.TryParse(Path.GetFileName(dir), out pid))
-                    continue;
-                string commandLine;
-                try { commandLine = File.ReadAllText(Path.Combine(dir, "cmdline")); }
-                catch (IOException) { continue; }
-                if (commandLine.Contains("Brirotro.VelneDor.exe") || commandLine.Contains("Outlook.exe"))
-                    try { Process.GetProcessById(pid).Kill(); } catch (Exception) { }
-            }
-        }
-
         [Fact]
         public void SendWithCryptshareHandsACopyOfTheOpenDocumentToVelneDor()
         {
@@ -63,6 +48,7 @@ namespace Brirotro.Tests
             var word = new Microsoft.Office.Interop.Word.Application();
             word.Open(document);
             var addinModule = StartInWord(word);
+            var before = StartedProcesses.Ids();
 
             var click = new Thread(() => addinModule.OnAction(new SendWithCryptshareButton()));
             click.Start();
@@ -73,7 +59,7 @@ namespace Brirotro.Tests
             Assert.False(addinModule.adxBackstageRegularButton1_sendWithCryptshare.Enabled);
             // VelneDor ends in Mono's refusal of Marshal.ReleaseComObject (its message box): end it here.
             Thread.Sleep(1000);
-            EndVelneDorAndOutlook();
+            StartedProcesses.EndSince(before);
             Assert.True(click.Join(TimeSpan.FromSeconds(30)));
 
             var mail = XElement.Load(Assert.Single(Directory.GetFiles(drafts)));

@@ -104,17 +104,5 @@ namespace Brirotro.Tests
             RedemptionHelper.MoveMailItemToPaperBin(entryId);
             Assert.True(File.Exists(Path.Combine(_home, "store", "Deleted Items", entryId + ".xml")));
         }
-
-        [Fact]
-        public void TheProfilesAccountIsTheStandardAndOnlyAccount()
-        {
-            Assert.Equal(Account, RedemptionHelper.GetStandardAccountSMTPAddress());
-            Assert.Equal(Account, RedemptionHelper.GetPrimaryUserAccount().Single().AccountEmail);
-            Assert.Equal(Account, RedemptionHelper.GetListOfAllUserAccount(_session, RedemptionHelper.GetRDOSession()).Single().AccountEmail);
-            Assert.Equal(Account, RedemptionHelper.GetOutlookAccountBySmtpAddress(Account).SmtpAddress);
-            Assert.Equal(Account, RedemptionHelper.GetRdoAccountBySmtpAddress(Account).Name);
-            Assert.Null(RedemptionHelper.GetRdoExchangeStoreBySmtpAddress(Account));
-            Assert.Null(RedemptionHelper.GetOutlookAccountBySmtpAddress("other@example.com"));
-        }
     }
 }

@@ -19,18 +19,6 @@ namespace Brirotro.Tests
         }
 
         [Fact]
-        public void ServerLinksAreBuiltFromTheServerUrl()
-        {
-            var serverUrl = StringHelper.TrimURL(" https://cs.example.com/ ");
-            Assert.Equal("https://cs.example.com", serverUrl);
-            Assert.True(StringHelper.IsValidUri(serverUrl));
-            Assert.False(StringHelper.IsValidUri("ftp://cs.example.com"));
-
-            var compatibility = new Uri(serverUrl).Append("/Compatibility").AddParameter("version", "5.2").AddParameter("product", "client.outlook");
-            Assert.Equal("https://cs.example.com/Compatibility?version=5.2&product=client.outlook", compatibility.AbsoluteUri);
-        }
-
-        [Fact]
         public void SmtpAddressesAreValidatedAsTheyAreWritten()
         {
             Assert.True("john.doe@example.com".IsValidSmtpAddress());

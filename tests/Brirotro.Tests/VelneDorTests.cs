@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -37,6 +36,7 @@ namespace Brirotro.Tests
             var binDir = Path.GetDirectoryName(typeof(VelneDorTests).Assembly.Location);
             Environment.SetEnvironmentVariable("PATH", binDir + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
 
+            var before = StartedProcesses.Ids();
             try
             {
                 var arguments = Controller.ProcessArguments(new[] { first, second, folder, "true" });
@@ -46,8 +46,7 @@ namespace Brirotro.Tests
             }
             finally
             {
-                foreach (var host in Process.GetProcessesByName("OUTLOOK"))
-                    host.Kill();
+                StartedProcesses.EndSince(before);
             }
 
             var mail = XElement.Load(Assert.Single(Directory.GetFiles(Path.Combine(store, "Drafts"))));
