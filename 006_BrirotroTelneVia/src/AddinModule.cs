@@ -205,6 +205,9 @@ namespace Brirotro.TelneVia
 
         #region Outlook events
 
+        /// <summary>The new compose window, not shown yet: its one-time work waits for its first activation.</summary>
+        private object _newInspector;
+
         private void adxOutlookEvents_NewInspector(object sender, object inspector, string folderName)
         {
             try
@@ -215,6 +218,22 @@ namespace Brirotro.TelneVia
 
                 AddinModuleEvents.Instance.OutlookItemEvents.RemoveConnection();
                 AddinModuleEvents.Instance.OutlookItemEvents.ConnectTo(mail, true);
+                _newInspector = inspector;
+            }
+            catch (Exception ex)
+            {
+                log.Error(ex, "Failed to handle the new inspector!");
+            }
+        }
+
+        /// <summary>
+        /// The first activation of a new compose window: it is the active inspector and has its form now.
+        /// </summary>
+        private void NewInspectorShown(object inspector)
+        {
+            try
+            {
+                var mail = (Outlook.MailItem)((Outlook.Inspector)inspector).CurrentItem;
 
                 // The file list of a draft made by VelneDor (004/005) or of an earlier Cryptshare transfer
                 var files = EmailDataHelper.GetCS4OPROPS<string>(mail, "CS4OPROPS");
@@ -240,9 +259,16 @@ namespace Brirotro.TelneVia
 
         private void adxOutlookEvents_InspectorActivate(object sender, object inspector, string folderName)
         {
+            var firstActivation = inspector == _newInspector;
+            if (firstActivation)
+            {
+                _newInspector = null;
+                NewInspectorShown(inspector);
+            }
+
             try
             {
-                ControllerEmailClassificationStatic.ShowOrDeactivateEmailClassification(inspector);
+                ControllerEmailClassificationStatic.ShowOrDeactivateEmailClassification(inspector, firstActivation);
             }
             catch (Exception ex)
             {

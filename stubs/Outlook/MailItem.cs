@@ -50,10 +50,14 @@ namespace Microsoft.Office.Interop.Outlook
             Store.Save(Folder, X);
         }
 
+        // The item's window: Outlook makes it (and reports it as new inspector) before Display shows it.
+        private Inspector _inspector;
+        internal Inspector GetInspector => _inspector ?? (_inspector = new Inspector(this));
+
         public void Display(object Modal = null)
         {
             Save();
-            _Application.Shown = new Inspector(this);
+            _Application.Shown = GetInspector;
             Console.WriteLine("Outlook: mail {0} displayed in {1}", EntryID, Folder);
             foreach (var property in X.Elements("UserProperty"))
                 Console.WriteLine("  {0}: {1}", (string)property.Attribute("Name"), property.Value);

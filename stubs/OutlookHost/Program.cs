@@ -38,9 +38,10 @@ namespace OutlookHost
 
             var draftId = args.FirstOrDefault(a => a != eml);
             var draft = draftId != null ? (MailItem)outlook.Session.GetItemFromID(draftId) : (MailItem)outlook.CreateItem(OlItemType.olMailItem);
+            // As Outlook: the new window is reported before it is shown, then shown and activated
+            events.OnNewInspector(draft.GetInspector, "Drafts");
             draft.Display();
             Console.WriteLine("Outlook: compose window for " + draft.EntryID);
-            events.OnNewInspector(outlook.ActiveInspector(), "Drafts");
             events.OnInspectorActivate(outlook.ActiveInspector(), "Drafts");
 
             Console.WriteLine("Outlook: running; enter a line to close Outlook");

@@ -32,7 +32,7 @@ namespace Brirotro.TelneVia.Controllers.EmailClasssification
         // Only used to optimize speed.
         private static string _htmlClassificationSnippet = "";
 
-        public static void ShowOrDeactivateEmailClassification(object inspector = null)
+        public static void ShowOrDeactivateEmailClassification(object inspector = null, bool preselect = true)
         {
             try
             {
@@ -92,7 +92,9 @@ namespace Brirotro.TelneVia.Controllers.EmailClasssification
                     {
                         log.Trace("Activate Classification Button List...");
 
-                        SetPreselectedClassification();
+                        // The preselection (which presses 'Send with Cryptshare') belongs to a window's first activation
+                        if (preselect)
+                            SetPreselectedClassification();
                         ActivateClassificationButtonList();
                     } 
                     else
