@@ -20,6 +20,8 @@ namespace OutlookHost
         [STAThread]
         private static void Main(string[] args)
         {
+            // Outlook's UI thread, which runs the add-ins, carries WinForms' synchronisation context (its windows install it)
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             var outlook = new Application();
             var addinModule = new AddinModule();
             addinModule.OnConnection(outlook);
