@@ -38,9 +38,14 @@ namespace Brirotro.TelneVia.Windows
             DialogResult = false;
         }
 
+        private void CancelButton_Click(object sender, RoutedEventArgs e)
+        {
+            WasCanceld = true;
+        }
+
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            WasCanceld = !DialogResult.HasValue;
+            WasCanceld |= !DialogResult.HasValue;
         }
     }
 }
