@@ -64,18 +64,9 @@ namespace Brirotro.TelneVia.Controllers.TransferDialog
                     recipients.Remove(recipient);
                     i--;
 
-                    if (_winTransDia.RecipientsType.RecipientsTO.Contains(recipientAddress))
-                    {
-                        _winTransDia.RecipientsType.RecipientsTO.Remove(recipientAddress);
-                    }
-                    if (_winTransDia.RecipientsType.RecipientsCC.Contains(recipientAddress))
-                    {
-                        _winTransDia.RecipientsType.RecipientsCC.Remove(recipientAddress);
-                    }
-                    if (_winTransDia.RecipientsType.RecipientsBCC.Contains(recipientAddress))
-                    {
-                        _winTransDia.RecipientsType.RecipientsBCC.Remove(recipientAddress);
-                    }
+                    _winTransDia.RecipientsType.RecipientsTO.RemoveAll(x => x.Equals(recipientAddress, StringComparison.OrdinalIgnoreCase));
+                    _winTransDia.RecipientsType.RecipientsCC.RemoveAll(x => x.Equals(recipientAddress, StringComparison.OrdinalIgnoreCase));
+                    _winTransDia.RecipientsType.RecipientsBCC.RemoveAll(x => x.Equals(recipientAddress, StringComparison.OrdinalIgnoreCase));
                 }
             }
             if (_winTransDia.DynamicDataModelTransferDialog.DeclinedRecipientList.Count <= 0)
