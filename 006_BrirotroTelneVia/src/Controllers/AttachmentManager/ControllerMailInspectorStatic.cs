@@ -1,9 +1,12 @@
 using System.Linq;
 using NLog;
+using Brirotro.TelneVia.Custom.Helpers;
+using Brirotro.TelneVia.Models.Main;
 using Brirotro.TelneVia.Models.TransferDialog.dataobjects;
 using Brirotro.TelneVia.Views.AttachmentManager;
 using Brirotro.TelneVia.Windows;
 using Tomers.WPF.Localization;
+using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace Brirotro.TelneVia.Controllers.AttachmentManager
 {
@@ -16,6 +19,25 @@ namespace Brirotro.TelneVia.Controllers.AttachmentManager
 
         // Windows max. path length (MAX_PATH)
         private const int MAX_PATH_LENGTH = 260;
+
+        /// <param name="settings">The server settings of the accounts, which the compose window's controller checks.</param>
+        public ControllerMailInspectorStatic(DynamicDataModelSettings settings)
+        {
+        }
+
+        /// <summary>
+        /// A mail marked as sensitive (e.g. the support mail) gets Cryptshare in the active compose window, as a new compose window of such a mail does.
+        /// </summary>
+        public void CheckAutomaticCryptshareActivationOnForward(Outlook.MailItem mailItem, bool changeVisibility)
+        {
+            if (!mailItem.HasSensitiveInformation())
+                return;
+
+            log.Info("The mail is marked as sensitive: activating Cryptshare...");
+            var formsCollection = AddinModule.CurrentInstance.adxOlFormsCollection_mailInspector;
+            formsCollection.ApplyTo(AddinModule.CurrentInstance.OutlookApp.ActiveInspector());
+            SendWithCryptshareButtonPressed(formsCollection, null, changeVisibility);
+        }
 
         /// <summary>
         /// 'SendWithCryptshare' button pressed: see <see cref="ControllerMailInspector.SendWithCryptshareButtonPressed"/>.

@@ -26,6 +26,8 @@ namespace Brirotro.TelneVia.Controllers.SettingsDialog
     {
         private static Logger _logger = LogManager.GetCurrentClassLogger();
 
+        private static ControllerMailInspectorStatic _controllerMailInspector;
+
         public static void CreateSupportDataMail()
         {
             _logger.Info("Creating support data email...");
@@ -34,6 +36,14 @@ namespace Brirotro.TelneVia.Controllers.SettingsDialog
             {
                 // Build support zip package
                 PrepareSupportMail(BuildSupportPackageZip(GatherSupportFiles()));
+
+                // instantiate controller mail inspector for classification purposes
+                if (_controllerMailInspector == null)
+                {
+                    _logger.Warn("_controllerMailInspector is null; creating new mail inspector...");
+                    _controllerMailInspector =
+                        new ControllerMailInspectorStatic(DynamicDataModelSettings.Instance);
+                }
 
                 if (!PersistentDataModelEmailClassification.Instance.IsClassificationFeatureActive)
                 {
@@ -48,6 +58,8 @@ namespace Brirotro.TelneVia.Controllers.SettingsDialog
 
                     _logger.Debug("Marking support email as 'sensitive'...");
                     olMailItem.MarkAsSensitiveInformation();
+
+                    _controllerMailInspector.CheckAutomaticCryptshareActivationOnForward(olMailItem, true);
 
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(olMailItem);
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(inspector);
