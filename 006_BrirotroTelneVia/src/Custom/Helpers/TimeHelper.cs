@@ -15,12 +15,14 @@ namespace Brirotro.TelneVia.Custom.Helpers
             return (long)(date.ToUniversalTime() - UnixEpoch).TotalSeconds;
         }
 
-        /// <summary>Converts an RFC 822/2822 date (e.g. "Thu, 11 Dec 2026 06:00:00 +0100") to local time.</summary>
+        /// <summary>Converts an RFC 822/2822 date (e.g. "Thu, 11 Dec 2026 06:00:00 +0100" or, as EmailFactory writes it, "... GMT") to local time.</summary>
         /// <exception cref="InvalidCastException">The text is no such date.</exception>
         internal static DateTime ConvertRFC822ToDateTime(string rfc822Date)
         {
             DateTimeOffset date;
             var text = (rfc822Date ?? "").Trim();
+            if (text.EndsWith(" GMT"))
+                text = text.Substring(0, text.Length - 3) + "+0000";
             if (text.Length > 5 && (text[text.Length - 5] == '+' || text[text.Length - 5] == '-'))
                 text = text.Insert(text.Length - 2, ":");
             if (!DateTimeOffset.TryParseExact(text, new[] { "ddd, d MMM yyyy HH:mm:ss zzz", "d MMM yyyy HH:mm:ss zzz", "ddd, d MMM yyyy HH:mm zzz" },

@@ -98,6 +98,7 @@ namespace Brirotro.TelneVia.Models.TrasnferManager.dataobjects
             return ControllerServerIOStatic.GenerateClient(RecipientAccount, new Uri(RequestUrl).GetLeftPart(UriPartial.Authority));
         }
 
+        [XmlIgnore]
         public bool InProgress
         {
             get { return _inProgress; }
