@@ -2,6 +2,7 @@ using Brirotro.TelneVia.Controllers.TransferManager;
 using Brirotro.TelneVia.Themes;
 using System.Windows;
 using System.Windows.Controls;
+using Tomers.WPF.Localization;
 
 namespace Brirotro.TelneVia.Views.TransferManager
 {
@@ -13,6 +14,10 @@ namespace Brirotro.TelneVia.Views.TransferManager
         public ViewDownloadManager()
         {
             InitializeComponent();
+            btnSearch.Content = LanguageDictionary.Current.Translate<string>("DownloadManagerSearchBtn", "Content");
+            btnSearch.ToolTip = LanguageDictionary.Current.Translate<string>("DownloadManagerSearchBtnTT", "Content");
+            btnStop.Content = LanguageDictionary.Current.Translate<string>("DownloadManagerStopBtn", "Content");
+            btnStop.ToolTip = LanguageDictionary.Current.Translate<string>("DownloadManagerStopBtnTT", "Content");
             ThemeChanger.Instance.ChangeTheme(this);
         }
 

@@ -20,6 +20,12 @@ namespace Brirotro.TelneVia.Views.TransferManager
         public ViewSelectFolder()
         {
             InitializeComponent();
+            btnClose.Content = LanguageDictionary.Current.Translate<string>("SelectFolderCloseBtn", "Content");
+            btnClose.ToolTip = LanguageDictionary.Current.Translate<string>("SelectFolderCloseBtnTT", "Content");
+            btnSearch.Content = LanguageDictionary.Current.Translate<string>("SelectFolderSearchBtn", "Content");
+            btnSearch.ToolTip = LanguageDictionary.Current.Translate<string>("SelectFolderSearchBtnTT", "Content");
+            btnClearDownload.Content = LanguageDictionary.Current.Translate<string>("SelectFolderClearBtn", "Content");
+            btnClearDownload.ToolTip = LanguageDictionary.Current.Translate<string>("SelectFolderClearBtnTT", "Content");
             listOfSelectedFolder = new List<string>();
         }
 

@@ -15,6 +15,8 @@ namespace Brirotro.TelneVia.Views.TransferManager
         public ViewUploadManager()
         {      
             InitializeComponent();
+            btnDelete.Content = LanguageDictionary.Current.Translate<string>("UploadManagerClearBtn", "Content");
+            btnDelete.ToolTip = LanguageDictionary.Current.Translate<string>("UploadManagerClearBtnTT", "Content");
             ThemeChanger.Instance.ChangeTheme(this);
         }
         

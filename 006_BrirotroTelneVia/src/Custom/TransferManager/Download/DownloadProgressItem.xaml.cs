@@ -6,6 +6,7 @@ using Brirotro.TelneVia.Custom.CircularProgressBar;
 using Brirotro.TelneVia.Models.TrasnferManager.dataobjects;
 using Brirotro.TelneVia.Themes;
 using Brirotro.TelneVia.ViewModels;
+using Tomers.WPF.Localization;
 
 namespace Brirotro.TelneVia.Custom.TransferManager.Download
 {
@@ -17,6 +18,18 @@ namespace Brirotro.TelneVia.Custom.TransferManager.Download
         public DownloadProgressItem()
         {
             this.InitializeComponent();
+            lbRevoked.ContentStringFormat = LanguageDictionary.Current.Translate<string>("DownloadRevokedLabel", "Content");
+            lbExpired.ContentStringFormat = LanguageDictionary.Current.Translate<string>("DownloadExpiredLabel", "Content");
+            btnRestartQuickInvitation.Content = LanguageDictionary.Current.Translate<string>("DownloadRestartQuickBtn", "Content");
+            btnRestartQuickInvitation.ToolTip = LanguageDictionary.Current.Translate<string>("DownloadRestartQuickBtnTT", "Content");
+            btnStartDownload.Content = LanguageDictionary.Current.Translate<string>("DownloadStartBtn", "Content");
+            btnStartDownload.ToolTip = LanguageDictionary.Current.Translate<string>("DownloadStartBtnTT", "Content");
+            btnShowDownload.Content = LanguageDictionary.Current.Translate<string>("DownloadShowFilesBtn", "Content");
+            btnShowDownload.ToolTip = LanguageDictionary.Current.Translate<string>("DownloadShowFilesBtnTT", "Content");
+            btnShowImport.Content = LanguageDictionary.Current.Translate<string>("DownloadShowImportBtn", "Content");
+            btnShowImport.ToolTip = LanguageDictionary.Current.Translate<string>("DownloadShowImportBtnTT", "Content");
+            btnShowEmail.Content = LanguageDictionary.Current.Translate<string>("DownloadShowEmailBtn", "Content");
+            btnShowEmail.ToolTip = LanguageDictionary.Current.Translate<string>("DownloadShowEmailBtnTT", "Content");
 
             if (this != null)
             {
