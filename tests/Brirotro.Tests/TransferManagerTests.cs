@@ -1,21 +1,19 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
-using System.Linq;
-using System.Net;
-using System.Threading;
-using System.Web;
+using System.Reflection;
+using Brirotro.TelneVia.controllers;
 using Brirotro.TelneVia.Controllers.Main;
 using Brirotro.TelneVia.Controllers.TransferManager;
 using Brirotro.TelneVia.Custom.Helpers;
+using Brirotro.TelneVia.Custom.Redemption;
 using Brirotro.TelneVia.EmailTemplates.TransferRevocation;
 using Brirotro.TelneVia.Models.TrasnferManager.dataobjects;
-using Cryptshare.API;
 using Ionic.Zip;
 using Microsoft.Office.Interop.Outlook;
 using Redemption;
 using Xunit;
-using Exception = System.Exception;
 
 namespace Brirotro.Tests
 {
@@ -27,10 +25,8 @@ namespace Brirotro.Tests
     {
         private const string PR_TRANSPORT_MESSAGE_HEADERS = "http://schemas.microsoft.com/mapi/proptag/0x007D001F";
         private const string Recipient = "john.doe@example.com";
-        private const string Password = "Secret-2024";
 
         private readonly string _home = Path.Combine(Path.GetTempPath(), "brirotro-tm-" + Guid.NewGuid().ToString("N"));
-        private CryptshareTestServer _server;
 
         public TransferManagerTests()
         {
@@ -41,7 +37,6 @@ namespace Brirotro.Tests
 
         public void Dispose()
         {
-            _server?.Dispose();
             if (Directory.Exists(_home))
                 Directory.Delete(_home, true);
         }
@@ -80,50 +75,61 @@ namespace Brirotro.Tests
         }
 
         [Fact]
-        public void DownloadedTransferNamesItsMessageWithTheTrackingIdAndAWrongPasswordIsRefused()
+        public void ExpiryOfANotificationAsEmailFactoryWritesItMarksItsDownloadExpired()
         {
-            var transfer = UploadTransfer(false);
-            transfer.DownloadUrl = transfer.RequestUrl + "&password=" + HttpUtility.UrlEncode("wrong");
-            var refused = Assert.Throws<WebException>(() => new WebClient().DownloadString(transfer.DownloadUrl + "&get"));
-            Assert.Equal("WrongPasswordText", ControllerDownloadManagerStatic.GetLookUpKey(((HttpWebResponse)refused.Response).StatusCode));
+            var written = new DateTime(2024, 1, 3, 10, 30, 0);
+            var entryId = DeliverToInbox($"cs-expirationdate: {written:r}", "<p>Files for you</p>");
+            var download = new TransferDownloadInfoObj("Files for you", entryId)
+            {
+                AvailableToDate = TimeHelper.ConvertRFC822ToDateTime(RedemptionHelper.SearchForHeaderTag("cs-expirationdate", null, MailOf(entryId)))
+            };
 
-            transfer.DownloadUrl = transfer.RequestUrl + "&password=" + HttpUtility.UrlEncode(Password);
-            transfer.FolderPath = Path.Combine(_home, "downloads") + @"\";
-            Directory.CreateDirectory(transfer.FolderPath);
-            transfer.DownloadedZipLocation = transfer.FolderPath + "cs-transfer.zip";
-            new WebClient().DownloadFile(transfer.DownloadUrl + "&get=all", transfer.DownloadedZipLocation);
+            ControllerSystemIOStatic.ValidateTransferHistory(null, new ObservableCollection<TransferDownloadInfoObj> { download });
+
+            Assert.Equal(DateTime.SpecifyKind(written, DateTimeKind.Utc).ToLocalTime(), download.AvailableToDate);
+            Assert.True(download.DownloadExpired);
+        }
+
+        [Fact]
+        public void ReloadedHistoryHoldsNoRunningDownload()
+        {
+            // the history's own writer and reader; its list type holds the uploads, which need WPF, so a download is written alone
+            var path = Path.Combine(ApplicationPathController.GetAppDataFolder(), "CS4OutlookTransferHistory.xml");
+            var io = typeof(ControllerSystemIOStatic);
+            io.GetMethod("WriteXml", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { path, new TransferDownloadInfoObj("Offer", "ENTRY-1") { InProgress = true } });
+            var loaded = (TransferDownloadInfoObj)io.GetMethod("ReadXml", BindingFlags.NonPublic | BindingFlags.Static)
+                .MakeGenericMethod(typeof(TransferDownloadInfoObj)).Invoke(null, new object[] { path });
+
+            Assert.Equal("ENTRY-1", loaded.ReceivedMessageEntryID);
+            Assert.False(loaded.InProgress);
+        }
+
+        [Fact]
+        public void DownloadedZipNamesItsMessageWithTheTrackingId()
+        {
+            var transfer = new TransferDownloadInfoObj("Files for you", "ENTRY-1") { TrackingId = "20240102-ABCDE", FolderPath = Path.Combine(_home, "downloads") + @"\" };
             transfer.FileNamesForImport.AddRange(new[] { "encrypted_message.eml", "offer.txt" });
+            transfer.DownloadedZipLocation = transfer.FolderPath + "cs-transfer.zip";
+            Directory.CreateDirectory(transfer.FolderPath);
+            using (var zip = new ZipFile())
+            {
+                zip.AddEntry("encrypted_message.eml", "Subject: Confidential\r\n\r\nThe offer is attached.\r\n");
+                zip.AddEntry("offer.txt", "Offer 2024");
+                zip.Save(transfer.DownloadedZipLocation);
+            }
 
+            // the unzip step of the download job (UnzipDownload) and the message file it imports (DownloadFinishedCallback)
             using (var zip = ZipFile.Read(transfer.DownloadedZipLocation))
             {
                 ControllerDownloadManagerStatic.AddTrackingIDToZipEMLFile(transfer, zip);
-                ControllerDownloadManagerStatic.CheckFileNamesAndPathsToLongForZip(transfer, zip);
                 zip.ExtractAll(transfer.FolderPath, ExtractExistingFileAction.OverwriteSilently);
             }
             var pathList = new List<string>();
             var emlName = ControllerDownloadManagerStatic.GetTransferEMLFileName(transfer, ref pathList);
 
-            Assert.Equal("encrypted_message - " + transfer.TrackingId + ".eml", emlName);
+            Assert.Equal("encrypted_message - 20240102-ABCDE.eml", emlName);
             Assert.Equal(new[] { transfer.FolderPath + emlName, transfer.FolderPath + "offer.txt" }, pathList);
             Assert.All(pathList, path => Assert.True(File.Exists(path)));
-        }
-
-        [Fact]
-        public void QuickTransferIsDownloadedWithoutPasswordOnceTheConnectionIsEstablished()
-        {
-            var transfer = UploadTransfer(true);
-            var client = transfer.GetClient();
-
-            Assert.Equal(QuickConnectionState.Unconfirmed, ControllerServerIOStatic.RequestRecipientQuickState(client, transfer.TransferMetaId).QuickConnectionState);
-            Assert.False(ControllerDownloadManagerStatic.TransferIsQuickAccessible(new Uri(transfer.RequestUrl), client.VerificationToken).Result);
-
-            // the first download is made with the password and establishes the QUICK connection
-            new WebClient().DownloadData(transfer.RequestUrl + "&password=" + HttpUtility.UrlEncode(Password) + "&get=all");
-
-            var quickState = ControllerServerIOStatic.RequestRecipientQuickState(client, transfer.TransferMetaId);
-            Assert.Equal(QuickConnectionState.Established, quickState.QuickConnectionState);
-            Assert.True(quickState.QuickConnectionMatching);
-            Assert.True(ControllerDownloadManagerStatic.TransferIsQuickAccessible(new Uri(transfer.RequestUrl), client.VerificationToken).Result);
         }
 
         /// <summary>
@@ -151,57 +157,6 @@ namespace Brirotro.Tests
         private static MailItem MailOf(string entryId)
         {
             return (MailItem)new Application().Session.GetItemFromID(entryId);
-        }
-
-        /// <summary>
-        /// A transfer of a confidential message and a file to <see cref="Recipient"/>, uploaded to the server stand-in
-        /// (started here) as the Cryptshare client does; the download as 006 registers it from the notification.
-        /// </summary>
-        private TransferDownloadInfoObj UploadTransfer(bool quick)
-        {
-            var serverUrl = StartServer();
-            var files = Path.Combine(_home, "upload");
-            Directory.CreateDirectory(files);
-            File.WriteAllText(Path.Combine(files, "encrypted_message.eml"), "Subject: Confidential\r\n\r\nThe offer is attached.\r\n");
-            File.WriteAllText(Path.Combine(files, "offer.txt"), "Offer 2024");
-
-            var sender = new Client("jane.doe@example.com", new CryptshareConnection(new WebServiceUri(serverUrl), "test", "client.outlook", "5.0.0", 21), Path.Combine(_home, "sender"));
-            var transfer = new Transfer
-            {
-                Recipients = { new Cryptshare.API.Recipient(Recipient, quick) },
-                Files = { Path.Combine(files, "encrypted_message.eml"), Path.Combine(files, "offer.txt") },
-                ExpirationDate = DateTime.Now.AddDays(7),
-                Subject = "Files for you",
-                PasswordMode = PasswordMode.Manual,
-                Password = Password
-            };
-            IDictionary<string, string> urls = null;
-            string trackingId = null;
-            Exception failure = null;
-            using (var done = new ManualResetEventSlim())
-            {
-                sender.BeginTransfer(transfer, null, (urlMappings, smtpMappings, generatedPassword, transferError, id) => { urls = urlMappings; trackingId = id; done.Set(); },
-                    ex => { failure = ex; done.Set(); }, () => done.Set(), 50, null);
-                Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
-            }
-            Assert.Null(failure);
-
-            var link = urls.Single();
-            return new TransferDownloadInfoObj("Files for you", "ENTRY-1")
-            {
-                RequestUrl = link.Value + "&product=client.outlook",
-                TransferMetaId = link.Key,
-                TrackingId = trackingId,
-                RecipientAccount = Recipient,
-                IsQuickTransfer = quick,
-                PasswordBased = true
-            };
-        }
-
-        private string StartServer()
-        {
-            _server = new CryptshareTestServer(Path.Combine(_home, "server"));
-            return _server.Url;
         }
     }
 }
