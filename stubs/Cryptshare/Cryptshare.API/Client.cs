@@ -41,7 +41,6 @@ namespace Cryptshare.API
         private string _clientId;
         private string _token;
         private volatile bool _cancelRequested;
-        private bool _closed;
 
         public Client(string userEmailAddress, CryptshareConnection connection, string storePath)
             : this(userEmailAddress, CultureInfo.CurrentUICulture, connection, storePath, ProtectionScope.CurrentUser) { }
@@ -285,7 +284,8 @@ namespace Cryptshare.API
         public Task SendLog(ICollection<LogEntry> logEntries)
             => Task.Run(() => { Call("log", new { entries = logEntries.Select(e => new { level = e.Level.ToString(), message = e.Message }) }); });
 
-        public void Close() => _closed = true;
+        /// <summary>Nothing stays open between calls, so the client stays usable after closing (as the remote logging uses it).</summary>
+        public void Close() { }
 
         // ---- plumbing ------------------------------------------------------------------------
 
@@ -301,7 +301,6 @@ namespace Cryptshare.API
 
         private JToken Call(string operation, object payload)
         {
-            if (_closed) throw new ObjectDisposedException(nameof(Client));
             var headers = Identity();
             var answer = _channel.Call(operation, payload, headers);
             var token = headers[Wire.TokenHeader];
