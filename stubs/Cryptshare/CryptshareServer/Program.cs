@@ -571,7 +571,7 @@ namespace CryptshareServer
         }
 
         private static void WriteJson(HttpListenerResponse response, int status, JToken json)
-            => Write(response, status, Encoding.UTF8.GetBytes(json.ToString(Formatting.None)), "application/json; charset=utf-8");
+            => Write(response, status, Encoding.UTF8.GetBytes(json.ToString(Formatting.None)), "application/json"); // UTF-8, undeclared as the Cryptshare server sends it
 
         private static void SendFile(HttpListenerResponse response, string path, string name, string contentType)
         {
