@@ -91,7 +91,7 @@ namespace Cryptshare.API
         public LicenseInfo RequestLicenseInfo()
         {
             var a = Call("license", null);
-            return new LicenseInfo((string)a["serverLicenseOwner"], (DateTime?)a["serverLicenseExpiration"], (bool)a["serverLicenseValid"],
+            return new LicenseInfo(null, (DateTime?)a["serverLicenseExpiration"], false,
                 (string)a["productName"], (DateTime?)a["productLicenseExpiration"], (bool)a["productLicenseValid"]);
         }
 

@@ -290,8 +290,7 @@ namespace CryptshareServer
                 case "license":
                     return new JObject
                     {
-                        ["serverLicenseOwner"] = "Cryptshare server stand-in", ["serverLicenseExpiration"] = null, ["serverLicenseValid"] = true,
-                        ["productName"] = caller.Product, ["productLicenseExpiration"] = null, ["productLicenseValid"] = false,
+                        ["serverLicenseExpiration"] = null, ["productName"] = caller.Product, ["productLicenseExpiration"] = null, ["productLicenseValid"] = false,
                     };
                 case "serverData":
                     return new JObject { ["ServerTimeZone"] = string.IsNullOrEmpty(_settings.ServerTimeZone) ? TimeZoneInfo.Local.Id : _settings.ServerTimeZone };
