@@ -124,8 +124,6 @@ namespace Microsoft.Office.Interop.Outlook
             _property = property;
         }
 
-        public string Name => (string)_property.Attribute("Name");
-
         public dynamic Value
         {
             get => (int?)_property.Attribute("Type") == (int)OlUserPropertyType.olYesNo ? (object)bool.Parse(_property.Value) : _property.Value;

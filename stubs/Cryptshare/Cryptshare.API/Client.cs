@@ -296,7 +296,6 @@ namespace Cryptshare.API
             [Wire.TokenHeader] = _token,
             [Wire.ProductKeyHeader] = _connection.ProductKey,
             [Wire.ClientVersionHeader] = _connection.ProductVersion,
-            [Wire.LanguageHeader] = _language.Name,
         };
 
         private JToken Call(string operation, object payload)

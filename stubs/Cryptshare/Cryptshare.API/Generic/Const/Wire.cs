@@ -10,7 +10,6 @@ namespace Cryptshare.API.Generic.Const
         internal const string TokenHeader = "X-CS-VerificationToken";
         internal const string ProductKeyHeader = "X-CS-ProductKey";
         internal const string ClientVersionHeader = "X-CS-ClientVersion";
-        internal const string LanguageHeader = "X-CS-Language";
         internal const int ChunkSize = 256 * 1024;
         /// <summary>Error code of a client-side failure (no answer from the server).</summary>
         internal const int NoConnection = -1;
