@@ -2,14 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
 using Brirotro.TelneVia.Controllers.Main;
 using Brirotro.TelneVia.Controllers.PasswordInput;
 using Brirotro.TelneVia.Controllers.TransferDialog;
+using Brirotro.TelneVia.Models.EmailClassification.DataObjects;
 using Brirotro.TelneVia.Models.Main;
 using Brirotro.TelneVia.Models.Main.DataObjects;
 using Brirotro.TelneVia.Models.SMS.dataobjects;
 using Brirotro.TelneVia.Models.SettingsDialog.dataobjects;
 using Brirotro.TelneVia.ViewModels;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Brirotro.Tests
@@ -73,6 +76,22 @@ namespace Brirotro.Tests
         }
 
         [Fact]
+        public void UnverifiedClientIsRefusedAWrongCodeAndVerifiedWithTheMailedOne()
+        {
+            // the steps of CryptshareInspectorSequenceObj for the sender of Send with Cryptshare (its pane needs WPF)
+            StartServer();
+            var client = ControllerServerIOStatic.GenerateClient(new AccountSettingsObj { EMailAddress = "jane.doe@example.com", ServerUrl = _serverUrl });
+            Assert.False(ControllerServerIOStatic.GetVerificationState(client).Verified);
+            Assert.Throws<Cryptshare.API.CryptshareServerException>(() => ControllerServerIOStatic.EnableVerificationForQuick(client));
+
+            client.RequestSenderVerification();
+            Assert.Throws<Cryptshare.API.CryptshareServerException>(() => client.ConfirmSenderVerification("WRONG"));
+            Assert.False(ControllerServerIOStatic.GetVerificationState(client).Verified);
+            client.ConfirmSenderVerification(MailedVerificationCode());
+            Assert.True(ControllerServerIOStatic.GetVerificationState(client).Verified);
+        }
+
+        [Fact]
         public void RecoveryCodeOfAQuickClientRecoversAnotherClientOfTheUser()
         {
             StartServer();
@@ -82,17 +101,25 @@ namespace Brirotro.Tests
             viewModel.CheckIfClientIsRecoverable(null);
             Assert.False(viewModel.UserIsAbleToCreateRecoveryCode);
 
-            ControllerServerIOStatic.EnableVerificationForQuick(ControllerServerIOStatic.GenerateClient(account));
+            var client = ControllerServerIOStatic.GenerateClient(account);
+            client.RequestSenderVerification();
+            client.ConfirmSenderVerification(MailedVerificationCode());
+            ControllerServerIOStatic.EnableVerificationForQuick(client);
             viewModel.CheckIfClientIsRecoverable(null);
             Assert.True(viewModel.UserIsAbleToCreateRecoveryCode);
             viewModel.RequestAndShowRecoveryCode(null);
             Assert.False(string.IsNullOrEmpty(viewModel.RecoveryCode));
 
-            // another client of the user: QUICK needs the recovery code there
+            // another client of the user: QUICK needs the recovery code there, of the length the server gives the recovery dialog
             PersistentDataModelUserSettings.Instance.ClientStoreLocation = Path.Combine(_home, "client2");
             viewModel.CheckIfClientIsRecoverable(null);
             Assert.False(viewModel.UserIsAbleToCreateRecoveryCode);
-            Assert.Throws<Cryptshare.API.CryptshareServerException>(() => ControllerServerIOStatic.ApplyQuickRecoveryCode(ControllerServerIOStatic.GenerateClient(account), "XX-XX-XX-XX"));
+            var verification = ControllerServerIOStatic.GetVerificationState(ControllerServerIOStatic.GenerateClient(account));
+            var recoveryInformation = new QuickRecoveryInformation(verification.ClientInformation, verification.AdminContactDetails, verification.RecoveryCodeLength);
+            Assert.Equal(viewModel.RecoveryCode.Length, recoveryInformation.RecoveryCodeLength);
+            Assert.Single(recoveryInformation.QuickEnabledClients);
+            Assert.Contains("administrator of this Cryptshare server", recoveryInformation.AdminContactDetails);
+            Assert.Throws<Cryptshare.API.CryptshareServerException>(() => ControllerServerIOStatic.ApplyQuickRecoveryCode(ControllerServerIOStatic.GenerateClient(account), "XXXX-XXXX-XXXX-XXXX"));
             Assert.True(ControllerServerIOStatic.ApplyQuickRecoveryCode(ControllerServerIOStatic.GenerateClient(account), viewModel.RecoveryCode));
             viewModel.CheckIfClientIsRecoverable(null);
             Assert.True(viewModel.UserIsAbleToCreateRecoveryCode);
@@ -113,6 +140,13 @@ namespace Brirotro.Tests
             var refused = ControllerSmsGatewayStatic.SendSms(_serverUrl, message, "John Smith");
             Assert.Equal("John Smith", refused.DisplayName);
             Assert.StartsWith("400", refused.Result);
+        }
+
+        /// <summary>The verification code that the server stand-in "mailed" last.</summary>
+        private string MailedVerificationCode()
+        {
+            var mail = Directory.GetFiles(Path.Combine(_home, "server", "verification")).Max();
+            return (string)JObject.Parse(File.ReadAllText(mail))["VerificationCode"];
         }
     }
 }

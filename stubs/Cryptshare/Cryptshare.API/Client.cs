@@ -1,7 +1,7 @@
 // Stand-in for the Cryptshare .NET client (Cryptshare.API), written for this project.
 // A Client is one user (e-mail address) on one server. Its identity (client id, verification token per
-// server and user) lives in "client.store" in the store folder. The server stand-in verifies a new
-// client on its first request (no verification mail) and hands out the token.
+// server and user) lives in "client.store" in the store folder. The server stand-in hands a new client
+// its token on its first request; the client is verified once it confirms the code the server "mails".
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -74,7 +74,7 @@ namespace Cryptshare.API
 
         public string ServerUrl => _connection.ServiceUri.ServerUrl;
 
-        /// <summary>The token that proves this client's verification; verifies the client first if needed.</summary>
+        /// <summary>The token by which the server knows this client; fetched first if needed.</summary>
         public string VerificationToken
         {
             get
@@ -255,11 +255,11 @@ namespace Cryptshare.API
 
         public CheckVerificationResult CheckVerification() => Call("verification", null).ToObject<CheckVerificationResult>(ServerChannel.Json);
 
-        /// <summary>Asks the server to mail the user a verification code. The server stand-in verifies a client on its first request instead.</summary>
-        public void RequestSenderVerification() => Call("authenticate", null);
+        /// <summary>Asks the server to mail the user a verification code for this client.</summary>
+        public void RequestSenderVerification() => Call("verification/request", null);
 
-        /// <summary>Confirms the code the user got by mail. The server stand-in verifies a client on its first request instead.</summary>
-        public void ConfirmSenderVerification(string verificationCode) => Call("authenticate", null);
+        /// <summary>Confirms the code the user got by mail; the server refuses a wrong one.</summary>
+        public void ConfirmSenderVerification(string verificationCode) => Call("verification/confirm", new { code = verificationCode });
 
         public string GenerateQuickActivationCode() => (string)Call("quick/generateCode", null);
 

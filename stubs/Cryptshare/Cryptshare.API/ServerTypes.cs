@@ -174,6 +174,10 @@ namespace Cryptshare.API
         public bool ActivationRequired { get; internal set; }
         /// <summary>The server has verified this client for its user.</summary>
         public bool Verified { get; internal set; }
+        /// <summary>For the recovery of QUICK: the user's clients with QUICK, the administrator's contact per language, the length of a recovery code.</summary>
+        public ICollection<ClientInformation> ClientInformation { get; internal set; }
+        public IDictionary<CultureInfo, string> AdminContactDetails { get; internal set; }
+        public int RecoveryCodeLength { get; internal set; }
     }
 
     public class RecipientQuickState

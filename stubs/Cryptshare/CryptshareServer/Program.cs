@@ -252,7 +252,7 @@ namespace CryptshareServer
             else WriteJson(context.Response, 200, answer as JToken ?? JToken.FromObject(answer));
         }
 
-        /// <summary>The calling client; a client without a token is verified here and gets one (answer header X-CS-VerificationToken).</summary>
+        /// <summary>The calling client; a client without a token is registered here, unverified, and gets one (answer header X-CS-VerificationToken).</summary>
         private ClientRecord Identify(HttpListenerContext context)
         {
             var headers = context.Request.Headers;
@@ -371,8 +371,32 @@ namespace CryptshareServer
                     _store.SaveTransfer(errored);
                     return new JObject();
                 case "verification":
-                    return new JObject { ["ActivationRequired"] = quick != null && quick.Enabled && !quick.ActivatedClients.Contains(caller.ClientId), ["Verified"] = true };
+                    return new JObject
+                    {
+                        ["ActivationRequired"] = quick != null && quick.Enabled && !quick.ActivatedClients.Contains(caller.ClientId),
+                        ["Verified"] = caller.Verified,
+                        // what the client needs to recover QUICK: the user's QUICK clients, the administrator's contact, the length of a recovery code
+                        ["ClientInformation"] = new JArray(state.Clients.Values.Where(c => c.Email == caller.Email && quick != null && quick.ActivatedClients.Contains(c.ClientId))
+                            .Select(c => new JObject { ["Name"] = c.Product, ["Version"] = c.Version, ["LastIpAddress"] = c.LastIpAddress, ["LastUse"] = c.LastUse })),
+                        ["AdminContactDetails"] = JObject.FromObject(_settings.AdminContactDetails),
+                        ["RecoveryCodeLength"] = 19, // XXXX-XXXX-XXXX-XXXX, as quick/generateCode makes them
+                    };
+                case "verification/request":
+                    // the verification code goes to the user by mail: kept as verification/<time>-<e-mail address>.json
+                    caller.VerificationCode = Store.NewId(4).ToUpperInvariant();
+                    var mails = Path.Combine(_store.Folder, "verification");
+                    Directory.CreateDirectory(mails);
+                    File.WriteAllText(Path.Combine(mails, DateTime.Now.ToString("yyyyMMddHHmmssfff") + "-" + caller.Email + ".json"),
+                        new JObject { ["To"] = caller.Email, ["ClientId"] = caller.ClientId, ["VerificationCode"] = caller.VerificationCode }.ToString());
+                    return new JObject();
+                case "verification/confirm":
+                    if (caller.VerificationCode == null || !caller.VerificationCode.Equals(((string)input["code"])?.Trim(), StringComparison.OrdinalIgnoreCase))
+                        throw new ServerError(403, 61, "The verification code is not valid.");
+                    caller.Verified = true;
+                    caller.VerificationCode = null;
+                    return new JObject();
                 case "quick/enable":
+                    if (!caller.Verified) throw new ServerError(403, 62, "This client is not verified.");
                     quick = _store.QuickOf(caller.Email);
                     quick.Enabled = true;
                     if (!quick.ActivatedClients.Contains(caller.ClientId)) quick.ActivatedClients.Add(caller.ClientId);

@@ -35,6 +35,11 @@ namespace CryptshareServer
             ["en"] = "Files sent with this server are deleted when they expire. Do not send files you are not allowed to share.",
             ["de"] = "Über diesen Server versandte Dateien werden nach Ablauf gelöscht. Versenden Sie nur Dateien, die Sie weitergeben dürfen.",
         };
+        /// <summary>Contact of the administrator per language (HTML), for the recovery of QUICK.</summary>
+        public Dictionary<string, string> AdminContactDetails { get; set; } = new Dictionary<string, string>
+        {
+            ["en"] = "Ask the administrator of this Cryptshare server for a QUICK recovery code.",
+        };
         public DateTime TermsOfUseLastChanged { get; set; } = new DateTime(2024, 1, 1, 0, 0, 0, DateTimeKind.Utc);
         public PasswordRules PasswordPolicy { get; set; } = new PasswordRules();
         /// <summary>Policy values by the property names of the client's Policy; merged over the defaults.</summary>

@@ -1,6 +1,7 @@
 // Stand-in for a Cryptshare server, written for this project.
 // What the server keeps in its data folder:
-//   state.json                       clients (verification tokens), QUICK users and connections, download links
+//   state.json                       clients (tokens, verification), QUICK users and connections, download links
+//   verification/<time>-<email>.json verification codes "mailed" to the users
 //   transfers/<trackingId>/transfer.json + files/<fileId>
 //   uploads/<session>/<n>            files of uploads in progress
 //   logs/<clientId>.log              remote log entries of the clients
@@ -32,6 +33,8 @@ namespace CryptshareServer
         public string ClientId { get; set; }
         public string Email { get; set; }
         public string Token { get; set; }
+        public bool Verified { get; set; }
+        public string VerificationCode { get; set; }
         public string Product { get; set; }
         public string Version { get; set; }
         public string LastIpAddress { get; set; }
