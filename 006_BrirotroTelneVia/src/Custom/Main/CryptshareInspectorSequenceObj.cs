@@ -1,6 +1,7 @@
 using System;
 using Cryptshare.API;
 using Brirotro.TelneVia.Controllers.Main;
+using Brirotro.TelneVia.Models.EmailClassification.DataObjects;
 using Brirotro.TelneVia.Models.Main.DataObjects;
 using Brirotro.TelneVia.Views.AttachmentManager;
 
@@ -38,7 +39,8 @@ namespace Brirotro.TelneVia.Custom.Main
         {
             log.Info("Checking client verification...");
             CheckVerificationResult verification = ControllerServerIOStatic.GetVerificationState(_client);
-            _wpfSubPaneHost.DynamicModelAttachmentManager.RecoveryRequired = verification.ActivationRequired;
+            _wpfSubPaneHost.DynamicModelAttachmentManager.RecoveryInformation = new QuickRecoveryInformation(verification.ClientInformation, verification.AdminContactDetails, verification.RecoveryCodeLength);
+            _wpfSubPaneHost.DynamicModelAttachmentManager.IsVerificationQuickEnabled = _client.RequestPolicy(new string[0]).IsVerificationQuickEnabled;
             if (!verification.Verified)
             {
                 log.Info("Client is not verified, requesting a verification code for the sender...");
