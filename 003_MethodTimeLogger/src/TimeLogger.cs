@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Text;
 using System.Threading;
@@ -8,13 +8,13 @@ namespace MethodTimeLogger
     public static class TimeLogger
     {
         private static readonly Stopwatch stopwatch;
-        private static readonly Dictionary<string, Times> methodNameTimesMapping;
+        private static readonly ConcurrentDictionary<string, Times> methodNameTimesMapping;
         private static bool _resultWasAlreadyShown;
 
         static TimeLogger()
         {
             stopwatch = new Stopwatch();
-            methodNameTimesMapping = new Dictionary<string, Times>();
+            methodNameTimesMapping = new ConcurrentDictionary<string, Times>();
             _resultWasAlreadyShown = false;
 
             stopwatch.Start();
@@ -39,7 +39,7 @@ namespace MethodTimeLogger
                     return;
                 }
 
-                methodNameTimesMapping.Add(name, new Times() { StartTime = stopwatch.ElapsedMilliseconds });
+                methodNameTimesMapping.TryAdd(name, new Times() { StartTime = stopwatch.ElapsedMilliseconds });
             }
             catch
             {
