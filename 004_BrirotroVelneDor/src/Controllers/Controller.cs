@@ -148,7 +148,7 @@ namespace Brirotro.VelneDor.Controllers
             var oStart = new ProcessStartInfo("Outlook.exe");
             oStart.WindowStyle = ProcessWindowStyle.Hidden;
             Process.Start(oStart);
-            while (!Process.GetProcessesByName( "OUTLOOK").Any())
+            for (var waited = 0; !Process.GetProcessesByName( "OUTLOOK").Any() && waited < 60000; waited += 500)
                 Thread.Sleep( 500);
             log.Trace("StartOutlook STOP");
         }
