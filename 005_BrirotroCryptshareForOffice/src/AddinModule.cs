@@ -98,8 +98,10 @@ namespace Brirotro.CryptshareForOffice
                     processStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     processStartInfo.Arguments = $"{fileFullPath} true";
 
-                    var process = Process.Start(processStartInfo);
-                    process?.WaitForExit();
+                    using (var process = Process.Start(processStartInfo))
+                    {
+                        process?.WaitForExit();
+                    }
                 }
 
                 SetSendWithCryptshareButtonActivityStatus(true);
