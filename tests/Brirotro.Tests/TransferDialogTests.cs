@@ -53,10 +53,11 @@ namespace Brirotro.Tests
         {
             var numbers = new List<string> { "+49 (0) 30 1234", "0170/555 66", "0171-777" };
 
-            Assert.Equal(1, ControllerViewNumberSelection.SmartNumberSelection(numbers, new List<string> { "+49301234" }));
-            Assert.Equal(2, ControllerViewNumberSelection.SmartNumberSelection(numbers, new List<string> { "017055566", "+49 30 1234" }));
+            // the chosen numbers as UpdateSelectedTelephoneNumber keeps them: digits and plus only
+            Assert.Equal(1, ControllerViewNumberSelection.SmartNumberSelection(numbers, new List<string> { "+490301234" }));
+            Assert.Equal(2, ControllerViewNumberSelection.SmartNumberSelection(numbers, new List<string> { "017055566", "+490301234" }));
             // all chosen: no number of the list is proposed
-            Assert.True(ControllerViewNumberSelection.SmartNumberSelection(numbers, numbers) >= numbers.Count);
+            Assert.True(ControllerViewNumberSelection.SmartNumberSelection(numbers, new List<string> { "+490301234", "017055566", "0171777" }) >= numbers.Count);
             Assert.Equal("+49 30-1234", ControllerViewNumberSelection.EscapeForbiddenCharactersInNumber("Tel +49 30-1234").Trim());
         }
 

@@ -76,7 +76,7 @@ namespace Brirotro.TelneVia.Controllers.TransferDialog
             var selectedListCleaned = new List<string>(selectedList);
 
             // Clean lists
-            sourceListCleaned = sourceListCleaned.Select(t => Regex.Replace(t, MATCH_PHONE_NUMBER_CLEAN, "")).ToList();
+            sourceListCleaned = sourceListCleaned.Select(t => Regex.Replace(t, MATCH_PHONE_NUMBER_FINAL_CLEAN, "")).ToList();
             selectedListCleaned = selectedListCleaned.Select(t => Regex.Replace(t, MATCH_PHONE_NUMBER_CLEAN, "")).ToList();
 
             for (var i = 0; i < sourceListCleaned.Count; i++)
