@@ -25,10 +25,12 @@ namespace Brirotro.TelneVia.Resources {
         /// </summary>
         public ImageSource CryptShareWindowIcon {
             get {
-                return Imaging.CreateBitmapSourceFromHIcon(
-                          ((System.Drawing.Icon)(this._componentResourceManager.GetObject("$this.Icon"))).Handle,
-                          Int32Rect.Empty,
-                          BitmapSizeOptions.FromEmptyOptions());
+                using (var icon = (System.Drawing.Icon)(this._componentResourceManager.GetObject("$this.Icon"))) {
+                    return Imaging.CreateBitmapSourceFromHIcon(
+                              icon.Handle,
+                              Int32Rect.Empty,
+                              BitmapSizeOptions.FromEmptyOptions());
+                }
             }
         }
     }

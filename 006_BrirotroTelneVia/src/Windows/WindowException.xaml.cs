@@ -89,7 +89,7 @@ namespace Brirotro.TelneVia.Windows
                     double newHeight = this.ActualHeight + 150;
                     heightAnimation.To = newHeight;
                     heightAnimation.Duration = TimeSpan.FromSeconds(0.5);
-                    this.gridStackTrace.BeginAnimation(FrameworkElement.HeightProperty, heightAnimation);
+                    this.BeginAnimation(FrameworkElement.HeightProperty, heightAnimation);
                 }));
             }
             else

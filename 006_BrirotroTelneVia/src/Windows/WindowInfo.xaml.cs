@@ -51,6 +51,7 @@ namespace Brirotro.TelneVia.Windows
             catch (Exception exc)
             {
                 log.Error(exc, "Failed to process 'WindowInfo'!");
+                throw;
             }
         }
         #endregion

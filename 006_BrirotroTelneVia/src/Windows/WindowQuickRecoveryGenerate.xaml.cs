@@ -78,11 +78,14 @@ namespace Brirotro.TelneVia.Windows
             {
                 sndBtn.IsEnabled = false;
                 _timer.Interval = 5000;
-                _timer.Tick += (s, ev) =>
+                System.EventHandler onTick = null;
+                onTick = (s, ev) =>
                 {
                     sndBtn.IsEnabled = true;
                     _timer.Stop();
+                    _timer.Tick -= onTick;
                 };
+                _timer.Tick += onTick;
                 _timer.Start();
             }
         }

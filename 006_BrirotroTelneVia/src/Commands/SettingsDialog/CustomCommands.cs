@@ -49,7 +49,7 @@ namespace Brirotro.TelneVia.Commands.SettingsDialog
         {
             try
             {
-                if (sender != null)
+                if (sender != null && ((ComboBox) sender).SelectedValue != null)
                 {
                     var _winSettings = (WindowSettings)Window.GetWindow(sender as Control);
 

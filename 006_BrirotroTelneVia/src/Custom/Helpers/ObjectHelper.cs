@@ -29,7 +29,7 @@ namespace Brirotro.TelneVia.Custom.Helpers
              where srcProp.CanRead
                 && targetProperty != null
                 && (targetProperty.GetSetMethod(true) != null && !targetProperty.GetSetMethod(true).IsPrivate)
-                && (targetProperty.GetSetMethod().Attributes & MethodAttributes.Static) == 0
+                && (targetProperty.GetSetMethod(true).Attributes & MethodAttributes.Static) == 0
                 && targetProperty.PropertyType.IsAssignableFrom(srcProp.PropertyType)
              select new { sourceProperty = srcProp, targetProperty = targetProperty }).ToList().ForEach(property => {
                  property.targetProperty.SetValue(destination, property.sourceProperty.GetValue(source, null), null);

@@ -20,6 +20,8 @@ namespace Brirotro.TelneVia.Custom.Helpers
                 {
                     if (machineKey == null) return false;
 
+                    if (machineKey.GetValue(value) == null) return false;
+
                     RegistryValueKind registryValueKind = machineKey.GetValueKind(value);
                     if (registryValueKind != kind) return false;
 

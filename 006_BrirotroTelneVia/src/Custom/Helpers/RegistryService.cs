@@ -31,6 +31,12 @@ namespace Brirotro.TelneVia.Custom.Helpers
 						return false;
 					}
 
+					if (regKey.GetValue(value, null) == null)
+					{
+						// No such value.
+						return false;
+					}
+
 					if (regKey.GetValueKind(value) != kind)
 					{
 						// Wrong value kind!

@@ -16,6 +16,7 @@ namespace Brirotro.TelneVia.Custom.Helpers
         public static void ShowDialogWPFWinWithOutlookWindowsOwner(Window windowToShow)
         {
             log.Debug("Start to show dialog WPF win with outlook windows owner...");
+            bool shown = false;
             try
             {
                 dynamic activeWindow = AddinModule.CurrentInstance.OutlookApp.ActiveWindow();
@@ -23,12 +24,16 @@ namespace Brirotro.TelneVia.Custom.Helpers
 
                 //make WPF window dependent on Office window (thanks to this approach WPF window is always visible on top of Office application
                 new WindowInteropHelper(windowToShow).Owner = win32Wrapper.Handle;
+                shown = true;
                 windowToShow.ShowDialog();
             }
             catch (System.Exception ex)
             {
                 log.Warn(ex,"Failed to show dialog WPFWin with outlook windows owner!");
-                windowToShow.ShowDialog();
+                if (!shown)
+                {
+                    windowToShow.ShowDialog();
+                }
             }
         }
     }

@@ -129,7 +129,7 @@ namespace Brirotro.TelneVia.Models.TransferDialog
             {
                 _allowedTransferSize = value;
                 AllowedTransferSizeString = _allowedTransferSize.ToString("0.0");
-                TransferOverSizeString = (_currentTransferSize - _allowedTransferSize).ToString("0.0");
+                TransferOverSizeString = Math.Abs(_currentTransferSize - _allowedTransferSize).ToString("0.0");
                 OnPropertyChanged("AllowedTransferSize");
             }
         }

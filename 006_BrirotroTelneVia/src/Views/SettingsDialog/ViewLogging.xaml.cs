@@ -66,7 +66,14 @@ namespace Brirotro.TelneVia.Views.SettingsDialog
         private void RemoteLoggingEnabled()
         {
             ProcessFormattedText();
-            IdLabel.MouseDown += ClientIdLabelMouseDown;
+            if (string.IsNullOrEmpty(_remoteLogging.ClientId))
+            {
+                IdLabel.IsEnabled = false;
+            }
+            else
+            {
+                IdLabel.MouseDown += ClientIdLabelMouseDown;
+            }
         }
 
         private void RemoteLoggingDisabled()
