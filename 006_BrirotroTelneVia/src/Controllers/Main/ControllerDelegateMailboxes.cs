@@ -138,7 +138,7 @@ namespace Brirotro.TelneVia.Controllers.Main
                 for (int i = 1; i <= rdoStores.Count; i++)
                 {
                     rdoStore = rdoStores[i];
-                    if (rdoStore != null && rdoStore.StoreAccount.AccountType == rdoAccountType.atExchange)
+                    if (rdoStore != null && rdoStore.StoreAccount?.AccountType == rdoAccountType.atExchange)
                     {
                         ScanForNewMailsInDelegateMailboxesBackgroundWorker(rdoStore, rdoFolder);
                     }
