@@ -299,7 +299,7 @@ namespace Brirotro.TelneVia.Controllers.Main
                     {
                         var exchangeMailboxStore = rdoStore as RDOExchangeMailboxStore;
 
-                        if (exchangeMailboxStore != null && exchangeMailboxStore.Owner.SMTPAddress.ToLower().Equals(smtpAddress.ToLower()))
+                        if (exchangeMailboxStore != null && exchangeMailboxStore.Owner?.SMTPAddress != null && exchangeMailboxStore.Owner.SMTPAddress.ToLower().Equals(smtpAddress.ToLower()))
                         {
                             rdoFolder = rdoStore.GetDefaultFolder(rdoDefaultFolders.olFolderInbox);
                             if (rdoFolder != null)
