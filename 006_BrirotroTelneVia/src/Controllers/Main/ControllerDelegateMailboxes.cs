@@ -384,9 +384,10 @@ namespace Brirotro.TelneVia.Controllers.Main
                     rdoMail = item as RDOMail;
                     if (rdoMail != null)
                     {
-                        if (rdoMail.ReceivedTime >= searchTillDate && maximumItemsToSearch >= 0)
+                        if (rdoMail.ReceivedTime >= searchTillDate && maximumItemsToSearch > 0)
                         {
                             resultList.Add(rdoMail.EntryID);
+                            maximumItemsToSearch--;
                         }
                         else
                         {
