@@ -186,12 +186,13 @@ namespace Brirotro.TelneVia.Controllers.Main
                         {
                             var lastScan = DelegateMailboxObserverList[exchangeStore.Owner.SMTPAddress].Item1;
                             var nmd = DelegateMailboxObserverList[exchangeStore.Owner.SMTPAddress].Item2;
+                            var scanStart = DateTime.Now;
 
                             rdoFolder = rdoStore.GetDefaultFolder(rdoDefaultFolders.olFolderInbox);
                             if (rdoFolder != null)
                             {
                                 e.Result = RedemptionHelper.GetAllEntryIdsTillDateSync(rdoFolder, lastScan);
-                                DelegateMailboxObserverList[exchangeStore.Owner.SMTPAddress] = new Tuple<DateTime, NewMailDelegate>(DelegateMailboxObserverList[exchangeStore.Owner.SMTPAddress].Item1.AddSeconds(PersistentDataModelUserSettings.Instance.SearchDelayTimerSecondsDelegateMailbox), DelegateMailboxObserverList[exchangeStore.Owner.SMTPAddress].Item2);
+                                DelegateMailboxObserverList[exchangeStore.Owner.SMTPAddress] = new Tuple<DateTime, NewMailDelegate>(scanStart, DelegateMailboxObserverList[exchangeStore.Owner.SMTPAddress].Item2);
                             }
                         }
                     }
