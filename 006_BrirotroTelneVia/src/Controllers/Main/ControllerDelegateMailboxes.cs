@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -55,7 +56,7 @@ namespace Brirotro.TelneVia.Controllers.Main
         /// <summary>
         /// Observer list for delegate outlook mailboxes.
         /// </summary>
-        private static Dictionary<string, Tuple<DateTime, NewMailDelegate>> DelegateMailboxObserverList;
+        private static ConcurrentDictionary<string, Tuple<DateTime, NewMailDelegate>> DelegateMailboxObserverList;
 
         /// <summary>
         /// Search delay timer for delegate mailboxes.
@@ -80,12 +81,12 @@ namespace Brirotro.TelneVia.Controllers.Main
 
             if (DelegateMailboxObserverList == null)
             {
-                DelegateMailboxObserverList = new Dictionary<string, Tuple<DateTime, NewMailDelegate>>(StringComparer.OrdinalIgnoreCase);
+                DelegateMailboxObserverList = new ConcurrentDictionary<string, Tuple<DateTime, NewMailDelegate>>(StringComparer.OrdinalIgnoreCase);
             }
 
             if (!DelegateMailboxObserverList.ContainsKey(smtp))
             {
-                DelegateMailboxObserverList.Add(smtp, new Tuple<DateTime, NewMailDelegate>(lastScan, newMailDelegate));
+                DelegateMailboxObserverList.TryAdd(smtp, new Tuple<DateTime, NewMailDelegate>(lastScan, newMailDelegate));
             }
 
             if (_observeTimer == null)
