@@ -313,10 +313,12 @@ namespace Brirotro.TelneVia.Controllers.Main
                                 GetDelegateMailboxFolderItemsHandleItems(rdoItems, rdoMail, resultList, searchTillDate, maximumItemsToSearch);
 
                                 Marshal.ReleaseComObject(rdoFolder);
+                                rdoFolder = null;
                             }
                         }
 
                         Marshal.ReleaseComObject(rdoStore);
+                        rdoStore = null;
                     }
                 }
                 return resultList;
