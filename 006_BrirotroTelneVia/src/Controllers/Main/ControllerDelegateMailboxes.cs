@@ -143,6 +143,10 @@ namespace Brirotro.TelneVia.Controllers.Main
                     {
                         ScanForNewMailsInDelegateMailboxesBackgroundWorker(rdoStore, rdoFolder);
                     }
+                    else if (rdoStore != null)
+                    {
+                        Marshal.ReleaseComObject(rdoStore);
+                    }
                 }
 
                 log.Trace("Successfully scanned for delegate mailboxes!");
@@ -201,6 +205,13 @@ namespace Brirotro.TelneVia.Controllers.Main
 
                 backgroundWorker.RunWorkerCompleted += (sender, e) =>
                 {
+                    if (rdoFolder != null)
+                    {
+                        Marshal.ReleaseComObject(rdoFolder);
+                    }
+
+                    Marshal.ReleaseComObject(rdoStore);
+
                     if (e.Cancelled)
                     {
                         log.Debug("Cancelled to scan for delegate mailboxes!");
