@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -55,7 +56,7 @@ namespace Brirotro.TelneVia.Controllers.Main
         /// <summary>
         /// Observer list for delegate outlook mailboxes.
         /// </summary>
-        private static Dictionary<string, Tuple<DateTime, NewMailDelegate>> DelegateMailboxObserverList;
+        private static ConcurrentDictionary<string, Tuple<DateTime, NewMailDelegate>> DelegateMailboxObserverList;
 
         /// <summary>
         /// Search delay timer for delegate mailboxes.
@@ -80,12 +81,12 @@ namespace Brirotro.TelneVia.Controllers.Main
 
             if (DelegateMailboxObserverList == null)
             {
-                DelegateMailboxObserverList = new Dictionary<string, Tuple<DateTime, NewMailDelegate>>(StringComparer.OrdinalIgnoreCase);
+                DelegateMailboxObserverList = new ConcurrentDictionary<string, Tuple<DateTime, NewMailDelegate>>(StringComparer.OrdinalIgnoreCase);
             }
 
             if (!DelegateMailboxObserverList.ContainsKey(smtp))
             {
-                DelegateMailboxObserverList.Add(smtp, new Tuple<DateTime, NewMailDelegate>(lastScan, newMailDelegate));
+                DelegateMailboxObserverList.TryAdd(smtp, new Tuple<DateTime, NewMailDelegate>(lastScan, newMailDelegate));
             }
 
             if (_observeTimer == null)
@@ -138,9 +139,13 @@ namespace Brirotro.TelneVia.Controllers.Main
                 for (int i = 1; i <= rdoStores.Count; i++)
                 {
                     rdoStore = rdoStores[i];
-                    if (rdoStore != null && rdoStore.StoreAccount.AccountType == rdoAccountType.atExchange)
+                    if (rdoStore != null && rdoStore.StoreAccount?.AccountType == rdoAccountType.atExchange)
                     {
                         ScanForNewMailsInDelegateMailboxesBackgroundWorker(rdoStore, rdoFolder);
+                    }
+                    else if (rdoStore != null)
+                    {
+                        Marshal.ReleaseComObject(rdoStore);
                     }
                 }
 
@@ -186,12 +191,13 @@ namespace Brirotro.TelneVia.Controllers.Main
                         {
                             var lastScan = DelegateMailboxObserverList[exchangeStore.Owner.SMTPAddress].Item1;
                             var nmd = DelegateMailboxObserverList[exchangeStore.Owner.SMTPAddress].Item2;
+                            var scanStart = DateTime.Now;
 
                             rdoFolder = rdoStore.GetDefaultFolder(rdoDefaultFolders.olFolderInbox);
                             if (rdoFolder != null)
                             {
                                 e.Result = RedemptionHelper.GetAllEntryIdsTillDateSync(rdoFolder, lastScan);
-                                DelegateMailboxObserverList[exchangeStore.Owner.SMTPAddress] = new Tuple<DateTime, NewMailDelegate>(DelegateMailboxObserverList[exchangeStore.Owner.SMTPAddress].Item1.AddSeconds(PersistentDataModelUserSettings.Instance.SearchDelayTimerSecondsDelegateMailbox), DelegateMailboxObserverList[exchangeStore.Owner.SMTPAddress].Item2);
+                                DelegateMailboxObserverList[exchangeStore.Owner.SMTPAddress] = new Tuple<DateTime, NewMailDelegate>(scanStart, DelegateMailboxObserverList[exchangeStore.Owner.SMTPAddress].Item2);
                             }
                         }
                     }
@@ -199,6 +205,13 @@ namespace Brirotro.TelneVia.Controllers.Main
 
                 backgroundWorker.RunWorkerCompleted += (sender, e) =>
                 {
+                    if (rdoFolder != null)
+                    {
+                        Marshal.ReleaseComObject(rdoFolder);
+                    }
+
+                    Marshal.ReleaseComObject(rdoStore);
+
                     if (e.Cancelled)
                     {
                         log.Debug("Cancelled to scan for delegate mailboxes!");
@@ -299,7 +312,7 @@ namespace Brirotro.TelneVia.Controllers.Main
                     {
                         var exchangeMailboxStore = rdoStore as RDOExchangeMailboxStore;
 
-                        if (exchangeMailboxStore != null && exchangeMailboxStore.Owner.SMTPAddress.ToLower().Equals(smtpAddress.ToLower()))
+                        if (exchangeMailboxStore != null && exchangeMailboxStore.Owner?.SMTPAddress != null && exchangeMailboxStore.Owner.SMTPAddress.ToLower().Equals(smtpAddress.ToLower()))
                         {
                             rdoFolder = rdoStore.GetDefaultFolder(rdoDefaultFolders.olFolderInbox);
                             if (rdoFolder != null)
@@ -311,10 +324,12 @@ namespace Brirotro.TelneVia.Controllers.Main
                                 GetDelegateMailboxFolderItemsHandleItems(rdoItems, rdoMail, resultList, searchTillDate, maximumItemsToSearch);
 
                                 Marshal.ReleaseComObject(rdoFolder);
+                                rdoFolder = null;
                             }
                         }
 
                         Marshal.ReleaseComObject(rdoStore);
+                        rdoStore = null;
                     }
                 }
                 return resultList;
@@ -384,9 +399,10 @@ namespace Brirotro.TelneVia.Controllers.Main
                     rdoMail = item as RDOMail;
                     if (rdoMail != null)
                     {
-                        if (rdoMail.ReceivedTime >= searchTillDate && maximumItemsToSearch >= 0)
+                        if (rdoMail.ReceivedTime >= searchTillDate && maximumItemsToSearch > 0)
                         {
                             resultList.Add(rdoMail.EntryID);
+                            maximumItemsToSearch--;
                         }
                         else
                         {
