@@ -135,7 +135,7 @@ namespace Brirotro.TelneVia.Custom.Redemption
             var rdoStores = rdoSession.Stores;
             for (int i = 1; i <= rdoStores.Count; i++)
             {
-                if (rdoStores[i] is RDOExchangeMailboxStore exchangeStore && exchangeStore.StoreKind == TxStoreKind.skDelegateExchangeMailbox)
+                if (rdoStores[i] is RDOExchangeMailboxStore exchangeStore && exchangeStore.StoreKind == TxStoreKind.skDelegateExchangeMailbox && exchangeStore.Owner != null)
                 {
                     accounts.Add(new AccountListObj(exchangeStore.Owner.SMTPAddress) { IsDelegateMailbox = true, DelegateX500Address = exchangeStore.Owner.Address, DelegateName = exchangeStore.Owner.Name });
                 }
