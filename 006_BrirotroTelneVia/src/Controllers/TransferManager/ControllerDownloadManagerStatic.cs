@@ -1058,15 +1058,17 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
                     if (e.Error != null)
                     {
                         log.Error(e.Error, "Failed to process the WebClient!");
+                        ControllerExceptionsStatic.ProcessException(e.Error);
                     }
 
-                    if (e.Cancelled)
+                    if (e.Cancelled || e.Error != null)
                     {
                         log.Trace("Canceled processing of the WebClient!");
 
                         transDownInfObj.CurrentProgress = 0;
                         transDownInfObj.DataDownloaded = false;
                         transDownInfObj.InProgress = false;
+                        DynamicDataModelTransferManagerList.Instance.ListOfDownloadWebClients.Remove(transDownInfObj.ReceivedMessageEntryID);
 
                         ControllerSystemIOStatic.SaveTransferHistory();
 
