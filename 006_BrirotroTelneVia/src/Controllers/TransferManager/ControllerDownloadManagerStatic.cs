@@ -1477,6 +1477,8 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
                         if (e.Error != null)
                         {
                             // There was an error during the operation.                        
+                            ObjectHelper.CopyProperties(transDownInfObjCopy, transDownInfObj);
+                            DynamicDataModelTransferManagerList.Instance.ListOfDownloadWebClients.Remove(transDownInfObj.ReceivedMessageEntryID);
                             ControllerExceptionsStatic.ProcessException(e.Error);
                         }
                         else
