@@ -1443,7 +1443,7 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
                             FileSystem.MoveDirectory(@transDownInfObj.FolderPath + @"download_source_temp\",
                                 @transDownInfObj.FolderPath, UIOption.AllDialogs);
                         }
-                        catch(Exception)
+                        catch(OperationCanceledException)
                         {
                             e.Cancel = true;
                             return;
