@@ -148,11 +148,13 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
                 StpStop.Visibility = Visibility.Visible;
             }
 
-            if (_bgW == null || !_bgW.IsBusy)
+            if (_bgW != null && _bgW.IsBusy)
             {
-                _bgW = new BackgroundWorker();
-                _bgW.WorkerSupportsCancellation = true;
+                _bgW.CancelAsync();
             }
+
+            _bgW = new BackgroundWorker();
+            _bgW.WorkerSupportsCancellation = true;
 
             _bgW.DoWork += new DoWorkEventHandler((sender, e) => {
 
