@@ -623,6 +623,7 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
                     transferDownloadInfoObject.DeleteAfterDwonload = false;
 
                     var catSetting = UserSettings.DownloadSettings;
+                    var folderLocation = catSetting.FolderLocation;
                     if (
                         (chosenEml && !skipEmlSelection) ||
                         (chosenFiles && !skipFilesSelection) ||
@@ -630,16 +631,17 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
                         string.IsNullOrEmpty(catSetting.FolderLocation)
                         )
                     {
-                        catSetting.FolderLocation = SelectFolder(catSetting.FolderLocation);
+                        folderLocation = SelectFolder(catSetting.FolderLocation);
                     }
 
                     // Empty FolderLocation -> Cancel
-                    if (string.IsNullOrEmpty(catSetting.FolderLocation))
+                    if (string.IsNullOrEmpty(folderLocation))
                     {
                         downProgItem.downloadImportSetting.Visibility = Visibility.Hidden;
                         return;
                     }
 
+                    catSetting.FolderLocation = folderLocation;
                     transferDownloadInfoObject.FolderPath = Path.GetFullPath(catSetting.FolderLocation) + @"\";
                 }
                 else
