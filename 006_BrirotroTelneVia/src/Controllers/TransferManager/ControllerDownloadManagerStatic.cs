@@ -258,10 +258,20 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
                                 {
                                     rdoFolder = rdoStore.GetDefaultFolder(Redemption.rdoDefaultFolders.olFolderInbox);
                                     if (rdoFolder != null)
+                                    {
                                         entryIdResultList.AddRange(RedemptionHelper.GetAllEntryIdsTillDateSync(rdoFolder, UserSettings.DateOfLastOutlookShutdown));
+                                        Marshal.ReleaseComObject(rdoFolder);
+                                    }
                                 }
+
+                                if (rdoStore != null)
+                                    Marshal.ReleaseComObject(rdoStore);
                             }
+
+                            Marshal.ReleaseComObject(rdoStores);
                         }
+
+                        Marshal.ReleaseComObject(rdoSession);
 
                         foreach (var itemEntryId in entryIdResultList)
                         {
