@@ -1354,6 +1354,7 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
             var optionWebClient = new WebClient();
             optionWebClient.DownloadStringCompleted += (s, e) =>
             {
+                optionWebClient.Dispose();
                 HttpWebResponse resp = null;
                 string lookupKey;
 
