@@ -60,6 +60,8 @@ namespace Brirotro.TelneVia.Custom.Helpers
           rdoMail = folder.Items.Add("IPM.Note");
           rdoMail.Import(file.FullName);
           rdoMail.Send();
+          System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoMail);
+          rdoMail = null;
         }
         nameSpace = AddinModule.CurrentInstance.OutlookApp.GetNamespace("MAPI");
         nameSpace.SendAndReceive(false);
