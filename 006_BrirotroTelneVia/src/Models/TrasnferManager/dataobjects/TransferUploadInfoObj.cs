@@ -70,6 +70,7 @@ namespace Brirotro.TelneVia.Models.TrasnferManager.dataobjects
 
         public TransferUploadInfoObj()
         {
+            QuickEnabledRecipients = new SerializableDictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
             PropertyChanged += DerivedPropertyChanged;
         }
 
