@@ -35,6 +35,7 @@ namespace Brirotro.TelneVia.Custom.TransferManager.Download
 
         private void DownloadWrongPasswordInputView_OnLoaded(object sender, RoutedEventArgs e)
         {
+            IsVisibleChanged -= DownloadWrongPasswordInputView_OnIsVisibleChanged;
             IsVisibleChanged += DownloadWrongPasswordInputView_OnIsVisibleChanged;
         }
     }
