@@ -42,6 +42,7 @@ namespace Brirotro.TelneVia.Custom.TransferManager.Download
                 tbFolderName.Text = PersistentDataModelUserSettings.Instance.DownloadSettings.FolderLocation;
             
             }
+            folderBrowserDialog.Dispose();
         }
 
         private void AbortButton_Click(object sender, RoutedEventArgs e)
