@@ -123,19 +123,19 @@ namespace Brirotro.TelneVia.Custom.Helpers
       transferUploadInfoObj.ErrorState = UploadErrorState.Canceled;
       try
       {
-        client.RevokeTransfer(transferUploadInfoObj.TrackingId, false, false);
-      }
-      catch (Exception ex)
-      {
-        PreprocessingFileDialogHelper.log.Warn(ex, "Failed to revoke pending transfer - transfer files may still reside on the server.");
-      }
-      try
-      {
         PreprocessingFileDialogHelper.DeleteTemporaryMailFiles(transferUploadInfoObj);
       }
       catch (Exception ex)
       {
         PreprocessingFileDialogHelper.log.Warn(ex, "Failed to delete the pending transfer's temporary mail files.");
+      }
+      try
+      {
+        client.RevokeTransfer(transferUploadInfoObj.TrackingId, false, false);
+      }
+      catch (Exception ex)
+      {
+        PreprocessingFileDialogHelper.log.Warn(ex, "Failed to revoke pending transfer - transfer files may still reside on the server.");
       }
     }
 
