@@ -148,11 +148,13 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
                 StpStop.Visibility = Visibility.Visible;
             }
 
-            if (_bgW == null || !_bgW.IsBusy)
+            if (_bgW != null && _bgW.IsBusy)
             {
-                _bgW = new BackgroundWorker();
-                _bgW.WorkerSupportsCancellation = true;
+                _bgW.CancelAsync();
             }
+
+            _bgW = new BackgroundWorker();
+            _bgW.WorkerSupportsCancellation = true;
 
             _bgW.DoWork += new DoWorkEventHandler((sender, e) => {
 
@@ -256,10 +258,20 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
                                 {
                                     rdoFolder = rdoStore.GetDefaultFolder(Redemption.rdoDefaultFolders.olFolderInbox);
                                     if (rdoFolder != null)
+                                    {
                                         entryIdResultList.AddRange(RedemptionHelper.GetAllEntryIdsTillDateSync(rdoFolder, UserSettings.DateOfLastOutlookShutdown));
+                                        Marshal.ReleaseComObject(rdoFolder);
+                                    }
                                 }
+
+                                if (rdoStore != null)
+                                    Marshal.ReleaseComObject(rdoStore);
                             }
+
+                            Marshal.ReleaseComObject(rdoStores);
                         }
+
+                        Marshal.ReleaseComObject(rdoSession);
 
                         foreach (var itemEntryId in entryIdResultList)
                         {
@@ -621,6 +633,7 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
                     transferDownloadInfoObject.DeleteAfterDwonload = false;
 
                     var catSetting = UserSettings.DownloadSettings;
+                    var folderLocation = catSetting.FolderLocation;
                     if (
                         (chosenEml && !skipEmlSelection) ||
                         (chosenFiles && !skipFilesSelection) ||
@@ -628,16 +641,17 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
                         string.IsNullOrEmpty(catSetting.FolderLocation)
                         )
                     {
-                        catSetting.FolderLocation = SelectFolder(catSetting.FolderLocation);
+                        folderLocation = SelectFolder(catSetting.FolderLocation);
                     }
 
                     // Empty FolderLocation -> Cancel
-                    if (string.IsNullOrEmpty(catSetting.FolderLocation))
+                    if (string.IsNullOrEmpty(folderLocation))
                     {
                         downProgItem.downloadImportSetting.Visibility = Visibility.Hidden;
                         return;
                     }
 
+                    catSetting.FolderLocation = folderLocation;
                     transferDownloadInfoObject.FolderPath = Path.GetFullPath(catSetting.FolderLocation) + @"\";
                 }
                 else
@@ -1058,15 +1072,17 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
                     if (e.Error != null)
                     {
                         log.Error(e.Error, "Failed to process the WebClient!");
+                        ControllerExceptionsStatic.ProcessException(e.Error);
                     }
 
-                    if (e.Cancelled)
+                    if (e.Cancelled || e.Error != null)
                     {
                         log.Trace("Canceled processing of the WebClient!");
 
                         transDownInfObj.CurrentProgress = 0;
                         transDownInfObj.DataDownloaded = false;
                         transDownInfObj.InProgress = false;
+                        DynamicDataModelTransferManagerList.Instance.ListOfDownloadWebClients.Remove(transDownInfObj.ReceivedMessageEntryID);
 
                         ControllerSystemIOStatic.SaveTransferHistory();
 
@@ -1338,6 +1354,7 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
             var optionWebClient = new WebClient();
             optionWebClient.DownloadStringCompleted += (s, e) =>
             {
+                optionWebClient.Dispose();
                 HttpWebResponse resp = null;
                 string lookupKey;
 
@@ -1441,7 +1458,7 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
                             FileSystem.MoveDirectory(@transDownInfObj.FolderPath + @"download_source_temp\",
                                 @transDownInfObj.FolderPath, UIOption.AllDialogs);
                         }
-                        catch(Exception)
+                        catch(OperationCanceledException)
                         {
                             e.Cancel = true;
                             return;
@@ -1475,6 +1492,8 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
                         if (e.Error != null)
                         {
                             // There was an error during the operation.                        
+                            ObjectHelper.CopyProperties(transDownInfObjCopy, transDownInfObj);
+                            DynamicDataModelTransferManagerList.Instance.ListOfDownloadWebClients.Remove(transDownInfObj.ReceivedMessageEntryID);
                             ControllerExceptionsStatic.ProcessException(e.Error);
                         }
                         else

@@ -60,6 +60,8 @@ namespace Brirotro.TelneVia.Custom.Helpers
           rdoMail = folder.Items.Add("IPM.Note");
           rdoMail.Import(file.FullName);
           rdoMail.Send();
+          System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoMail);
+          rdoMail = null;
         }
         nameSpace = AddinModule.CurrentInstance.OutlookApp.GetNamespace("MAPI");
         nameSpace.SendAndReceive(false);
@@ -122,6 +124,13 @@ namespace Brirotro.TelneVia.Custom.Helpers
       try
       {
         PreprocessingFileDialogHelper.DeleteTemporaryMailFiles(transferUploadInfoObj);
+      }
+      catch (Exception ex)
+      {
+        PreprocessingFileDialogHelper.log.Warn(ex, "Failed to delete the pending transfer's temporary mail files.");
+      }
+      try
+      {
         client.RevokeTransfer(transferUploadInfoObj.TrackingId, false, false);
       }
       catch (Exception ex)
