@@ -32,6 +32,8 @@ namespace Brirotro.TelneVia.Controllers.SettingsDialog
         {
             _logger.Info("Creating support data email...");
 
+            Microsoft.Office.Interop.Outlook.Inspector inspector = null;
+            Microsoft.Office.Interop.Outlook.MailItem olMailItem = null;
             try
             {
                 // Build support zip package
@@ -47,9 +49,9 @@ namespace Brirotro.TelneVia.Controllers.SettingsDialog
 
                 if (!PersistentDataModelEmailClassification.Instance.IsClassificationFeatureActive)
                 {
-                    var inspector = AddinModule.CurrentInstance.OutlookApp.ActiveInspector();
+                    inspector = AddinModule.CurrentInstance.OutlookApp.ActiveInspector();
 
-                    var olMailItem = inspector.GetOutlookMailItem();
+                    olMailItem = inspector.GetOutlookMailItem();
                     if (olMailItem == null)
                     {
                         _logger.Warn("olMailItem is null; returning...");
@@ -61,15 +63,17 @@ namespace Brirotro.TelneVia.Controllers.SettingsDialog
 
                     _controllerMailInspector.CheckAutomaticCryptshareActivationOnForward(olMailItem, true);
 
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(olMailItem);
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(inspector);
-
 
                 }
             }
             catch (Exception ex)
             {
                 ControllerExceptionsStatic.ProcessException(ex);
+            }
+            finally
+            {
+                if (olMailItem != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(olMailItem);
+                if (inspector != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(inspector);
             }
         }
 
@@ -318,9 +322,13 @@ namespace Brirotro.TelneVia.Controllers.SettingsDialog
 
                 foreach (var file in pathList)
                 {
-                    if (file.IndexOf("CS4OutlookTransferHistory.xml", StringComparison.OrdinalIgnoreCase) > 0 &&
-                        ExtractPasswordsFromTransferHistory(file, out removedTransferHistoryPasswordFullPath))
+                    if (file.IndexOf("CS4OutlookTransferHistory.xml", StringComparison.OrdinalIgnoreCase) > 0)
                     {
+                        // without its passwords only
+                        if (!ExtractPasswordsFromTransferHistory(file, out removedTransferHistoryPasswordFullPath))
+                        {
+                            continue;
+                        }
                         var zipEntry = zip.AddFile(removedTransferHistoryPasswordFullPath);
                         if (zipEntry != null)
                         {
@@ -382,7 +390,7 @@ namespace Brirotro.TelneVia.Controllers.SettingsDialog
                     _logger.Info("Writing temporarily transfer history without passwords ...");
 
                     tempFileName = fullFilename.Replace(".xml", "_pass_removed.xml");
-                    using (System.IO.FileStream fs = new FileStream(tempFileName, FileMode.OpenOrCreate, FileAccess.Write))
+                    using (System.IO.FileStream fs = new FileStream(tempFileName, FileMode.Create, FileAccess.Write))
                     {
                         x.Serialize(fs, transferHistory);
                     }
