@@ -556,18 +556,19 @@ namespace Brirotro.TelneVia.Controllers.AttachmentManager
                             pathFile = localTempPath + zipRootName + "_" + i + ".zip";
                         }
 
+                        var workerZip = zip; // a later drop replaces the field while this worker runs
                         ZipWorker.DoWork += (sender, e) =>
                         {
                             log.Info("Saving zip file...");
-                            if (zip != null)
+                            if (workerZip != null)
                             {
-                                zip.Save(pathFile);
+                                workerZip.Save(pathFile);
                             }
                         };
                         ZipWorker.RunWorkerCompleted += (sender, e) =>
                         {
                             log.Info("Zip file creation thread completed.");
-                            zip?.Dispose();
+                            workerZip?.Dispose();
                             this._wpfSubPaneHost.DynamicModelAttachmentManager.CircularProgressBarIsVisible = false;
                             this._wpfSubPaneHost.DynamicModelAttachmentManager.CircularProgressBarContent2 = "";
                             if (e.Error != null)
