@@ -96,7 +96,6 @@ namespace Brirotro.Tests
             var classifications = ControllerEmailClassificationStatic.CheckForClassificationSourceBySmtpAddress("Jane.Doe@example.com");
             Assert.Equal("internal", classifications.PreselectionId);
 
-            // (SetPreselectedClassification is left out: its timer would press Send with Cryptshare, whose pane needs WPF)
             var menuButtons = addinModule.adxRibbonMenu_EmailClassification.Controls.OfType<ADXRibbonButton>().ToList();
             Assert.Equal(new[] { "Public", "Internal" }, menuButtons.Select(b => b.Caption));
             addinModule.OnAction(new RibbonControl { Id = menuButtons[1].Id });
@@ -112,6 +111,13 @@ namespace Brirotro.Tests
             addinModule.OnAction(new RibbonControl { Id = menuButtons[0].Id });
             Assert.Equal("Public", addinModule.adxRibbonMenu_EmailClassification.Caption);
             Assert.False(ControllerEmailClassificationStatic.IsClassificationActiveForThisRun()); // "Public" does not use Cryptshare
+
+            // a preselection naming no classification of the set selects the first one (the preselection's timer, which
+            // would press Send with Cryptshare, whose pane needs WPF, does not fire here: no message loop runs)
+            classifications.PreselectionId = "confidential";
+            PersistentDataModelEmailClassification.Instance.SelectedClassification = null;
+            ControllerEmailClassificationStatic.SetPreselectedClassification();
+            Assert.Equal("public", PersistentDataModelEmailClassification.Instance.SelectedClassification.ID);
         }
 
         [Fact]

@@ -34,11 +34,12 @@ namespace Brirotro.TelneVia.Controllers.EmailClasssification
 
         public static void ShowOrDeactivateEmailClassification(object inspector = null, bool preselect = true)
         {
+            _Inspector currentInspector = null;
+            MailItem mailItem = null;
             try
             {
                 log.Info("Started to Show or Deactivate Email Classification...");
 
-                _Inspector currentInspector = null;
                 if (inspector != null)
                 {
                     log.Trace("Parameter Inspector is not null");
@@ -49,7 +50,7 @@ namespace Brirotro.TelneVia.Controllers.EmailClasssification
                     log.Trace("Parameter Inspector is null - getting the current active Inspector in OutlookApp...");
                     currentInspector = AddinModule.CurrentInstance.OutlookApp.ActiveInspector();
                 }
-                MailItem mailItem = currentInspector.CurrentItem as MailItem;
+                mailItem = currentInspector.CurrentItem as MailItem;
 
                 string activeMailAddress = "";
 
@@ -74,7 +75,7 @@ namespace Brirotro.TelneVia.Controllers.EmailClasssification
                 string email_classificationID = EmailDataHelper.GetCS4OPROPS<string>(mailItem, "Classification");
                 if (email_classificationID != null)
                 {
-                    var classificationObj = PersistentDataModelEmailClassification.Instance.ActiveClassificationObjectList.ClassificationSettingsList.FirstOrDefault(x => string.Equals(x.ID, email_classificationID));
+                    var classificationObj = PersistentDataModelEmailClassification.Instance.ActiveClassificationObjectList?.ClassificationSettingsList.FirstOrDefault(x => string.Equals(x.ID, email_classificationID));
                     PersistentDataModelEmailClassification.Instance.SelectedClassification = classificationObj;
 
                     if (classificationObj != null)
@@ -106,15 +107,17 @@ namespace Brirotro.TelneVia.Controllers.EmailClasssification
                 }
 
 
-                // Releasing memory objects
-                if (mailItem != null) { Marshal.ReleaseComObject(mailItem); }
-                if (inspector == null && currentInspector != null) { Marshal.ReleaseComObject(currentInspector); }
-
                 log.Info("Finished to Show or Deactivate Email Classification.");
             }
             catch (System.Exception e)
             {
                 log.Error(e, "Failed to show or deactivate Email classification!");
+            }
+            finally
+            {
+                // Releasing memory objects
+                if (mailItem != null) { Marshal.ReleaseComObject(mailItem); }
+                if (inspector == null && currentInspector != null) { Marshal.ReleaseComObject(currentInspector); }
             }
         }
 
@@ -227,7 +230,8 @@ namespace Brirotro.TelneVia.Controllers.EmailClasssification
             }
             else if (PersistentDataModelEmailClassification.Instance.ActiveClassificationObjectList.PreselectionId != null)
             {
-                pre_class = PersistentDataModelEmailClassification.Instance.ActiveClassificationObjectList.ClassificationSettingsList.Find(x => x.ID.Equals(PersistentDataModelEmailClassification.Instance.ActiveClassificationObjectList.PreselectionId, StringComparison.OrdinalIgnoreCase));
+                pre_class = PersistentDataModelEmailClassification.Instance.ActiveClassificationObjectList.ClassificationSettingsList.Find(x => x.ID.Equals(PersistentDataModelEmailClassification.Instance.ActiveClassificationObjectList.PreselectionId, StringComparison.OrdinalIgnoreCase))
+                    ?? PersistentDataModelEmailClassification.Instance.ActiveClassificationObjectList.ClassificationSettingsList.ElementAt(0);
 
                 log.Trace("Found preselected classification ID# " + pre_class?.ID + ".");
             }
