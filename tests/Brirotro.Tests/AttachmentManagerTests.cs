@@ -9,11 +9,14 @@ using Brirotro.TelneVia.Controllers.EmailClasssification;
 using Brirotro.TelneVia.Controllers.Main;
 using Brirotro.TelneVia.Custom;
 using Brirotro.TelneVia.Custom.Helpers;
+using Brirotro.TelneVia.Custom.Redemption;
 using Brirotro.TelneVia.Models;
 using Brirotro.TelneVia.Models.EmailClassification;
 using Brirotro.TelneVia.Models.Main;
 using Brirotro.TelneVia.Models.Main.DataObjects;
 using Brirotro.TelneVia.Models.TransferDialog.dataobjects;
+using Brirotro.TelneVia.Services;
+using Microsoft.Office.Interop.Outlook;
 using Xunit;
 
 namespace Brirotro.Tests
@@ -129,6 +132,29 @@ namespace Brirotro.Tests
             Assert.Equal(new[] { "carl@competitor.example" }, ControllerEmailClassificationStatic.GetFaildRecipients(recipients, null, new List<string> { "competitor.example" }));
             Assert.Equal(new[] { "bob@partner.example", "carl@competitor.example" }, ControllerEmailClassificationStatic.GetFaildRecipients(recipients, new List<string> { "example.com" }));
             Assert.Equal(new[] { "carl@competitor.example" }, ControllerEmailClassificationStatic.GetFaildRecipients(recipients, new List<string> { "example.com", "partner.example" }, new List<string> { "competitor.example" }));
+        }
+
+        [Fact]
+        public void RequestResponseDoesNotKeepThePreviousMailsSender()
+        {
+            // the "request response" button of the explorer answers the selected mail's sender
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(_home, "store")).FullName, "Account.xml"),
+                "<Account><SmtpAddress>jane.doe@example.com</SmtpAddress><DisplayName>Jane Doe</DisplayName></Account>");
+            PersistentDataModelUserSettings.Instance.UserAccounts.Add(new AccountSettingsObj { EMailAddress = "jane.doe@example.com", ServerUrl = "https://cs.example.com" });
+            var addinModule = new AddinModule();
+            addinModule.OnConnection(new Application());
+            var eml = Path.Combine(_home, "hello.eml");
+            File.WriteAllText(eml, "From: anna@partner.example\r\nTo: jane.doe@example.com\r\nSubject: Hello\r\n\r\nHello\r\n");
+            var received = (MailItem)addinModule.OutlookApp.Session.GetItemFromID(RedemptionHelper.ImportEmlToInbox(eml, "jane.doe@example.com", null, null));
+            var itemContext = new ItemContextService(PersistentDataModelUserSettings.Instance);
+
+            itemContext.SetLastSelectedMailItem(received);
+            itemContext.UpdateInformation();
+            Assert.Equal("anna@partner.example", itemContext.SenderSmtpAddress);
+
+            itemContext.SetLastSelectedMailItem((MailItem)addinModule.OutlookApp.CreateItem(OlItemType.olMailItem)); // a draft: no sender
+            itemContext.UpdateInformation();
+            Assert.Null(itemContext.SenderSmtpAddress);
         }
     }
 }

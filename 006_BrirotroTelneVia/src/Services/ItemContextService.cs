@@ -60,6 +60,7 @@ namespace Brirotro.TelneVia.Services {
                 }
             } else {
                 _logger.Warn("Sender email address is null an can not be pre-filled.");
+                SenderSmtpAddress = null;
             }
 
             // RecipientSMTP address
@@ -68,6 +69,7 @@ namespace Brirotro.TelneVia.Services {
                 RecipientSmtpAddress = receiver.Address;
             } else {
                 _logger.Warn("Recipient email address could not be determined and will not be pre-filled.");
+                RecipientSmtpAddress = null;
             }
 
             AccountSettingsObj settingsObj = null;
@@ -89,6 +91,9 @@ namespace Brirotro.TelneVia.Services {
                 UpdateInformation();
             } else {
                 _logger.Warn($"Could not determine the settings object for the given email address '{RecipientSmtpAddress}'. Server URL, sender name and UI culture could not be pre-filled or set.");
+                ServerUri = null;
+                FullName = null;
+                CultureInfo = null;
             }
         }
 
