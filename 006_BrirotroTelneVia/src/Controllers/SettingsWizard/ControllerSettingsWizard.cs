@@ -29,13 +29,14 @@ namespace Brirotro.TelneVia.Controllers.SettingsWizard
             _logger.Info("Requesting credentials form Exchange server for user '" + accSetObj.EMailAddress + "'...");
             Microsoft.Office.Interop.Outlook.AddressEntry entry = null;
             Microsoft.Office.Interop.Outlook.Account outlookAccount = null;
+            RDOExchangeMailboxStore rdoExMailStore = null;
             try
             {
                 // First try to get account for central configurations, then for the link with mail addresses
                 _logger.Debug("Request credentials for {0} from Exchange Server START", accSetObj.EMailAddress);
                 outlookAccount = RedemptionHelper.GetOutlookAccountBySmtpAddress(accSetObj.EMailAddress);
 
-                RDOExchangeMailboxStore rdoExMailStore = RedemptionHelper.GetRdoExchangeStoreBySmtpAddress(accSetObj.EMailAddress);
+                rdoExMailStore = RedemptionHelper.GetRdoExchangeStoreBySmtpAddress(accSetObj.EMailAddress);
 
                 if (outlookAccount == null && rdoExMailStore == null)
                 {
@@ -63,7 +64,7 @@ namespace Brirotro.TelneVia.Controllers.SettingsWizard
                 else
                 {
                     //setting up an outlook account as user source
-                   SettingUpOutlookAccount(accSetObj, outlookAccount, entry);
+                   SettingUpOutlookAccount(accSetObj, ref outlookAccount, ref entry);
                 }
 
                 // set unknown values to no value, to prevent the the values from showing up as "*"
@@ -85,21 +86,28 @@ namespace Brirotro.TelneVia.Controllers.SettingsWizard
                 // so the folder variable do not have to be checked (you could still check but currently this does not make sense, so no check is implemented) 
                 if (outlookAccount != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(outlookAccount);
                 if (entry != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(entry);
+                if (rdoExMailStore != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(rdoExMailStore);
             }
         }
 
-        private static void SettingUpOutlookAccount(AccountSettingsObj accSetObj, Microsoft.Office.Interop.Outlook.Account olAcc, Microsoft.Office.Interop.Outlook.AddressEntry addrEntry)
+        private static void SettingUpOutlookAccount(AccountSettingsObj accSetObj, ref Microsoft.Office.Interop.Outlook.Account olAcc, ref Microsoft.Office.Interop.Outlook.AddressEntry addrEntry)
         {
             _logger.Info("Found outlook account {0}, setting up...", accSetObj.EMailAddress);
 
             if (!AddinModule.CurrentInstance._isOutlook2007)
             {
                 // This call can throw an exception if no email account is configured.
-                if (olAcc.CurrentUser.AddressEntry != null)
+                var currentUser = olAcc?.CurrentUser;
+                if (currentUser != null)
                 {
-                    addrEntry = olAcc.CurrentUser.AddressEntry;
+                    addrEntry = currentUser.AddressEntry;
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(currentUser);
                 }
-                if (olAcc != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(olAcc);
+                if (olAcc != null)
+                {
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(olAcc);
+                    olAcc = null;
+                }
 
                 // Check the type of address entry to see if this is an Exchange user
                 if (addrEntry == null)
