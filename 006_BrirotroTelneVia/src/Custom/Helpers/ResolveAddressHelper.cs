@@ -89,6 +89,7 @@ namespace Brirotro.TelneVia.Custom.Helpers
                       result.RecipientsBCC.AddRange(listResult);
                     }
 
+                    _ = Marshal.ReleaseComObject(olAddressEntry);
                     continue;
                   }
 
@@ -106,6 +107,7 @@ namespace Brirotro.TelneVia.Custom.Helpers
                   }
                   else
                   {
+                    if (exchangeUser != null) Marshal.ReleaseComObject(exchangeUser);
                     strAddr = GetSMTPAddressViaOutlookObjectModel(strAddr);
                   }
 
@@ -122,6 +124,7 @@ namespace Brirotro.TelneVia.Custom.Helpers
                       // This exception occurs when the Exchange user couldn't be resolved. (Normal Exchange user and MAPI property access won't work)
                       string strFailedName = olAddressEntry.Name ?? "Unknown mailbox name";
                       _logger.Warn(ex, $"Failed to determine valid SMTP address for '{strFailedName}'; skipping...");
+                      _ = Marshal.ReleaseComObject(olAddressEntry);
                       continue;
                     }
                   }
@@ -276,12 +279,13 @@ namespace Brirotro.TelneVia.Custom.Helpers
         if (olAddressEntry == null)
         {
           _logger.Warn($"Because the olAddressEntry is null, the exchangeAddress ({exchangeAddress}) will be returned.");
+          Marshal.ReleaseComObject(rcpItem);
           return exchangeAddress;
         }
 
         // Get SMTP address for exchange user
         _logger.Debug($"Trying to get the Exchange user from the recipient by accessing the AddressEntry.GetExchangeUser() method...");
-        ExchangeUser exchangeUser = rcpItem.AddressEntry.GetExchangeUser();
+        ExchangeUser exchangeUser = olAddressEntry.GetExchangeUser();
         Marshal.ReleaseComObject(olAddressEntry);
 
         if (exchangeUser != null)
@@ -295,6 +299,7 @@ namespace Brirotro.TelneVia.Custom.Helpers
       else
       {
         _logger.Warn("Address could not be resolved. Return value will be an empty string.");
+        Marshal.ReleaseComObject(rcpItem);
       }
 
       return retVal;
@@ -327,7 +332,9 @@ namespace Brirotro.TelneVia.Custom.Helpers
             // If the SMTP address could not be resolved normally... resolve it via the Microsoft Outlook object model.
             if (string.IsNullOrEmpty(strAddress) || !StringHelper.IsValidSmtpAddress(strAddress))
             {
-              strAddress = member.GetExchangeUser()?.PrimarySmtpAddress;
+              ExchangeUser exchangeUser = member.GetExchangeUser();
+              strAddress = exchangeUser?.PrimarySmtpAddress;
+              if (exchangeUser != null) Marshal.ReleaseComObject(exchangeUser);
             }
 
             // If the strCurrentMemberAddress is still empty, we don't want it in the result list; because it would lead to Cryptshare web site errors
@@ -337,6 +344,7 @@ namespace Brirotro.TelneVia.Custom.Helpers
               retVal.Add(strAddress);
             }
           }
+          _ = Marshal.ReleaseComObject(member);
         }
       }
       return retVal;
