@@ -88,7 +88,6 @@ namespace Brirotro.TelneVia.Controllers.Main
 
                     if (mailItem != null)
                     {
-                        userProps = mailItem.UserProperties;
                         UserProperty userProp = null;
 
                         userProps = mailItem.UserProperties;
