@@ -16,7 +16,7 @@ namespace Brirotro.Tests
 {
     // 006's mail services over the Outlook and Redemption stand-ins. EmailFactory and
     // ConfidentialMessageHelper.CreateConfidentialMessage take a TransferUploadInfoObj, which Mono cannot load (WPF):
-    // these tests cover the RedemptionHelper parts their callers use.
+    // these tests cover the RedemptionHelper parts their callers use, and EmailDataHelper and EmailFactory parts without it.
     public class MailServicesTests : IDisposable
     {
         private const string Account = "john.doe@example.com";
@@ -103,6 +103,99 @@ namespace Brirotro.Tests
 
             RedemptionHelper.MoveMailItemToPaperBin(entryId);
             Assert.True(File.Exists(Path.Combine(_home, "store", "Deleted Items", entryId + ".xml")));
+        }
+
+        private const System.Reflection.BindingFlags Static = System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+
+        /// <summary>
+        /// Calls a method of 006's internal mail classes. Mono refuses Marshal.ReleaseComObject on the stand-in's
+        /// objects, which ends the calls that release them when their work is done.
+        /// </summary>
+        private static object CallMailClass(string type, string method, params object[] args)
+        {
+            try
+            {
+                return typeof(AddinModule).Assembly.GetType("Brirotro.TelneVia.Custom.Main." + type).GetMethod(method, Static).Invoke(null, args);
+            }
+            catch (System.Reflection.TargetInvocationException e) when (e.InnerException is ArgumentException && e.InnerException.StackTrace.Contains("ReleaseComObject"))
+            {
+                return null;
+            }
+        }
+
+        /// <summary>The item events that the add-in's start-up makes.</summary>
+        private OutlookItemEvents NewItemEvents() =>
+            ((AddinModuleEvents)Activator.CreateInstance(typeof(AddinModuleEvents), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new object[] { _addin }, null)).OutlookItemEvents;
+
+        private MailItem NewMail(string htmlBody)
+        {
+            var mail = (MailItem)_addin.OutlookApp.CreateItem(OlItemType.olMailItem);
+            mail.HTMLBody = htmlBody;
+            mail.Save();
+            return mail;
+        }
+
+        [Fact]
+        public void CategoryIsAddedToTheOtherCategoriesOfAMail()
+        {
+            var mail = NewMail("<p>Offer</p>");
+            mail.Categories = "Private";
+
+            CallMailClass("EmailDataHelper", "SetCategory", "Confidential", 3, mail);
+
+            Assert.Equal("Private, Confidential", mail.Categories);
+        }
+
+        [Fact]
+        public void SignatureMarksAreTakenFromTheMessageAndTheLinksAfterThemKept()
+        {
+            const string links = "<p><a href=\"https://a.example.com\">A</a> <a href=\"https://b.example.com\">B</a></p>";
+            var body = "<html><body><p>Hello</p><a name=\"_MailAutoSig\"><b>John</b></a>" + links + "</body></html>";
+
+            Assert.Equal("<p>Hello</p><b>John</b>" + links, CallMailClass("EmailDataHelper", "ExtractBodyContent", body, 2));
+        }
+
+        [Fact]
+        public void ImageOfTheBodyShowsItsEmbeddedCopy()
+        {
+            NewItemEvents();
+            var mail = (MailItem)_addin.OutlookApp.CreateItem(OlItemType.olMailItem);
+            mail.Attachments.Add(NewFile("logo.png", "png"), null, null, null);
+            mail.HTMLBody = "<p><img src=\"cid:logo.png\"></p>";
+            mail.Save();
+
+            CallMailClass("EmailDataHelper", "EmbeddLinkedAttachments", mail);
+
+            var saved = (MailItem)_session.GetItemFromID(mail.EntryID);
+            var contentId = saved.Attachments[2].PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E");
+            Assert.Equal("<p><img src=\"cid:" + contentId + "\"></p>", saved.HTMLBody);
+        }
+
+        [Fact]
+        public void MailKeepsItsEventsWhenALinkedImageCannotBeEmbedded()
+        {
+            var events = NewItemEvents();
+            var mail = NewMail("<p><img src=\"file:///" + Path.Combine(_home, "missing.png") + "\"></p>");
+            events.ConnectTo(mail, true);
+
+            CallMailClass("EmailDataHelper", "EmbeddLinkedAttachments", mail);
+
+            Assert.Same(mail, events.ItemObj);
+        }
+
+        [Fact]
+        public void SentItemNamesEachRecipientOnceWhenTheOriginalHasUnresolvedOnes()
+        {
+            var original = NewMail("<p>Offer</p>");
+            original.Recipients.Add("Sales Team");
+            original.Recipients.Add("Support Team");
+            original.Save();
+            var sentItem = RedemptionHelper.GetRDOmailFromOutlookMail(NewMail(""), null);
+
+            CallMailClass("EmailFactory", "AddRecipientsToMailItem", new Brirotro.TelneVia.Models.Main.DataObjects.RecipientsTypeObj { RecipientsTO = { "jane@example.com" } }, sentItem,
+                RedemptionHelper.GetRDOmailFromOutlookMail(original, null).Recipients);
+
+            Assert.Equal(new[] { "jane@example.com" }, sentItem.Recipients.Cast<RDORecipient>().Select(r => r.SMTPAddress));
         }
     }
 }

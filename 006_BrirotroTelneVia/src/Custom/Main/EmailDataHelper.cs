@@ -271,6 +271,7 @@ namespace Brirotro.TelneVia.Custom.Main {
                 result = mailUserProp.Value.ToString();
                 log.Debug($"The cancel id was found ({result}) and will be deleted from the mail object.");
                 mailUserProp.Delete();
+                mail.Save();
                 return result;
             } catch (Exception exception) {
                 log.Error(exception, "Failed to get cs4o cancel id!");
@@ -486,9 +487,13 @@ namespace Brirotro.TelneVia.Custom.Main {
                             attachments = olMailItem.Attachments;
                             AddinModuleEvents.Instance.OutlookItemEvents.RemoveConnection();
                             log.Trace("Adding attachment after unhook event listener...");
-                            Microsoft.Office.Interop.Outlook.Attachment attachment = olMailItem.Attachments.Add(path, Microsoft.Office.Interop.Outlook.OlAttachmentType.olEmbeddeditem, 0);
-                            log.Trace("Hooking event listener again...");
-                            AddinModuleEvents.Instance.OutlookItemEvents.ConnectTo(olMailItem, true);
+                            Microsoft.Office.Interop.Outlook.Attachment attachment;
+                            try {
+                                attachment = olMailItem.Attachments.Add(path, Microsoft.Office.Interop.Outlook.OlAttachmentType.olEmbeddeditem, 0);
+                            } finally {
+                                log.Trace("Hooking event listener again...");
+                                AddinModuleEvents.Instance.OutlookItemEvents.ConnectTo(olMailItem, true);
+                            }
                             log.Trace("Setting propery accessor...");
                             attachment.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E", pid);
                             log.Trace("Replacing match with rndString...");
@@ -513,12 +518,17 @@ namespace Brirotro.TelneVia.Custom.Main {
                             }
                             AddinModuleEvents.Instance.OutlookItemEvents.RemoveConnection();
                             log.Trace("Adding attachment after unhook event listener...");
-                            Microsoft.Office.Interop.Outlook.Attachment attachment = olMailItem.Attachments.Add(path, Microsoft.Office.Interop.Outlook.OlAttachmentType.olEmbeddeditem, 0);
-                            log.Trace("Hooking event listener again...");
-                            AddinModuleEvents.Instance.OutlookItemEvents.ConnectTo(olMailItem, true);
+                            Microsoft.Office.Interop.Outlook.Attachment attachment;
+                            try {
+                                attachment = olMailItem.Attachments.Add(path, Microsoft.Office.Interop.Outlook.OlAttachmentType.olEmbeddeditem, 0);
+                            } finally {
+                                log.Trace("Hooking event listener again...");
+                                AddinModuleEvents.Instance.OutlookItemEvents.ConnectTo(olMailItem, true);
+                            }
                             log.Trace("Setting propery accessor...");
                             attachment.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E", pid);
                             log.Trace("Replacing match with rndString...");
+                            htmlBody = htmlBody.Replace(entry, "cid:" + pid);
                             counter++;
                         }
                     }
@@ -647,20 +657,18 @@ namespace Brirotro.TelneVia.Custom.Main {
                 int searchForClosingTagStartIndex = startMatchElement.Index + startMatchElement.Value.Length;
                 MatchCollection closingTagMatches = closingTagRegex.Matches(input, searchForClosingTagStartIndex);
                 MatchCollection tmpOpeningTagMatches = openingTagRegex.Matches(input, searchForClosingTagStartIndex);
-                int depth = 0;
                 int closingTagMatchIdx = 0;
                 Match matchingEndingTag = closingTagMatches[closingTagMatchIdx];
                 foreach (Match nextOpeningTagMatch in tmpOpeningTagMatches) {
-                    if (nextOpeningTagMatch.Index < matchingEndingTag.Index) {
-                        ++depth;
-                    } else {
-                        ++closingTagMatchIdx;
-                        --depth;
-                    }
-                    if (depth == 0) {
+                    // A tag opened before the closing tag found so far is nested: that closing tag is its own, the next one may be ours.
+                    if (nextOpeningTagMatch.Index > matchingEndingTag.Index) {
                         break;
                     }
-                    matchingEndingTag = closingTagMatches[closingTagMatchIdx];
+                    ++closingTagMatchIdx;
+                    matchingEndingTag = closingTagMatchIdx < closingTagMatches.Count ? closingTagMatches[closingTagMatchIdx] : null;
+                    if (matchingEndingTag == null) {
+                        break;
+                    }
                 }
                 if (matchingEndingTag != null) {
                     input = input.Substring(0, matchingEndingTag.Index) + input.Substring(matchingEndingTag.Index + matchingEndingTag.Length);
@@ -710,8 +718,8 @@ namespace Brirotro.TelneVia.Custom.Main {
                     log.Debug("Adding category to email item...");
                     olMailItem.Categories = name;
                 } else if (!olMailItem.Categories.Contains(name)) {
-                    log.Debug("Replacing category on email item...");
-                    olMailItem.Categories = olMailItem.Categories.Replace($"{name}, ", "").Replace($"{name}", "");
+                    log.Debug("Adding category to the categories of the email item...");
+                    olMailItem.Categories = olMailItem.Categories + ", " + name;
                 }
             } catch (Exception exception) {
                 log.Error(exception, "Failed to create categorie!");
@@ -926,6 +934,7 @@ namespace Brirotro.TelneVia.Custom.Main {
                             finalList.Add(olAttachment.DisplayName);
                         }
                         Marshal.ReleaseComObject(olAttachment);
+                        olAttachment = null;
                     }
                 }
             } catch (Exception e) {
