@@ -69,7 +69,10 @@ namespace Brirotro.TelneVia.Custom.Main
                         }
 
 						if (originalMailItem != null)
+						{
 							Marshal.ReleaseComObject(originalMailItem);
+							originalMailItem = null;
+						}
 					}
 					else
                     {
@@ -277,6 +280,8 @@ namespace Brirotro.TelneVia.Custom.Main
 							if (droppedUserAttValues != null)
 								Marshal.ReleaseComObject(droppedUserAttValues);
 
+							Marshal.ReleaseComObject(copiedDraftMail);
+
 							throw new MailboxException(LanguageDictionary.Current.Translate<string>("ExceptionDescriptionGenerateEmailsFromOriginal", "Text"));
                         }
                     }
@@ -400,6 +405,7 @@ namespace Brirotro.TelneVia.Custom.Main
                 else
                 {
                     MessageBox.Show("There is no such record in your address book.");
+                    throw new MailboxException("There is no such record in your address book.");
                 }
 
                 _logger.Trace("Finished to generate email for recipient.");
@@ -571,6 +577,7 @@ namespace Brirotro.TelneVia.Custom.Main
                     if (transUplInfoObj.ErrorStatus.State != UploadErrorState.PendingUserInput)
                     {
                         returnedEntryID = PopulateSentItemToFolders(mailItem, targetList);
+                        mailItem = null; // released by PopulateSentItemToFolders
                     }
                     else
                     {
@@ -743,10 +750,13 @@ namespace Brirotro.TelneVia.Custom.Main
                         {
                             if (string.IsNullOrEmpty(oldRecipient.SMTPAddress))
                             {
+                                if (addedRecipients.Contains(recipient.ToLower()))
+                                    continue;
                                 _logger.Trace("recipient.SMTPAddress was null - using fallback");
                                 var newRecipient = rdoMail.Recipients.Add(recipient);
                                 newRecipient.Type = olTypeID;
                                 _logger.Trace("New recipient item created.");
+                                addedRecipients.Add(recipient.ToLower());
                             }
 							else if (oldRecipient.SMTPAddress.ToLower().Equals(recipient.ToLower()) && !addedRecipients.Contains(recipient.ToLower()))
                             {
