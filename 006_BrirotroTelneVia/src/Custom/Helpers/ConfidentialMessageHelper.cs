@@ -80,6 +80,8 @@ namespace Brirotro.TelneVia.Custom.Helpers
       catch (System.Exception ex)
       {
         ConfidentialMessageHelper._logger.Warn(ex, "Something went wrong while trying to create the encrypted message. Send process will be aborted.");
+        rdoMail?.Delete();
+        throw;
       }
       finally
       {

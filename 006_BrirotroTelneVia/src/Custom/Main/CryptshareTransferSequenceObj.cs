@@ -64,7 +64,7 @@ namespace Brirotro.TelneVia.Custom.Main
         private TransferSettingsObj _transSettingsObj;
         private string _originalMailItemId;
 
-        private static InspectorSubpaneHost _form = null;
+        private InspectorSubpaneHost _form = null;
 
         public QuickRecoveryInformation RecoveryInformation { get; set; }
         public DynamicDataModelTransferDialog DynamicDataModelTransferDialog { get; }
@@ -201,7 +201,7 @@ namespace Brirotro.TelneVia.Custom.Main
                 else if (_recipients.Count <= 0)
                 {
                     string declinedStr = "";
-                    foreach (string add in wrapper.FailedEmailAddresses)
+                    foreach (string add in wrapper.FailedEmailAddresses ?? new string[0])
                     {
                         declinedStr = declinedStr + "\n" + add;
                     }
@@ -505,6 +505,7 @@ namespace Brirotro.TelneVia.Custom.Main
                     catch (Exception ex)
                     {
                         ControllerExceptionsStatic.ProcessException(ex, "Something went wrong while trying to create the encrypted message.");
+                        return;
                     }
                 }
                 this.WpfSubpaneHost.DynamicModelAttachmentManager.IsSent = true;
@@ -930,8 +931,13 @@ namespace Brirotro.TelneVia.Custom.Main
         private void UploadInterruptedCallback(Exception exception)
         {
             this.TransUplInfObj.ProcessingOnServer = false;
+            this.TransUplInfObj.InProgress = false;
+            this.TransUplInfObj.Canceled = true;
+            DynamicDataModelTransferManagerList.Instance.ListOfUploadClients.Remove(TransUplInfObj.DraftMessageEntryID);
             this.log.Error(exception, "Failed to upload interrupted callback!");
-            this.WpfSubpaneHost.Dispatcher.BeginInvoke((Action)(() => this.log.Warn(exception, "Failed to upload. Was cancelled or interrupted!")));
+            this.WpfSubpaneHost.Dispatcher.BeginInvoke((Action)(() => ControllerExceptionsStatic.ProcessException(exception, (string)null)));
+            if (this._rdoMail != null)
+                Marshal.ReleaseComObject((object)this._rdoMail);
         }
 
         internal IDictionary<string, IDictionary<string, string>> PrepareUrlMappings(
