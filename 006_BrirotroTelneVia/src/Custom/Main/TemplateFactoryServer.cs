@@ -251,6 +251,7 @@ namespace Brirotro.TelneVia.Custom.Main
             if (
                 transInfObj.RecipientListAddressBookEntries.Any(x => x.IsSelected) &&
                 PersistentDataModelUserSettings.Instance.SmsGatewaySettings.ActivateSmsGatewayFeature &&
+                transSetObj.PasswordOption != PasswordOptions.SendWithoutPassword &&
                 transSetObj.SendPasswordViaSmsGateway
                 )
             {
