@@ -931,11 +931,13 @@ namespace Brirotro.TelneVia.Custom.Main
         private void UploadInterruptedCallback(Exception exception)
         {
             this.TransUplInfObj.ProcessingOnServer = false;
+            this.log.Error(exception, "Failed to upload interrupted callback!");
+            this.WpfSubpaneHost.Dispatcher.BeginInvoke((Action)(() => this.log.Warn(exception, "Failed to upload. Was cancelled or interrupted!")));
+            if (!this.TransUplInfObj.Canceled) // not the user's cancel (ControllerUploadManagerStatic.StopUpload)
+                this.WpfSubpaneHost.Dispatcher.BeginInvoke((Action)(() => ControllerExceptionsStatic.ProcessException(exception, (string)null)));
             this.TransUplInfObj.InProgress = false;
             this.TransUplInfObj.Canceled = true;
             DynamicDataModelTransferManagerList.Instance.ListOfUploadClients.Remove(TransUplInfObj.DraftMessageEntryID);
-            this.log.Error(exception, "Failed to upload interrupted callback!");
-            this.WpfSubpaneHost.Dispatcher.BeginInvoke((Action)(() => ControllerExceptionsStatic.ProcessException(exception, (string)null)));
             if (this._rdoMail != null)
                 Marshal.ReleaseComObject((object)this._rdoMail);
         }
