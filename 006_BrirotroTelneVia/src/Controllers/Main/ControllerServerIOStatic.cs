@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
@@ -190,7 +191,10 @@ namespace Brirotro.TelneVia.Controllers.Main
             {
                 ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback((sender, cert, chain, sslPolicyErrors) =>
                 {
-                    return true;
+                    // only the Cryptshare servers of the user accounts are accepted without a valid certificate
+                    var request = sender as HttpWebRequest;
+                    return sslPolicyErrors == SslPolicyErrors.None || (request != null && PersistentDataModelUserSettings.Instance.UserAccounts.Any(account =>
+                        Uri.TryCreate(account.ServerUrl, UriKind.Absolute, out var serverUri) && String.Equals(serverUri.Host, request.Address.Host, StringComparison.OrdinalIgnoreCase)));
                 });
             }
         }
