@@ -62,6 +62,21 @@ namespace Brirotro.Tests
         }
 
         [Fact]
+        public void LanguagePacksOfAllAccountsStayAvailable()
+        {
+            using (var other = new CryptshareTestServer(Path.Combine(_home, "server2"), @"{ ""Languages"": [ ""en-GB"", ""fr-FR"" ] }"))
+            {
+                PersistentDataModelUserSettings.Instance.UserAccounts.Add(_account);
+                PersistentDataModelUserSettings.Instance.UserAccounts.Add(new AccountSettingsObj { EMailAddress = "john.doe@example.com", ServerUrl = other.Url });
+                Directory.CreateDirectory(Path.Combine(_home, "config", "Brirotro", "TelneVia", "languages"));
+
+                ControllerServerIOStatic.GetLanguagePacksFromServerSync();
+
+                Assert.Equal(new[] { "de-DE", "en-GB", "fr-FR" }, PersistentDataModelUserSettings.Instance.AvailableGuiLanguages.Keys.OrderBy(l => l));
+            }
+        }
+
+        [Fact]
         public void NotificationTemplateIsFilledPerRecipientSet()
         {
             var replacements = new Dictionary<ICollection<string>, ICollection<TemplateReplacement>>

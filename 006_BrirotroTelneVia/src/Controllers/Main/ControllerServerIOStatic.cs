@@ -374,6 +374,7 @@ namespace Brirotro.TelneVia.Controllers.Main
         /// </summary>
         public static bool GetLanguagePacksFromServerSync()
         {
+            List<String> availableServerLangs = new List<string>();
             foreach (var account in PersistentDataModelUserSettings.Instance.UserAccounts)
             {
                 try
@@ -396,7 +397,6 @@ namespace Brirotro.TelneVia.Controllers.Main
                         }
 
                         string path = Path.Combine(controllers.ApplicationPathController.GetAppDataFolder(), "languages/");
-                        List<String> availableServerLangs = new List<string>();
                         log.Trace("Start to get available language packs from {0} ...", account.ServerUrl);
                         System.Collections.Generic.ICollection<LanguagePack> languagePacks = null;
                         try
