@@ -31,7 +31,6 @@ namespace Brirotro.TelneVia.Controllers.Main
                 worker.DoWork += (sender, e) =>
                 {
                     log.Trace("Start the background-worker to load settings ...");
-                    DynamicDataModelSettings.Instance.SettingsSyncIsBusy = true;
 
                     foreach (AccountSettingsObj accountSettingsGroup in PersistentDataModelUserSettings.Instance.UserAccounts)
                     {
@@ -39,6 +38,7 @@ namespace Brirotro.TelneVia.Controllers.Main
                     }
                 };
 
+                DynamicDataModelSettings.Instance.SettingsSyncIsBusy = true;
                 worker.RunWorkerAsync();
             }
 
@@ -81,7 +81,6 @@ namespace Brirotro.TelneVia.Controllers.Main
                     worker.DoWork += (sender, e) =>
                     {
                         PersistentDataModelUserSettings.Instance.CircularProgressBarIsVisible = true;
-                        DynamicDataModelSettings.Instance.SettingsSyncIsBusy = true;
 
                         ProcessSettings(accSettingsObj);
                     };
@@ -91,6 +90,7 @@ namespace Brirotro.TelneVia.Controllers.Main
                     {
                         OnCompletedWorkerForLoadServerSettings(accSettingsObj, Callback, e);
                     };
+                    DynamicDataModelSettings.Instance.SettingsSyncIsBusy = true;
                     worker.RunWorkerAsync();
 
                 }
