@@ -82,7 +82,7 @@ namespace Brirotro.TelneVia.Controllers.Main
                     {
                         PersistentDataModelUserSettings.Instance.CircularProgressBarIsVisible = true;
 
-                        ProcessSettings(accSettingsObj);
+                        e.Result = ProcessSettings(accSettingsObj);
                     };
 
                     // Startup complete Download of Cryptshare Addon options
@@ -131,7 +131,7 @@ namespace Brirotro.TelneVia.Controllers.Main
 
                 if (Callback != null)
                 {
-                    Callback(true);
+                    Callback((bool)e.Result);
                 }
             }
 
@@ -139,7 +139,7 @@ namespace Brirotro.TelneVia.Controllers.Main
             PersistentDataModelUserSettings.Instance.CircularProgressBarIsVisible = false;
         }
 
-        public static void ProcessSettings(AccountSettingsObj accSettingsObj)
+        public static bool ProcessSettings(AccountSettingsObj accSettingsObj)
         {
             try
             {
@@ -172,10 +172,12 @@ namespace Brirotro.TelneVia.Controllers.Main
                 }
 
                 log.Trace("Finished to load process settings.");
+                return true;
             }
             catch (Exception e)
             {
                 ControllerExceptionsStatic.ProcessException(e, "Process Settings Exception");
+                return false;
             }
         }
 
