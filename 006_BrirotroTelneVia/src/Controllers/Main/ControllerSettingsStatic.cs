@@ -200,7 +200,7 @@ namespace Brirotro.TelneVia.Controllers.Main
             {
                 log.Trace(value + " is not editable.");
 
-                if (Convert.ToBoolean(serverSettings["allowSettingsFromPropertyFiles"].Value) == false)
+                if (!serverSettings.ContainsKey("allowSettingsFromPropertyFiles") || Convert.ToBoolean(serverSettings["allowSettingsFromPropertyFiles"].Value) == false)
                 {
                     log.Trace("Serversettings allowSettingsFromPropertyFiles is false. Check if server settings are valid...");
                     if (CheckIfServerSettingsIsValid(serverSettings, accountSmtp, value))
