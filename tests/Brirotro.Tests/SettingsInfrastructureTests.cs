@@ -110,11 +110,13 @@ namespace Brirotro.Tests
             ControllerSettingsStatic.SaveBindObject("John@example.com");
             Assert.Equal(1, DynamicDataModelSettings.Instance.GetDictValue<int>("john@example.com", "logLevel"));
             Assert.True(LogManager.Configuration.LoggingRules.First().IsLoggingEnabledForLevel(LogLevel.Trace));
+            Assert.True(LogManager.Configuration.LoggingRules.First().IsLoggingEnabledForLevel(LogLevel.Fatal));
 
             DynamicDataModelSettings.Instance.SettingsBindObj.LogLevelBool = false;
             ControllerSettingsStatic.SaveBindObject("john@example.com");
             Assert.Equal(0, DynamicDataModelSettings.Instance.GlobLogLevel);
             Assert.False(LogManager.Configuration.LoggingRules.First().IsLoggingEnabledForLevel(LogLevel.Error));
+            Assert.False(LogManager.Configuration.LoggingRules.First().IsLoggingEnabledForLevel(LogLevel.Fatal));
         }
 
         [Fact]

@@ -30,7 +30,7 @@ namespace Brirotro.TelneVia.Controllers.Main
                 var nLogLogLevel = MapCryptshareLogLevelToNlogLogLevel(logLevel);
 
                 log.Debug($"Setting log level ({logLevel.ToString()}) for logging rule...");
-                LogManager.Configuration.LoggingRules.First().SetLoggingLevels(nLogLogLevel, LogLevel.Error);
+                LogManager.Configuration.LoggingRules.First().SetLoggingLevels(nLogLogLevel, LogLevel.Fatal);
 
                 log.Debug("Reconfiguring existing logger...");
                 LogManager.ReconfigExistingLoggers();
