@@ -70,6 +70,7 @@ namespace Brirotro.TelneVia.Logging
                 return;
             }
 
+            var clientUsedByRemoteLogging = false;
             try
             {
                 await client.Authenticate();
@@ -80,6 +81,7 @@ namespace Brirotro.TelneVia.Logging
                 if (loggingSettings.LogToServer)
                 {
                     AddRemoteLoggingTarget(async (logEntries) => await client.SendLog(logEntries), NLog.LogLevel.Debug);
+                    clientUsedByRemoteLogging = true;
                 }
             }
             catch (CryptshareException e)
@@ -88,7 +90,9 @@ namespace Brirotro.TelneVia.Logging
             }
             finally
             {
-                client.Close();
+                // the remote logging target sends with the client, so it stays open for it
+                if (!clientUsedByRemoteLogging)
+                    client.Close();
             }
         }
 
