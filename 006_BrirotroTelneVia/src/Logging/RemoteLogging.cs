@@ -112,7 +112,7 @@ namespace Brirotro.TelneVia.Logging
                 {
                     await operation(entries);
                 }
-                catch (CryptshareException e)
+                catch (Exception e)
                 {
                     LogManager.Configuration.RemoveTarget(REMOTE_LOGGING_TARGET_IDENTIFIER);
                     LogManager.ReconfigExistingLoggers();
