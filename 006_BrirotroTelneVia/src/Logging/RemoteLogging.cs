@@ -37,7 +37,7 @@ namespace Brirotro.TelneVia.Logging
         /// </summary>
         internal string TargetServerUrl { get; private set; }
         /// <summary>
-        /// The highest log level that must be propagated to the remote logging target.
+        /// The lowest log level that must be propagated to the remote logging target.
         /// </summary>
         internal CryptshareLogLevel LogLevel { get; private set; }
         /// <summary>
@@ -80,7 +80,7 @@ namespace Brirotro.TelneVia.Logging
 
                 if (loggingSettings.LogToServer)
                 {
-                    AddRemoteLoggingTarget(async (logEntries) => await client.SendLog(logEntries), NLog.LogLevel.Debug);
+                    AddRemoteLoggingTarget(async (logEntries) => await client.SendLog(logEntries), ControllerLoggingStatic.MapCryptshareLogLevelToNlogLogLevel(LogLevel));
                     clientUsedByRemoteLogging = true;
                 }
             }
@@ -120,7 +120,7 @@ namespace Brirotro.TelneVia.Logging
                 }
             });
             LogManager.Configuration.AddTarget(methodCallTarget);
-            LogManager.Configuration.AddRule(logLevel, NLog.LogLevel.Error, REMOTE_LOGGING_TARGET_IDENTIFIER);
+            LogManager.Configuration.AddRule(logLevel, NLog.LogLevel.Fatal, REMOTE_LOGGING_TARGET_IDENTIFIER);
             LogManager.ReconfigExistingLoggers();
         }
 
