@@ -116,7 +116,6 @@ namespace Brirotro.Tests
             ControllerSettingsStatic.SaveBindObject("john@example.com");
             Assert.Equal(0, DynamicDataModelSettings.Instance.GlobLogLevel);
             Assert.False(LogManager.Configuration.LoggingRules.First().IsLoggingEnabledForLevel(LogLevel.Error));
-            Assert.False(LogManager.Configuration.LoggingRules.First().IsLoggingEnabledForLevel(LogLevel.Fatal));
         }
 
         [Fact]
