@@ -37,7 +37,7 @@ namespace Brirotro.TelneVia.Logging
         /// </summary>
         internal string TargetServerUrl { get; private set; }
         /// <summary>
-        /// The highest log level that must be propagated to the remote logging target.
+        /// The lowest log level that must be propagated to the remote logging target.
         /// </summary>
         internal CryptshareLogLevel LogLevel { get; private set; }
         /// <summary>
@@ -70,6 +70,7 @@ namespace Brirotro.TelneVia.Logging
                 return;
             }
 
+            var clientUsedByRemoteLogging = false;
             try
             {
                 await client.Authenticate();
@@ -79,7 +80,8 @@ namespace Brirotro.TelneVia.Logging
 
                 if (loggingSettings.LogToServer)
                 {
-                    AddRemoteLoggingTarget(async (logEntries) => await client.SendLog(logEntries), NLog.LogLevel.Debug);
+                    AddRemoteLoggingTarget(async (logEntries) => await client.SendLog(logEntries), ControllerLoggingStatic.MapCryptshareLogLevelToNlogLogLevel(LogLevel));
+                    clientUsedByRemoteLogging = true;
                 }
             }
             catch (CryptshareException e)
@@ -88,7 +90,9 @@ namespace Brirotro.TelneVia.Logging
             }
             finally
             {
-                client.Close();
+                // the remote logging target sends with the client, so it stays open for it
+                if (!clientUsedByRemoteLogging)
+                    client.Close();
             }
         }
 
@@ -108,7 +112,7 @@ namespace Brirotro.TelneVia.Logging
                 {
                     await operation(entries);
                 }
-                catch (CryptshareException e)
+                catch (Exception e)
                 {
                     LogManager.Configuration.RemoveTarget(REMOTE_LOGGING_TARGET_IDENTIFIER);
                     LogManager.ReconfigExistingLoggers();
@@ -116,7 +120,7 @@ namespace Brirotro.TelneVia.Logging
                 }
             });
             LogManager.Configuration.AddTarget(methodCallTarget);
-            LogManager.Configuration.AddRule(logLevel, NLog.LogLevel.Error, REMOTE_LOGGING_TARGET_IDENTIFIER);
+            LogManager.Configuration.AddRule(logLevel, NLog.LogLevel.Fatal, REMOTE_LOGGING_TARGET_IDENTIFIER);
             LogManager.ReconfigExistingLoggers();
         }
 

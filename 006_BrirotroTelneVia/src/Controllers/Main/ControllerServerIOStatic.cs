@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
@@ -190,7 +191,10 @@ namespace Brirotro.TelneVia.Controllers.Main
             {
                 ServicePointManager.ServerCertificateValidationCallback += new RemoteCertificateValidationCallback((sender, cert, chain, sslPolicyErrors) =>
                 {
-                    return true;
+                    // only the Cryptshare servers of the user accounts are accepted without a valid certificate
+                    var request = sender as HttpWebRequest;
+                    return sslPolicyErrors == SslPolicyErrors.None || (request != null && PersistentDataModelUserSettings.Instance.UserAccounts.Any(account =>
+                        Uri.TryCreate(account.ServerUrl, UriKind.Absolute, out var serverUri) && String.Equals(serverUri.Host, request.Address.Host, StringComparison.OrdinalIgnoreCase)));
                 });
             }
         }
@@ -370,6 +374,7 @@ namespace Brirotro.TelneVia.Controllers.Main
         /// </summary>
         public static bool GetLanguagePacksFromServerSync()
         {
+            List<String> availableServerLangs = new List<string>();
             foreach (var account in PersistentDataModelUserSettings.Instance.UserAccounts)
             {
                 try
@@ -392,7 +397,6 @@ namespace Brirotro.TelneVia.Controllers.Main
                         }
 
                         string path = Path.Combine(controllers.ApplicationPathController.GetAppDataFolder(), "languages/");
-                        List<String> availableServerLangs = new List<string>();
                         log.Trace("Start to get available language packs from {0} ...", account.ServerUrl);
                         System.Collections.Generic.ICollection<LanguagePack> languagePacks = null;
                         try

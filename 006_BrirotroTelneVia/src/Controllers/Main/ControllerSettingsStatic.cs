@@ -31,7 +31,6 @@ namespace Brirotro.TelneVia.Controllers.Main
                 worker.DoWork += (sender, e) =>
                 {
                     log.Trace("Start the background-worker to load settings ...");
-                    DynamicDataModelSettings.Instance.SettingsSyncIsBusy = true;
 
                     foreach (AccountSettingsObj accountSettingsGroup in PersistentDataModelUserSettings.Instance.UserAccounts)
                     {
@@ -39,6 +38,7 @@ namespace Brirotro.TelneVia.Controllers.Main
                     }
                 };
 
+                DynamicDataModelSettings.Instance.SettingsSyncIsBusy = true;
                 worker.RunWorkerAsync();
             }
 
@@ -81,9 +81,8 @@ namespace Brirotro.TelneVia.Controllers.Main
                     worker.DoWork += (sender, e) =>
                     {
                         PersistentDataModelUserSettings.Instance.CircularProgressBarIsVisible = true;
-                        DynamicDataModelSettings.Instance.SettingsSyncIsBusy = true;
 
-                        ProcessSettings(accSettingsObj);
+                        e.Result = ProcessSettings(accSettingsObj);
                     };
 
                     // Startup complete Download of Cryptshare Addon options
@@ -91,6 +90,7 @@ namespace Brirotro.TelneVia.Controllers.Main
                     {
                         OnCompletedWorkerForLoadServerSettings(accSettingsObj, Callback, e);
                     };
+                    DynamicDataModelSettings.Instance.SettingsSyncIsBusy = true;
                     worker.RunWorkerAsync();
 
                 }
@@ -131,7 +131,7 @@ namespace Brirotro.TelneVia.Controllers.Main
 
                 if (Callback != null)
                 {
-                    Callback(true);
+                    Callback((bool)e.Result);
                 }
             }
 
@@ -139,7 +139,7 @@ namespace Brirotro.TelneVia.Controllers.Main
             PersistentDataModelUserSettings.Instance.CircularProgressBarIsVisible = false;
         }
 
-        public static void ProcessSettings(AccountSettingsObj accSettingsObj)
+        public static bool ProcessSettings(AccountSettingsObj accSettingsObj)
         {
             try
             {
@@ -172,10 +172,12 @@ namespace Brirotro.TelneVia.Controllers.Main
                 }
 
                 log.Trace("Finished to load process settings.");
+                return true;
             }
             catch (Exception e)
             {
                 ControllerExceptionsStatic.ProcessException(e, "Process Settings Exception");
+                return false;
             }
         }
 
@@ -198,7 +200,7 @@ namespace Brirotro.TelneVia.Controllers.Main
             {
                 log.Trace(value + " is not editable.");
 
-                if (Convert.ToBoolean(serverSettings["allowSettingsFromPropertyFiles"].Value) == false)
+                if (!serverSettings.ContainsKey("allowSettingsFromPropertyFiles") || Convert.ToBoolean(serverSettings["allowSettingsFromPropertyFiles"].Value) == false)
                 {
                     log.Trace("Serversettings allowSettingsFromPropertyFiles is false. Check if server settings are valid...");
                     if (CheckIfServerSettingsIsValid(serverSettings, accountSmtp, value))
