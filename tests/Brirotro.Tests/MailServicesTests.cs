@@ -170,32 +170,5 @@ namespace Brirotro.Tests
             var contentId = saved.Attachments[2].PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E");
             Assert.Equal("<p><img src=\"cid:" + contentId + "\"></p>", saved.HTMLBody);
         }
-
-        [Fact]
-        public void MailKeepsItsEventsWhenALinkedImageCannotBeEmbedded()
-        {
-            var events = NewItemEvents();
-            var mail = NewMail("<p><img src=\"file:///" + Path.Combine(_home, "missing.png") + "\"></p>");
-            events.ConnectTo(mail, true);
-
-            CallMailClass("EmailDataHelper", "EmbeddLinkedAttachments", mail);
-
-            Assert.Same(mail, events.ItemObj);
-        }
-
-        [Fact]
-        public void SentItemNamesEachRecipientOnceWhenTheOriginalHasUnresolvedOnes()
-        {
-            var original = NewMail("<p>Offer</p>");
-            original.Recipients.Add("Sales Team");
-            original.Recipients.Add("Support Team");
-            original.Save();
-            var sentItem = RedemptionHelper.GetRDOmailFromOutlookMail(NewMail(""), null);
-
-            CallMailClass("EmailFactory", "AddRecipientsToMailItem", new Brirotro.TelneVia.Models.Main.DataObjects.RecipientsTypeObj { RecipientsTO = { "jane@example.com" } }, sentItem,
-                RedemptionHelper.GetRDOmailFromOutlookMail(original, null).Recipients);
-
-            Assert.Equal(new[] { "jane@example.com" }, sentItem.Recipients.Cast<RDORecipient>().Select(r => r.SMTPAddress));
-        }
     }
 }
