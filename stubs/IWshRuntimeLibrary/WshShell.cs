@@ -1,5 +1,5 @@
 // Stand-in for the Windows Script Host shell (IWshRuntimeLibrary), which is not to be had here.
-// Only the members that 001_CreateSendToContextEntry calls. Save writes the shortcut as plain
+// Only the members that CreateSendToContextEntry calls. Save writes the shortcut as plain
 // "Name=Value" lines at the shortcut's path instead of the binary .lnk format.
 using System.IO;
 
