@@ -128,8 +128,8 @@ namespace MethodTimeLogger
             return stringBuilder.ToString();
         }
 
-        private static string FormatString(string arg1, string arg2)
-            => string.Format("{0,-85} - {1,10}", arg1, arg2);
+        private static string FormatString(string methodName, string duration)
+            => string.Format("{0,-85} - {1,10}", methodName, duration);
 
         private static int GetThreadId()
         {
