@@ -25,7 +25,7 @@ namespace Brirotro.VelneDor.Helper
                 log.Info("Windows version number (Major.Minor.Build.RevisionVersion): {0}", OSVersionInfo.VersionString);
                 log.Info("Windows version name (edition): {0} ({1})", OSVersionInfo.Name, OSVersionInfo.Edition);
                 var archi = Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE",
-                    EnvironmentVariableTarget.Machine).ToString();
+                    EnvironmentVariableTarget.Machine);
                 log.Info("Windows Architecture: {0}", archi.StartsWith("x86") ? "32Bit" : "64bit");
                 log.Info("TerminalserverSession: {0}", SystemInformation.TerminalServerSession);
                 log.Info(@"+++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++");
