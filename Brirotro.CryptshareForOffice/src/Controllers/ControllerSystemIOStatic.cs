@@ -26,7 +26,7 @@ namespace Brirotro.CryptshareForOffice.Controllers
             }
         }
 
-        public static void AddInStatup()
+        public static void AddInStartup()
         {
             Directory.CreateDirectory(GetTempDirectory);
         }

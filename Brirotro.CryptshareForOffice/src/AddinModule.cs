@@ -74,7 +74,7 @@ namespace Brirotro.CryptshareForOffice
 
         private void AddinModule_AddinStartupComplete(object sender, EventArgs e)
         {
-            ControllerSystemIOStatic.AddInStatup();
+            ControllerSystemIOStatic.AddInStartup();
         }
 
         #endregion
