@@ -243,7 +243,7 @@ namespace Brirotro.TelneVia
             {
                 var mail = (Outlook.MailItem)((Outlook.Inspector)inspector).CurrentItem;
 
-                // The file list of a draft made by VelneDor (004/005) or of an earlier Cryptshare transfer
+                // The file list of a draft made by VelneDor or of an earlier Cryptshare transfer
                 var files = EmailDataHelper.GetCS4OPROPS<string>(mail, "CS4OPROPS");
                 if (string.IsNullOrEmpty(files) && !mail.HasSensitiveInformation())
                     return;
