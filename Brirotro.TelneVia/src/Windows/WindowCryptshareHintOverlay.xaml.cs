@@ -21,10 +21,10 @@ namespace Brirotro.TelneVia.Windows
 
         private void AcceptedButton_Click(object sender, RoutedEventArgs e)
         {
-            var currConfig = EmailDataHelper.GetCurrentUserSmtpAddress(false);
+            var smtpAddress = EmailDataHelper.GetCurrentUserSmtpAddress(false);
 
-            var hintSettings = DynamicDataModelSettings.Instance.SettingsList[currConfig];
-            ServerOptionValue setting = hintSettings["showPaperclipHint"];
+            var accountSettings = DynamicDataModelSettings.Instance.SettingsList[smtpAddress];
+            ServerOptionValue setting = accountSettings["showPaperclipHint"];
             setting.Value = (!cbAgreement.IsChecked).Value.ToString();
 
             Close();
