@@ -37,13 +37,13 @@ namespace Brirotro.TelneVia.Views.Custom
         /// </summary>
         public string TargetUrl
         {
-            get => (string)GetValue(LabelProperty);
-            set => SetValue(LabelProperty, value);
+            get => (string)GetValue(TargetUrlProperty);
+            set => SetValue(TargetUrlProperty, value);
         }
 
         /// <summary>
-        /// Label property of this user control.
+        /// The dependency property of <see cref="TargetUrl"/>.
         /// </summary>
-        public static readonly DependencyProperty LabelProperty = DependencyProperty.Register("TargetUrl", typeof(string), typeof(QuestionMark), new PropertyMetadata(""));
+        public static readonly DependencyProperty TargetUrlProperty = DependencyProperty.Register("TargetUrl", typeof(string), typeof(QuestionMark), new PropertyMetadata(""));
     }
 }
