@@ -340,12 +340,12 @@ namespace Brirotro.TelneVia.Views.SettingsDialog
                     };
                     SetBinding(VisibilityProperty, visibilityKeepIncomingAttachmentSizeMaxModel);
 
-                    Binding enabledUploadKeepIncomingAttachmentSizeMaxModel = new Binding("SettingsBindObj.KeepIncomingAttachmentSizeMaxIsEnabled")
+                    Binding enabledKeepIncomingAttachmentSizeMaxModel = new Binding("SettingsBindObj.KeepIncomingAttachmentSizeMaxIsEnabled")
                     { 
                         Source = DataContext,
                         UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
                     };
-                    SetBinding(IsEnabledProperty, enabledUploadKeepIncomingAttachmentSizeMaxModel);
+                    SetBinding(IsEnabledProperty, enabledKeepIncomingAttachmentSizeMaxModel);
                     break;
                 case SettingEntry_KeepOutgoingAttachmentSizeMax:
                     lbSettingName.Content = LanguageDictionary.Current.Translate<string>(SettingEntry_KeepOutgoingAttachmentSizeMax, ContentString);
