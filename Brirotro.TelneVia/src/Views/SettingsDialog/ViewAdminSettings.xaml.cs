@@ -19,9 +19,9 @@ namespace Brirotro.TelneVia.Views.SettingsDialog
             DataContext = DynamicDataModelSettings.Instance;
             
             //Iterate through all settings
-            foreach (var _Child in spSettingsList.Children)
+            foreach (var element in spSettingsList.Children)
             {
-                if (_Child is SettingEntry child)
+                if (element is SettingEntry child)
                 {
                     child.DataContext = DynamicDataModelSettings.Instance;
                     child.SetBindings();
