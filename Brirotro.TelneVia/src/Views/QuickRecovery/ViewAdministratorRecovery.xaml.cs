@@ -24,9 +24,9 @@ namespace Brirotro.TelneVia.Views.QuickRecovery
         /// <param name="e"><inheritdoc /></param>
         private void WebBrowser_OnLoaded(object sender, RoutedEventArgs e)
         {
-            if (sender is WebBrowser c && ((WindowQuickRecoveryViewModel)DataContext).AdminInformation != null)
+            if (sender is WebBrowser webBrowser && ((WindowQuickRecoveryViewModel)DataContext).AdminInformation != null)
             {
-                c.NavigateToString(((WindowQuickRecoveryViewModel)DataContext).AdminInformation);
+                webBrowser.NavigateToString(((WindowQuickRecoveryViewModel)DataContext).AdminInformation);
             }
         }
     }
