@@ -33,15 +33,15 @@ namespace Brirotro.TelneVia.Views.TransferDialog
                         Owner = windowTransferDialog
                     };
 
-                bool? certificationSelected = !windowQuickRecovery.ShowDialog();
+                bool? recoveryRequired = !windowQuickRecovery.ShowDialog();
 
                 ViewTransferSettings viewTransferSettings = this.FindVisualParent<ViewTransferSettings>();
                 DynamicDataModelTransferDialog dynamicDataModelTransferDialog = windowTransferDialog.DynamicDataModelTransferDialog;
 
-                if (certificationSelected.HasValue && !((WindowQuickRecoveryViewModel)windowQuickRecovery.DataContext).QuickWasReset)
+                if (recoveryRequired.HasValue && !((WindowQuickRecoveryViewModel)windowQuickRecovery.DataContext).QuickWasReset)
                 {
-                    dynamicDataModelTransferDialog.PolicyRuleDto.RecoveryRequired = certificationSelected.Value;
-                    windowTransferDialog.CryptTransSeqObj.WpfSubpaneHost.DynamicModelAttachmentManager.RecoveryRequired = certificationSelected.Value;
+                    dynamicDataModelTransferDialog.PolicyRuleDto.RecoveryRequired = recoveryRequired.Value;
+                    windowTransferDialog.CryptTransSeqObj.WpfSubpaneHost.DynamicModelAttachmentManager.RecoveryRequired = recoveryRequired.Value;
                 }
                 else
                 {
