@@ -83,8 +83,7 @@ namespace Brirotro.TelneVia.controllers
             //Set the path to the CS4O folder
             string cs4oFolderPath = Path.Combine(localApplicationFolderPath, "Brirotro", "TelneVia");
             //End folder path with backlash
-            char driveCharacter = Path.DirectorySeparatorChar;
-                cs4oFolderPath += driveCharacter;
+            cs4oFolderPath += Path.DirectorySeparatorChar;
             return cs4oFolderPath;
         }
 
@@ -104,8 +103,7 @@ namespace Brirotro.TelneVia.controllers
 
         public static string GetAppDataLocalTempPath()
         {
-            string storeFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Temp\\CS4O-Temp\\";
-            return storeFolder;
+            return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Temp\\CS4O-Temp\\";
         }
 
         public static string GetCS4OUserConfigXmlFileName()
@@ -120,15 +118,13 @@ namespace Brirotro.TelneVia.controllers
 
         public static string GetAppDataLocalTempPathForEmbeddedAttachments()
         {
-            string storeFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Temp\CS4O-Temp\TmpEmbeddedGfx\";
-            return storeFolder;
+            return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Temp\CS4O-Temp\TmpEmbeddedGfx\";
         }
 
         public static string GetSupportZipDataPath()
         {
             //use the CS4O-Temp path for temporary file saving
-            string usedStorePath = Path.Combine(GetAppDataLocalTempPath(), "SupportZip\\");
-            return usedStorePath;
+            return Path.Combine(GetAppDataLocalTempPath(), "SupportZip\\");
         }
     }
 }
