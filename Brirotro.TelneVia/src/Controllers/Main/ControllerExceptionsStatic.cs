@@ -25,17 +25,17 @@ namespace Brirotro.TelneVia.Controllers.Main
 
                 if (exception is CryptshareServerException)
                 {   
-                    var translationKey = "ServerException_" + ((CryptshareException) (exception as CryptshareServerException)).Code.ToString();
+                    var translationKey = "ServerException_" + (exception as CryptshareServerException).Code.ToString();
                     message = LanguageDictionary.Current.Translate<string>(translationKey, "Text");
                     winEx = new WindowException(exception, message);
                 }
                 else if (exception is ClientException)
                 {
-                    var translationKey = "ClientException_" + ((CryptshareException)(exception as ClientException)).Code.ToString();
+                    var translationKey = "ClientException_" + (exception as ClientException).Code.ToString();
                     message = LanguageDictionary.Current.Translate<string>(translationKey, "Text");
 
                     // Here we want to shown a different translation message
-                    if (((CryptshareException) (exception as ClientException)).Code == -1)
+                    if ((exception as ClientException).Code == -1)
                     {
                         message = LanguageDictionary.Current.Translate<string>("ClientException_minus1", "Text");
                     }
