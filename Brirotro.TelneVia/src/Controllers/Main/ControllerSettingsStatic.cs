@@ -153,11 +153,11 @@ namespace Brirotro.TelneVia.Controllers.Main
                     if (serverSettings.Count > 0)
                     {
                         var defaultSettings = ConstantsModel.SERVER_SETTINGS_DEFAULT_VALUES;
-                        foreach (string value in defaultSettings.Keys)
+                        foreach (string settingName in defaultSettings.Keys)
                         {
-                            log.Trace("Server Settings Default Values: " + value);
+                            log.Trace("Server Settings Default Values: " + settingName);
 
-                            ProcessSettingsHelper(serverSettings, accSettingsObj.EMailAddress, value);
+                            ProcessSettingsHelper(serverSettings, accSettingsObj.EMailAddress, settingName);
                         }
                     }
                     else
@@ -182,75 +182,72 @@ namespace Brirotro.TelneVia.Controllers.Main
         }
 
 
-        private static void ProcessSettingsHelper(IDictionary<string, ServerOptionValue> serverSettings, string accountSmtp, string value)
+        private static void ProcessSettingsHelper(IDictionary<string, ServerOptionValue> serverSettings, string accountSmtp, string settingName)
         {
             log.Trace("Started Process Setting Helper ...");
 
             accountSmtp = accountSmtp.ToLower();
 
-            if (!serverSettings.ContainsKey(value))
+            if (!serverSettings.ContainsKey(settingName))
             {
                 return;
             }
 
             // restriction type:
             // 0 - editable on client, 1 - readonly for client (is value from server), 2 - forbidden
-            if ((serverSettings[value].Restriction != AddonOptionRestriction.None) ||
-                DynamicDataModelSettings.Instance.SettingsList[accountSmtp][value].IsInitialValue)
+            if ((serverSettings[settingName].Restriction != AddonOptionRestriction.None) ||
+                DynamicDataModelSettings.Instance.SettingsList[accountSmtp][settingName].IsInitialValue)
             {
-                log.Trace(value + " is not editable.");
+                log.Trace(settingName + " is not editable.");
 
                 if (!serverSettings.ContainsKey("allowSettingsFromPropertyFiles") || Convert.ToBoolean(serverSettings["allowSettingsFromPropertyFiles"].Value) == false)
                 {
                     log.Trace("Serversettings allowSettingsFromPropertyFiles is false. Check if server settings are valid...");
-                    if (CheckIfServerSettingsIsValid(serverSettings, accountSmtp, value))
+                    if (CheckIfServerSettingsIsValid(serverSettings, accountSmtp, settingName))
                     {
                         log.Trace("Server Settings are valid!");
-                        DynamicDataModelSettings.Instance.SettingsList[accountSmtp][value].Value = serverSettings[value].Value;
-                        DynamicDataModelSettings.Instance.SettingsList[accountSmtp][value].Restriction = serverSettings[value].Restriction;
-                        DynamicDataModelSettings.Instance.SettingsList[accountSmtp][value].Type = serverSettings[value].Type;
-                        DynamicDataModelSettings.Instance.SettingsList[accountSmtp][value].IsInitialValue = false;
+                        DynamicDataModelSettings.Instance.SettingsList[accountSmtp][settingName].Value = serverSettings[settingName].Value;
+                        DynamicDataModelSettings.Instance.SettingsList[accountSmtp][settingName].Restriction = serverSettings[settingName].Restriction;
+                        DynamicDataModelSettings.Instance.SettingsList[accountSmtp][settingName].Type = serverSettings[settingName].Type;
+                        DynamicDataModelSettings.Instance.SettingsList[accountSmtp][settingName].IsInitialValue = false;
                     }
                 }
             }
-            else if (serverSettings[value].Restriction == AddonOptionRestriction.None)
+            else if (serverSettings[settingName].Restriction == AddonOptionRestriction.None)
             {
-                log.Trace(value + " is editable. Check if server settings are valid...");
-                if (CheckIfServerSettingsIsValid(serverSettings, accountSmtp, value))
+                log.Trace(settingName + " is editable. Check if server settings are valid...");
+                if (CheckIfServerSettingsIsValid(serverSettings, accountSmtp, settingName))
                 {
                     log.Trace("Server Settings are valid!");
                     // check if on restricted _local mode you are typing on the field. It will prevent that
                     // current value is overwitten by the server value.
-                    if (DynamicDataModelSettings.Instance.SettingsList[accountSmtp][value].Restriction != AddonOptionRestriction.None)
+                    if (DynamicDataModelSettings.Instance.SettingsList[accountSmtp][settingName].Restriction != AddonOptionRestriction.None)
                     {
-                        DynamicDataModelSettings.Instance.SettingsList[accountSmtp][value].Value = serverSettings[value].Value;
+                        DynamicDataModelSettings.Instance.SettingsList[accountSmtp][settingName].Value = serverSettings[settingName].Value;
                     }
-                    DynamicDataModelSettings.Instance.SettingsList[accountSmtp][value].Restriction = serverSettings[value].Restriction;
-                    DynamicDataModelSettings.Instance.SettingsList[accountSmtp][value].Type = serverSettings[value].Type;
-                    DynamicDataModelSettings.Instance.SettingsList[accountSmtp][value].IsInitialValue = false;
+                    DynamicDataModelSettings.Instance.SettingsList[accountSmtp][settingName].Restriction = serverSettings[settingName].Restriction;
+                    DynamicDataModelSettings.Instance.SettingsList[accountSmtp][settingName].Type = serverSettings[settingName].Type;
+                    DynamicDataModelSettings.Instance.SettingsList[accountSmtp][settingName].IsInitialValue = false;
                 }
             }
         }
 
-        private static bool CheckIfServerSettingsIsValid(IDictionary<string, ServerOptionValue> serverSettings, string accountSmtp, string value)
+        private static bool CheckIfServerSettingsIsValid(IDictionary<string, ServerOptionValue> serverSettings, string accountSmtp, string settingName)
         {
-            if (serverSettings[value] != null && serverSettings[value].Value != null)
+            if (serverSettings[settingName] != null && serverSettings[settingName].Value != null)
             {
-                var restriction = serverSettings[value].Restriction;
-                var type = serverSettings[value].Type;
-
                 return true;
             }
             else
             {
-                log.Warn("A received server value is not valid: {0}", value);
+                log.Warn("A received server value is not valid: {0}", settingName);
                 log.Warn("Default value will be applied - Name: {0} || Value: {1} || Restriction: {2} || Type: {3}",
-                    value,
-                    ConstantsModel.SERVER_SETTINGS_DEFAULT_VALUES[value].Value,
-                    ConstantsModel.SERVER_SETTINGS_DEFAULT_VALUES[value].Restriction,
-                    ConstantsModel.SERVER_SETTINGS_DEFAULT_VALUES[value].Type);
+                    settingName,
+                    ConstantsModel.SERVER_SETTINGS_DEFAULT_VALUES[settingName].Value,
+                    ConstantsModel.SERVER_SETTINGS_DEFAULT_VALUES[settingName].Restriction,
+                    ConstantsModel.SERVER_SETTINGS_DEFAULT_VALUES[settingName].Type);
 
-                DynamicDataModelSettings.Instance.SettingsList[accountSmtp][value] = ConstantsModel.SERVER_SETTINGS_DEFAULT_VALUES[value];
+                DynamicDataModelSettings.Instance.SettingsList[accountSmtp][settingName] = ConstantsModel.SERVER_SETTINGS_DEFAULT_VALUES[settingName];
                 return false;
             }
         }
@@ -569,7 +566,7 @@ namespace Brirotro.TelneVia.Controllers.Main
                     DynamicDataModelSettings.Instance.SettingsBindObj.KeepIncomingAttachmentSizePromptIsVisible = true;
                 }
 
-                //KOASM
+                //KOASP
                 DynamicDataModelSettings.Instance.SettingsBindObj.KeepOutgoingAttachmentSizePrompt = DynamicDataModelSettings.Instance.GetDictValue<int>(smtpAddress, "keepOutgoingAttachmentSizePrompt");
                 DynamicDataModelSettings.Instance.SettingsBindObj.KeepOutgoingAttachmentSizePromptBool = DynamicDataModelSettings.Instance.SettingsBindObj.KeepOutgoingAttachmentSizePrompt > -1;
 
@@ -681,13 +678,13 @@ namespace Brirotro.TelneVia.Controllers.Main
 
             foreach (var account in DynamicDataModelSettings.Instance.SettingsList)
             {
-                int tmpValue = DynamicDataModelSettings.Instance.GetDictValue<int>(account.Key, "logLevel");
+                int logLevel = DynamicDataModelSettings.Instance.GetDictValue<int>(account.Key, "logLevel");
 
-                if (tmpValue > 0)
+                if (logLevel > 0)
                 {
-                    log.Trace("Found loglevel {0} in account {1}", tmpValue, account.Key);
+                    log.Trace("Found loglevel {0} in account {1}", logLevel, account.Key);
 
-                    DynamicDataModelSettings.Instance.GlobLogLevel = tmpValue;
+                    DynamicDataModelSettings.Instance.GlobLogLevel = logLevel;
                     ControllerLoggingStatic.SetLogging(ControllerLoggingStatic.MapLogLevel(DynamicDataModelSettings.Instance.GlobLogLevel));
                     log.Trace("Finish to check gloable log-level by each account.");
                     return;
