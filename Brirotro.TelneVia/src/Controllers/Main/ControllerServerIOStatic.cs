@@ -566,9 +566,9 @@ namespace Brirotro.TelneVia.Controllers.Main
                 dictResult = client.RequestEmailTemplate(title, replacementsRequest, cultureInfo, type);
                 log.Debug("Finished to get template from {0} server!", title);
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                log.Error(ex2, "Failed to get mail template from server!");
+                log.Error(ex, "Failed to get mail template from server!");
                 throw;
             }
             return dictResult;
