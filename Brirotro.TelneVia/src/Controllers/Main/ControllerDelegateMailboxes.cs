@@ -101,13 +101,13 @@ namespace Brirotro.TelneVia.Controllers.Main
         /// <summary>
         /// To scan for new items from delagate mailboxes.
         /// </summary>
-        /// <param name="s">
+        /// <param name="sender">
         /// Event sender.
         /// </param>
-        /// <param name="eve">
+        /// <param name="e">
         /// Event Args.
         /// </param>
-        public static void ScanForNewMailsInDelegateMailboxes(object s, EventArgs eve)
+        public static void ScanForNewMailsInDelegateMailboxes(object sender, EventArgs e)
         {
             RDOSession rdoSession = null;
             RDOStores rdoStores = null;
@@ -190,7 +190,6 @@ namespace Brirotro.TelneVia.Controllers.Main
                         if (exchangeStore.Owner?.SMTPAddress != null && DelegateMailboxObserverList.ContainsKey(exchangeStore.Owner.SMTPAddress))
                         {
                             var lastScan = DelegateMailboxObserverList[exchangeStore.Owner.SMTPAddress].Item1;
-                            var nmd = DelegateMailboxObserverList[exchangeStore.Owner.SMTPAddress].Item2;
                             var scanStart = DateTime.Now;
 
                             rdoFolder = rdoStore.GetDefaultFolder(rdoDefaultFolders.olFolderInbox);
