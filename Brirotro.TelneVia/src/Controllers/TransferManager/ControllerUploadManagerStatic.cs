@@ -30,8 +30,8 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
 				transUplObj.InProgress = false;
 				transUplObj.CurrentProgress = 0;
 
-				List<AttachmentObj> attacObjList = new List<AttachmentObj>(transUplObj.AttachmentList);
-				AttachmentObj attObj = attacObjList.Find(x => x.FileName.EndsWith("encrypted_message.eml"));
+				List<AttachmentObj> attachmentObjList = new List<AttachmentObj>(transUplObj.AttachmentList);
+				AttachmentObj attObj = attachmentObjList.Find(x => x.FileName.EndsWith("encrypted_message.eml"));
 				if (attObj != null)
 				{
 					log.Trace("Delete attachmentObj...");
@@ -68,25 +68,25 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
 		{
 			log.Trace("Start to filter upload manager by email adress '" + email + "'...");
 
-			ScrollContentPresenter scroolContentViewer = UIHelper.FindChild<ScrollContentPresenter>(scrollViewer);
-			if (scroolContentViewer == null)
+			ScrollContentPresenter scrollContentPresenter = UIHelper.FindChild<ScrollContentPresenter>(scrollViewer);
+			if (scrollContentPresenter == null)
 				return;
 
-			Panel itemsPanel = UIHelper.FindChild<Panel>(scroolContentViewer);
+			Panel itemsPanel = UIHelper.FindChild<Panel>(scrollContentPresenter);
 			if (itemsPanel == null)
 				return;
 
 			foreach (var item in itemsPanel.Children)
 			{
-				var itemEmail = ((ContentPresenter)item).DataContext;
-				string checkValue = (itemEmail as TransferUploadInfoObj).SenderSmtpAddress.ToLower();
+				var itemDataContext = ((ContentPresenter)item).DataContext;
+				string senderAddress = (itemDataContext as TransferUploadInfoObj).SenderSmtpAddress.ToLower();
 
 				//set default visibility
 				((UIElement)item).Visibility = Visibility.Visible;
 
 				if (!email.Equals("*"))
 				{
-					if (!checkValue.Equals(email.ToLower()))
+					if (!senderAddress.Equals(email.ToLower()))
 					{
 						//not in filtered list, so let's hide it
 						((UIElement)item).Visibility = Visibility.Collapsed;
