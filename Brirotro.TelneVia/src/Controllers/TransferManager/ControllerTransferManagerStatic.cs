@@ -237,7 +237,7 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
             _logger.Trace("Finished to check undownloaded transfers.");
         }
 
-        private static void SetUnreadMessageCount(int index)
+        private static void SetUnreadMessageCount(int count)
         {
         }
 
