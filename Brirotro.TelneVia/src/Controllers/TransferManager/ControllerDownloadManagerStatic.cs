@@ -92,11 +92,11 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
             viewDownManager.viewSelectFolder.spFolderList.Children.Clear();
             viewDownManager.viewSelectFolder.Visibility = Visibility.Visible;
 
-            Folders oWhs = null;
+            Folders sessionFolders = null;
 
             try
             {
-                oWhs = AddinModule.CurrentInstance.OutlookApp.Session.Folders;
+                sessionFolders = AddinModule.CurrentInstance.OutlookApp.Session.Folders;
 
                 log.Trace("Found folders:");
                 foreach (var item in UserSettings.AvailableOutlookAccounts)
@@ -113,9 +113,9 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
             }
             finally
             {
-                if (oWhs != null)
+                if (sessionFolders != null)
                 {
-                    Marshal.ReleaseComObject(oWhs);
+                    Marshal.ReleaseComObject(sessionFolders);
                 }
             }
 
@@ -235,7 +235,7 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
             {
                 using (BackgroundWorker bgWorker = new BackgroundWorker())
                 {
-                    bgWorker.DoWork += new DoWorkEventHandler((sende, e) => {
+                    bgWorker.DoWork += new DoWorkEventHandler((sender, e) => {
 
                         Thread.Sleep(new TimeSpan(0, 0, UserSettings.SearchDelayTimerSecondsNewNotifications));
 
@@ -291,7 +291,7 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
                         }
                     });
 
-                    bgWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler((sende, e) => {
+                    bgWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler((sender, e) => {
 
                         if (e.Error != null)
                         {
@@ -495,9 +495,7 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
                     transDownInfObj.DownloadUrls.Enqueue(transDownInfObj.DownloadUrl + "&get=" + item[0]);
                     transDownInfObj.FileNames.Enqueue(item[1]);
 
-                    string filenameForImport = item[1];
-
-                    transDownInfObj.FileNamesForImport.Add(filenameForImport);
+                    transDownInfObj.FileNamesForImport.Add(item[1]);
                 }
 
                 ShowImportSettings(transDownInfObj, downProgItem);
@@ -632,16 +630,16 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
                 {
                     transferDownloadInfoObject.DeleteAfterDwonload = false;
 
-                    var catSetting = UserSettings.DownloadSettings;
-                    var folderLocation = catSetting.FolderLocation;
+                    var downloadSettings = UserSettings.DownloadSettings;
+                    var folderLocation = downloadSettings.FolderLocation;
                     if (
                         (chosenEml && !skipEmlSelection) ||
                         (chosenFiles && !skipFilesSelection) ||
                         (chosenEmlFiles && !skipEmlFilesSelection) ||
-                        string.IsNullOrEmpty(catSetting.FolderLocation)
+                        string.IsNullOrEmpty(downloadSettings.FolderLocation)
                         )
                     {
-                        folderLocation = SelectFolder(catSetting.FolderLocation);
+                        folderLocation = SelectFolder(downloadSettings.FolderLocation);
                     }
 
                     // Empty FolderLocation -> Cancel
@@ -651,8 +649,8 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
                         return;
                     }
 
-                    catSetting.FolderLocation = folderLocation;
-                    transferDownloadInfoObject.FolderPath = Path.GetFullPath(catSetting.FolderLocation) + @"\";
+                    downloadSettings.FolderLocation = folderLocation;
+                    transferDownloadInfoObject.FolderPath = Path.GetFullPath(downloadSettings.FolderLocation) + @"\";
                 }
                 else
                 {
@@ -893,7 +891,7 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
             {
                 if (userAccount.EMailAddress.Equals(transDownInfObj.RecipientAccount, StringComparison.OrdinalIgnoreCase))
                 {
-                    accSetObj = (AccountSettingsObj)userAccount;
+                    accSetObj = userAccount;
                     break;
                 }
             }
@@ -962,7 +960,7 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
         private static bool CheckThresholdsAndPromptFeedback(TransferDownloadInfoObj transDownInfObj)
         {
             var maxAttachmentSizeInMB = DynamicDataModelSettings.Instance.GetDictValue<int>(transDownInfObj.RecipientAccount, "keepIncomingAttachmentSizeMax");
-            var promtAttachmentSizeInMB = DynamicDataModelSettings.Instance.GetDictValue<int>(transDownInfObj.RecipientAccount, "keepIncomingAttachmentSizePrompt");
+            var promptAttachmentSizeInMB = DynamicDataModelSettings.Instance.GetDictValue<int>(transDownInfObj.RecipientAccount, "keepIncomingAttachmentSizePrompt");
             var totalAttachmentSizeInMB = transDownInfObj.JsonTotalSize / 1024 / 1024;
 
 
@@ -980,9 +978,9 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
                 }
                 else
                 {
-                    if (promtAttachmentSizeInMB != -1)
+                    if (promptAttachmentSizeInMB != -1)
                     {
-                        if (promtAttachmentSizeInMB < totalAttachmentSizeInMB)
+                        if (promptAttachmentSizeInMB < totalAttachmentSizeInMB)
                         {
                             if (MessageBox.Show(
                             string.Format(
@@ -1010,9 +1008,9 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
             }
             else
             {
-                if (promtAttachmentSizeInMB != -1)
+                if (promptAttachmentSizeInMB != -1)
                 {
-                    if (promtAttachmentSizeInMB < totalAttachmentSizeInMB)
+                    if (promptAttachmentSizeInMB < totalAttachmentSizeInMB)
                     {
                         if (MessageBox.Show(
                         string.Format(
@@ -1064,7 +1062,7 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
                 webClient.DownloadProgressChanged += (s, e) =>
                 {
                     downloaded = double.Parse(e.BytesReceived.ToString());
-                    transDownInfObj.CurrentProgress = downloaded / (double)transDownInfObj.JsonTotalSize * 100;
+                    transDownInfObj.CurrentProgress = downloaded / transDownInfObj.JsonTotalSize * 100;
                 };
                 webClient.DownloadFileCompleted += (s, e) =>
                 {
@@ -1379,9 +1377,9 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
                     var result = new List<List<string>>();
 
                     //Parse JSON
-                    var _parsedResult = (Dictionary<string, object[]>)JsonConvert.DeserializeObject(e.Result, typeof(Dictionary<string, object[]>));
+                    var parsedResult = (Dictionary<string, object[]>)JsonConvert.DeserializeObject(e.Result, typeof(Dictionary<string, object[]>));
 
-                    foreach (KeyValuePair<string, object[]> kvp in _parsedResult)
+                    foreach (KeyValuePair<string, object[]> kvp in parsedResult)
                     {
                         if (kvp.Key.Equals("totalSize"))
                         {
@@ -1389,9 +1387,9 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
                         }
                         else
                         {
-                            var tmp = (Dictionary<string, object[]>)JsonConvert.DeserializeObject(kvp.Value[0].ToString(), typeof(Dictionary<string, object[]>));
+                            var fileEntry = (Dictionary<string, object[]>)JsonConvert.DeserializeObject(kvp.Value[0].ToString(), typeof(Dictionary<string, object[]>));
 
-                            result.Add(new List<string> { tmp.First().Key, tmp.First().Value[0].ToString().DecodeFromUtf8() });
+                            result.Add(new List<string> { fileEntry.First().Key, fileEntry.First().Value[0].ToString().DecodeFromUtf8() });
                         }
                     }
 
@@ -1455,8 +1453,8 @@ namespace Brirotro.TelneVia.Controllers.TransferManager
                                 downProgItem.tbCloseButton.IsEnabled = false;
                             }));
 
-                            FileSystem.MoveDirectory(@transDownInfObj.FolderPath + @"download_source_temp\",
-                                @transDownInfObj.FolderPath, UIOption.AllDialogs);
+                            FileSystem.MoveDirectory(transDownInfObj.FolderPath + @"download_source_temp\",
+                                transDownInfObj.FolderPath, UIOption.AllDialogs);
                         }
                         catch(OperationCanceledException)
                         {
