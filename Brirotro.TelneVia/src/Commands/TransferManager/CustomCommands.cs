@@ -35,14 +35,14 @@ namespace Brirotro.TelneVia.Commands.TransferManager
 
         public static void ExecuteShowDownloadCommand(object sender, ExecutedRoutedEventArgs e)
         {
-            DownloadProgressItem npitem = sender as DownloadProgressItem;
-            if (npitem != null)
+            DownloadProgressItem downloadProgressItem = sender as DownloadProgressItem;
+            if (downloadProgressItem != null)
             {
-                DownloadProgressItemViewModel npviewmodel = npitem.DataContext as DownloadProgressItemViewModel;
+                DownloadProgressItemViewModel viewModel = downloadProgressItem.DataContext as DownloadProgressItemViewModel;
 
-                if (npviewmodel != null)
+                if (viewModel != null)
                 {
-                    ControllerDownloadManagerStatic.ShowImportAndDownloadData(npviewmodel.TransferDownloadInfoObj,
+                    ControllerDownloadManagerStatic.ShowImportAndDownloadData(viewModel.TransferDownloadInfoObj,
                         ContentShowType.Files);
                 }
             }
@@ -57,14 +57,14 @@ namespace Brirotro.TelneVia.Commands.TransferManager
 
         public static void ExecuteShowImportCommand(object sender, ExecutedRoutedEventArgs e)
         {
-            DownloadProgressItem npitem = sender as DownloadProgressItem;
-            if (npitem != null)
+            DownloadProgressItem downloadProgressItem = sender as DownloadProgressItem;
+            if (downloadProgressItem != null)
             {
-                DownloadProgressItemViewModel npviewmodel = npitem.DataContext as DownloadProgressItemViewModel;
+                DownloadProgressItemViewModel viewModel = downloadProgressItem.DataContext as DownloadProgressItemViewModel;
 
-                if (npviewmodel != null)
+                if (viewModel != null)
                 {
-                    ControllerDownloadManagerStatic.ShowImportAndDownloadData(npviewmodel.TransferDownloadInfoObj,
+                    ControllerDownloadManagerStatic.ShowImportAndDownloadData(viewModel.TransferDownloadInfoObj,
                         ContentShowType.Import);
                 }
             }
@@ -130,10 +130,10 @@ namespace Brirotro.TelneVia.Commands.TransferManager
         {
             if (sender is DownloadProgressItem)
             {
-                DownloadProgressItemViewModel npviewmodel = (sender as DownloadProgressItem).DataContext as DownloadProgressItemViewModel;
-                if (npviewmodel != null)
+                DownloadProgressItemViewModel viewModel = (sender as DownloadProgressItem).DataContext as DownloadProgressItemViewModel;
+                if (viewModel != null)
                 {
-                    npviewmodel.CheckDownloadPrerequisites(npviewmodel.GetClient());
+                    viewModel.CheckDownloadPrerequisites(viewModel.GetClient());
                 }
             }
         }
@@ -176,14 +176,14 @@ namespace Brirotro.TelneVia.Commands.TransferManager
 
         public static void ExecuteShowEmailCommand(object sender, ExecutedRoutedEventArgs e)
         {
-            DownloadProgressItem npitem = sender as DownloadProgressItem;
-            if (npitem != null)
+            DownloadProgressItem downloadProgressItem = sender as DownloadProgressItem;
+            if (downloadProgressItem != null)
             {
-                DownloadProgressItemViewModel npviewmodel = npitem.DataContext as DownloadProgressItemViewModel;
+                DownloadProgressItemViewModel viewModel = downloadProgressItem.DataContext as DownloadProgressItemViewModel;
 
-                if (npviewmodel != null)
+                if (viewModel != null)
                 {
-                    EmailDataHelper.ShowEmailByEntryID(npviewmodel.TransferDownloadInfoObj.ReceivedMessageEntryID);
+                    EmailDataHelper.ShowEmailByEntryID(viewModel.TransferDownloadInfoObj.ReceivedMessageEntryID);
                 }
             }
         }
