@@ -59,21 +59,21 @@ namespace Brirotro.TelneVia.Commands.Quick
             }
 
             // Get parent window 
-            WindowQuickRecovery? parentWindow = UIHelper.FindVisualParent<WindowQuickRecovery>(sender as UIElement);
+            WindowQuickRecovery parentWindow = UIHelper.FindVisualParent<WindowQuickRecovery>(sender as UIElement);
 
             if(parentWindow == null)
             {
                 return;
             }
 
-            WindowQuickRecoveryViewModel? windowViewModel = parentWindow.DataContext as WindowQuickRecoveryViewModel;
+            WindowQuickRecoveryViewModel windowViewModel = parentWindow.DataContext as WindowQuickRecoveryViewModel;
 
             if(windowViewModel == null)
             { 
                 return; 
             }
 
-            RadioButton? button = ((RadioButton)sender);
+            RadioButton button = ((RadioButton)sender);
 
             // Cast tag as status type
             windowViewModel.SetViewChain((ViewChainStates)button.Tag);
@@ -118,13 +118,9 @@ namespace Brirotro.TelneVia.Commands.Quick
 
         public static void ExecuteNextCommand(object sender, ExecutedRoutedEventArgs e)
         {
-            DependencyObject dependencyObject = sender as Window;
+            WindowQuickRecovery recoveryWindow = (WindowQuickRecovery)Window.GetWindow(sender as Window);
 
-            Window? window = Window.GetWindow(dependencyObject);
-            WindowQuickRecovery? window2 = (WindowQuickRecovery)window;
-            object? dataContext = window2?.DataContext;
-
-            (dataContext as WindowQuickRecoveryViewModel)?.NextPage();
+            (recoveryWindow?.DataContext as WindowQuickRecoveryViewModel)?.NextPage();
         }
 
         public static void CanExecuteNextCommand(object sender, CanExecuteRoutedEventArgs e)
@@ -136,13 +132,9 @@ namespace Brirotro.TelneVia.Commands.Quick
 
         public static void ExecutePreviousCommand(object sender, ExecutedRoutedEventArgs e)
         {
-            DependencyObject dependencyObject = sender as Window;
+            WindowQuickRecovery recoveryWindow = (WindowQuickRecovery)Window.GetWindow(sender as Window);
 
-            Window? window = Window.GetWindow(dependencyObject);
-            WindowQuickRecovery? window2 = (WindowQuickRecovery)window;
-            object? dataContext = window2?.DataContext;
-
-            (dataContext as WindowQuickRecoveryViewModel)?.PreviousPage();
+            (recoveryWindow?.DataContext as WindowQuickRecoveryViewModel)?.PreviousPage();
         }
 
         public static void CanExecutePreviousCommand(object sender, CanExecuteRoutedEventArgs e)
