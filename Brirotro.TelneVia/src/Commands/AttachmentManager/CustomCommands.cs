@@ -84,7 +84,7 @@ namespace Brirotro.TelneVia.Commands.AttachmentManager
 
         public static void CanExecuteStoreCodeCommand(object sender, CanExecuteRoutedEventArgs e)
         {
-            if (sender as ViewVerificationSubpane is ViewVerificationSubpane verificationSubpane)
+            if (sender is ViewVerificationSubpane verificationSubpane)
             {
                 e.CanExecute = verificationSubpane.tbVericode.Text.Length > 0;
             }
