@@ -67,8 +67,7 @@ internal static class CustomCommands
         ControllerPasswordInputStatic.RequestPasswordFromServer(parentTransferSettings, parentTransferDialog);
 
         var passwordInput = sender as ViewPasswordInput;
-        ResourceDictionary resourceDictionary = passwordInput.Resources;
-        passwordInput.tbServerGeneratedPassword.Foreground = (resourceDictionary["FontForeground"] as SolidColorBrush);
+        passwordInput.tbServerGeneratedPassword.Foreground = (passwordInput.Resources["FontForeground"] as SolidColorBrush);
     }
 
     public static void CanExecuteGenerateNewPasswordCommand(object sender, CanExecuteRoutedEventArgs e)
