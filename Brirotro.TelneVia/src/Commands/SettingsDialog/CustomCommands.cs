@@ -51,25 +51,25 @@ namespace Brirotro.TelneVia.Commands.SettingsDialog
             {
                 if (sender != null && ((ComboBox) sender).SelectedValue != null)
                 {
-                    var _winSettings = (WindowSettings)Window.GetWindow(sender as Control);
+                    var settingsWindow = (WindowSettings)Window.GetWindow(sender as Control);
 
                     // Sets the account that is currently configured and displayed to the dynmaicModelObj so we can use it as a Storage to configure other settings for. 
                     ControllerSettingsDialog.SetCurrentAccountModel((((ComboBox) sender).SelectedValue as AccountListObj).AccountEmail);
 
                     // URL Txt handling
-                    _winSettings.urlInput.tbUrlInput.TextChanged -= _winSettings.urlInput.tbUrlInput_TextChanged;
+                    settingsWindow.urlInput.tbUrlInput.TextChanged -= settingsWindow.urlInput.tbUrlInput_TextChanged;
                     if (((ComboBox) sender).SelectedValue != null)
                     {
-                        if (_winSettings.WriteCompareObject)
+                        if (settingsWindow.WriteCompareObject)
                         {
-                            _winSettings.ActiveUserAccount =
+                            settingsWindow.ActiveUserAccount =
                                 (AccountSettingsObj) PersistentDataModelUserSettings.Instance.ActiveUserAccount.Clone();
-                            _winSettings.WriteCompareObject = false;
+                            settingsWindow.WriteCompareObject = false;
                         }
 
-                        _winSettings.viewAdminSettings.RefreshSettingsInView();
+                        settingsWindow.viewAdminSettings.RefreshSettingsInView();
 
-                        _winSettings.urlInput.tbUrlInput.TextChanged += _winSettings.urlInput.tbUrlInput_TextChanged;
+                        settingsWindow.urlInput.tbUrlInput.TextChanged += settingsWindow.urlInput.tbUrlInput_TextChanged;
                     }
                 }
             }
@@ -111,7 +111,7 @@ namespace Brirotro.TelneVia.Commands.SettingsDialog
         /// <param name="e">The custom event args</param>
         public static void ExecuteSaveDataCommand(object sender, ExecutedRoutedEventArgs e)
         {
-            var _winSettings = (WindowSettings)Window.GetWindow(sender as Control);
+            var settingsWindow = (WindowSettings)Window.GetWindow(sender as Control);
 
             // 1.) Bind Checkbox again to the Model
             ControllerSettingsStatic.SaveBindObject(PersistentDataModelUserSettings.Instance.ActiveUserAccount.EMailAddress);
