@@ -42,8 +42,8 @@ namespace Brirotro.TelneVia.Commands.SettingsWizard
         /// <param name="e">The custom event args</param>
         public static void ExecuteOkCommand(object sender, ExecutedRoutedEventArgs e)
         {
-            var _winConfWiz = (WindowConfigurationWizard)Window.GetWindow(sender as Window);
-            var workingAccountObj = ControllerSettingsWizard.WriteSettingsToPersitentModel(_winConfWiz.emailAddress, _winConfWiz.urlInput.tbUrlInput.Text, _winConfWiz.tbFirstName.Text, _winConfWiz.tbLastName.Text, _winConfWiz.tbTelNo.Text, (_winConfWiz.DataContext as AccountSettingsObj).ResponsibleOutlookAccountSMTP);
+            var wizardWindow = (WindowConfigurationWizard)Window.GetWindow(sender as Window);
+            var workingAccountObj = ControllerSettingsWizard.WriteSettingsToPersitentModel(wizardWindow.emailAddress, wizardWindow.urlInput.tbUrlInput.Text, wizardWindow.tbFirstName.Text, wizardWindow.tbLastName.Text, wizardWindow.tbTelNo.Text, (wizardWindow.DataContext as AccountSettingsObj).ResponsibleOutlookAccountSMTP);
 
             // Since the Opening of Email sets the Active Useraccount to NULL we have to activate it again with the Object that we have saved before closing the window.
             PersistentDataModelUserSettings.Instance.ActiveUserAccount = workingAccountObj;
@@ -53,7 +53,7 @@ namespace Brirotro.TelneVia.Commands.SettingsWizard
 
             // Has to be done last, because write in User Conf resets the model
             // to prevent loading the settings from path while executing the command since window does not exist anymore
-            ControllerSettingsWizard.Close(_winConfWiz);
+            ControllerSettingsWizard.Close(wizardWindow);
         }
 
         /// <summary>
@@ -63,8 +63,8 @@ namespace Brirotro.TelneVia.Commands.SettingsWizard
         /// <param name="e">The custom event args</param>
         public static void CanExecuteOkCommand(object sender, CanExecuteRoutedEventArgs e)
         {
-            var _winConfWiz = (WindowConfigurationWizard)Window.GetWindow(sender as Window);
-            e.CanExecute = DynamicDataModelSystemState.Instance.ServerAvailability && _winConfWiz.tbFirstName.Text.Length > 0 && _winConfWiz.tbLastName.Text.Length > 0 && _winConfWiz.tbTelNo.Text.Length > 0;
+            var wizardWindow = (WindowConfigurationWizard)Window.GetWindow(sender as Window);
+            e.CanExecute = DynamicDataModelSystemState.Instance.ServerAvailability && wizardWindow.tbFirstName.Text.Length > 0 && wizardWindow.tbLastName.Text.Length > 0 && wizardWindow.tbTelNo.Text.Length > 0;
         }
 
         #endregion
@@ -89,8 +89,8 @@ namespace Brirotro.TelneVia.Commands.SettingsWizard
         /// <param name="e">The custom executed event args</param>
         public static void ExecutePreviousCommand(object sender, ExecutedRoutedEventArgs e)
         {
-            var _winConfWiz = (WindowConfigurationWizard)Window.GetWindow(sender as Window);
-            ControllerSettingsWizard.PreviousTab(_winConfWiz.tcWizardContent);
+            var wizardWindow = (WindowConfigurationWizard)Window.GetWindow(sender as Window);
+            ControllerSettingsWizard.PreviousTab(wizardWindow.tcWizardContent);
         }
 
         /// <summary>
@@ -161,10 +161,10 @@ namespace Brirotro.TelneVia.Commands.SettingsWizard
         /// <param name="e">The custom executed event args</param>
         public static void ExecuteNextCommand(object sender, ExecutedRoutedEventArgs e)
         {
-            var _winConfWiz = (WindowConfigurationWizard)Window.GetWindow(sender as Window);
+            var wizardWindow = (WindowConfigurationWizard)Window.GetWindow(sender as Window);
 
             // Change to next Step.
-            ControllerSettingsWizard.NextTab(_winConfWiz.tcWizardContent);
+            ControllerSettingsWizard.NextTab(wizardWindow.tcWizardContent);
         }
 
         /// <summary>
