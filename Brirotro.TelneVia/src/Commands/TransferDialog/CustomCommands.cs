@@ -32,7 +32,7 @@ namespace Brirotro.TelneVia.Commands.TransferDialog
         private static readonly RoutedUICommand _startTransfer = new RoutedUICommand("Start Transfer", "StartTransferCommand", typeof(CustomCommands));
         private static readonly RoutedUICommand _removeAttachment = new RoutedUICommand("Remove Attachment", "RemoveAttachmentCommand", typeof(CustomCommands));      
         private static readonly RoutedUICommand _listBoxItemSelect = new RoutedUICommand("Select List Box Item", "ListBoxItemSelectCommand", typeof(CustomCommands));
-        private static readonly RoutedUICommand _passworMode = new RoutedUICommand("Password Mode", "PasswordModeCommand", typeof(CustomCommands));
+        private static readonly RoutedUICommand _passwordMode = new RoutedUICommand("Password Mode", "PasswordModeCommand", typeof(CustomCommands));
         private static readonly RoutedUICommand _addNumber = new RoutedUICommand("Add Number", "AddNumberCommand", typeof(CustomCommands));
         private static readonly RoutedUICommand _removeNumber = new RoutedUICommand("Remove Number", "RemoveNumberCommand", typeof(CustomCommands));
 
@@ -45,7 +45,7 @@ namespace Brirotro.TelneVia.Commands.TransferDialog
 		{
 			get
 			{
-				return _passworMode;
+				return _passwordMode;
 			}
 		}
 
@@ -318,9 +318,7 @@ namespace Brirotro.TelneVia.Commands.TransferDialog
             _winTransDia = (WindowTransferDialog)Window.GetWindow(sender as Control);
             if (_winTransDia == null) return;
 
-            var ctx = e;
-
-	        ctx.CanExecute = (sender is Views.TransferDialog.ViewRecipients && _winTransDia.DynamicDataModelTransferDialog.AcceptedRecipientList.Count > 0) ||
+	        e.CanExecute = (sender is Views.TransferDialog.ViewRecipients && _winTransDia.DynamicDataModelTransferDialog.AcceptedRecipientList.Count > 0) ||
 	                       (sender is Views.TransferDialog.ViewAttachments &&
 	                        _winTransDia.DynamicDataModelTransferDialog.CurrentTransferSize <=
 	                        _winTransDia.DynamicDataModelTransferDialog.AllowedTransferSize) ||
@@ -435,7 +433,7 @@ namespace Brirotro.TelneVia.Commands.TransferDialog
 		{
             RecipientNumberItem recipientContainer = UIHelper.FindVisualParent<RecipientNumberItem>(sender as UIElement);
 			if (recipientContainer != null)
-				if (recipientContainer != null) ControllerViewNumberSelection.AddNumberField(recipientContainer);
+				ControllerViewNumberSelection.AddNumberField(recipientContainer);
 		}
 
 		/// <summary>
@@ -472,7 +470,7 @@ namespace Brirotro.TelneVia.Commands.TransferDialog
 		{
 			RecipientNumberItem recipientContainer = UIHelper.FindVisualParent<RecipientNumberItem>(sender as UIElement);
 			if (recipientContainer != null)
-				if (recipientContainer != null) ControllerViewNumberSelection.RemoveNumberField(recipientContainer, sender as NumberEntry);
+				ControllerViewNumberSelection.RemoveNumberField(recipientContainer, sender as NumberEntry);
 		}
 
 		/// <summary>
