@@ -51,26 +51,26 @@ namespace Brirotro.TelneVia.Custom.Helpers
         _logger.Info($"The following delegation type was set for the confidential message: {type}");
         ConfidentialMessageHelper.SetDelegationFields(rdoMail, type, transferUploadInfoObj, userAccounts);
         rdoMail.Recipients.Clear();
-        foreach (string recipient1 in transferUploadInfoObj.RecipientsTO)
+        foreach (string recipient in transferUploadInfoObj.RecipientsTO)
         {
           try
           {
-            rdoMail.Recipients.Add(recipient1).Type = 1;
+            rdoMail.Recipients.Add(recipient).Type = (int) rdoMailRecipientType.olTo;
           }
           catch (Exception ex)
           {
-            ConfidentialMessageHelper._logger.Warn(ex, "Something went wrong while trying to add the following recipient to the encrypted message: " + recipient1);
+            ConfidentialMessageHelper._logger.Warn(ex, "Something went wrong while trying to add the following recipient to the encrypted message: " + recipient);
           }
         }
-        foreach (string recipient2 in transferUploadInfoObj.RecipientsCC)
+        foreach (string recipient in transferUploadInfoObj.RecipientsCC)
         {
           try
           {
-            rdoMail.Recipients.Add(recipient2).Type = 2;
+            rdoMail.Recipients.Add(recipient).Type = (int) rdoMailRecipientType.olCC;
           }
           catch (Exception ex)
           {
-            ConfidentialMessageHelper._logger.Warn(ex, "Something went wrong while trying to add the following recipient to the encrypted message: " + recipient2);
+            ConfidentialMessageHelper._logger.Warn(ex, "Something went wrong while trying to add the following recipient to the encrypted message: " + recipient);
           }
         }
         rdoMail.Subject = (string.IsNullOrEmpty(transferSettingsObj.TransferClassification?.SubjectPrefix) ? "" : transferSettingsObj.TransferClassification.SubjectPrefix) + rdoMail.Subject + (string.IsNullOrEmpty(transferSettingsObj.TransferClassification?.SubjectSuffix) ? "" : transferSettingsObj.TransferClassification.SubjectSuffix);
@@ -116,29 +116,27 @@ namespace Brirotro.TelneVia.Custom.Helpers
         case DelegationType.None:
           if (string.IsNullOrEmpty(rdoMail.SenderName) || !StringHelper.IsValidSmtpAddress(rdoMail.SenderName))
           {
-            string str = ConfidentialMessageHelper.GetSenderNameOutOfSettings(transferUploadInfoObj.SenderSmtpAddress, userAccounts);
-            rdoMail.SenderName = ConfidentialMessageHelper.ConcatenateEmailAddress(str, transferUploadInfoObj.SenderSmtpAddress);
+            string senderName = ConfidentialMessageHelper.GetSenderNameOutOfSettings(transferUploadInfoObj.SenderSmtpAddress, userAccounts);
+            rdoMail.SenderName = ConfidentialMessageHelper.ConcatenateEmailAddress(senderName, transferUploadInfoObj.SenderSmtpAddress);
           }
           ConfidentialMessageHelper._logger.Debug("Setting SenderName of message to '" + rdoMail.SenderName + "'");
           break;
         case DelegationType.SendAs:
           if (string.IsNullOrEmpty(rdoMail.SenderName) || !StringHelper.IsValidSmtpAddress(rdoMail.SenderName))
           {
-            string str = ConfidentialMessageHelper.GetSenderNameOutOfSettings(transferUploadInfoObj.SentOnBehalfSmtpAddress, userAccounts);
-            rdoMail.SenderName = ConfidentialMessageHelper.ConcatenateEmailAddress(str, transferUploadInfoObj.SentOnBehalfSmtpAddress);
+            string senderName = ConfidentialMessageHelper.GetSenderNameOutOfSettings(transferUploadInfoObj.SentOnBehalfSmtpAddress, userAccounts);
+            rdoMail.SenderName = ConfidentialMessageHelper.ConcatenateEmailAddress(senderName, transferUploadInfoObj.SentOnBehalfSmtpAddress);
           }
           ConfidentialMessageHelper._logger.Debug("Setting SenderName of message to '" + rdoMail.SenderName + "'");
           break;
         case DelegationType.SendOnBehalfOf:
           if (string.IsNullOrEmpty(rdoMail.SenderName) || !StringHelper.IsValidSmtpAddress(rdoMail.SenderName))
           {
-            string onBehalfOfName = ConfidentialMessageHelper.GetSenderNameOutOfSettings(transferUploadInfoObj.SenderSmtpAddress, (IEnumerable<AccountSettingsObj>) userAccounts);
-            rdoMail.SenderName = onBehalfOfName;
+            rdoMail.SenderName = ConfidentialMessageHelper.GetSenderNameOutOfSettings(transferUploadInfoObj.SenderSmtpAddress, userAccounts);
           }
           if (string.IsNullOrEmpty(rdoMail.SentOnBehalfOfName))
           {
-            string senderNameOutOfSettings = ConfidentialMessageHelper.GetSenderNameOutOfSettings(transferUploadInfoObj.SentOnBehalfSmtpAddress, (IEnumerable<AccountSettingsObj>) userAccounts);
-            rdoMail.SentOnBehalfOfName = senderNameOutOfSettings;
+            rdoMail.SentOnBehalfOfName = ConfidentialMessageHelper.GetSenderNameOutOfSettings(transferUploadInfoObj.SentOnBehalfSmtpAddress, userAccounts);
           }
           if (string.IsNullOrEmpty(rdoMail.SentOnBehalfOfEmailAddress) || !StringHelper.IsValidSmtpAddress(rdoMail.SentOnBehalfOfEmailAddress))
             rdoMail.SentOnBehalfOfEmailAddress = transferUploadInfoObj.SentOnBehalfSmtpAddress;
@@ -147,7 +145,7 @@ namespace Brirotro.TelneVia.Custom.Helpers
           ConfidentialMessageHelper._logger.Debug("Setting SentOnBehalfOfEmailAddress of message to '" + rdoMail.SentOnBehalfOfEmailAddress + "'");
           break;
         default:
-          throw new ArgumentOutOfRangeException("DelegationType", (object) type, "Failed to map the delegation type!");
+          throw new ArgumentOutOfRangeException("DelegationType", type, "Failed to map the delegation type!");
       }
     }
 
@@ -155,7 +153,7 @@ namespace Brirotro.TelneVia.Custom.Helpers
       string emailAddress,
       IEnumerable<AccountSettingsObj> userAccounts)
     {
-      return userAccounts.FirstOrDefault<AccountSettingsObj>((Func<AccountSettingsObj, bool>) (x => x.EMailAddress.Equals(emailAddress, StringComparison.OrdinalIgnoreCase)))?.FullName ?? emailAddress;
+      return userAccounts.FirstOrDefault<AccountSettingsObj>(x => x.EMailAddress.Equals(emailAddress, StringComparison.OrdinalIgnoreCase))?.FullName ?? emailAddress;
     }
 
     private static string ConcatenateEmailAddress(string name, string smtpAddress)
