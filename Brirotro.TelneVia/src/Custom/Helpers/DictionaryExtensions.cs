@@ -13,7 +13,7 @@ namespace Brirotro.TelneVia.Custom.Helpers
       this IDictionary<CultureInfo, string> dictionary,
       CultureInfo key)
     {
-      DictionaryExtensions.log.Trace(string.Format("Trying to get closest match of the available cultures ({0})...", (object) key));
+      DictionaryExtensions.log.Trace(string.Format("Trying to get closest match of the available cultures ({0})...", key));
       if (dictionary.Count == 0)
         throw new KeyNotFoundException();
       if (key == null)
@@ -24,10 +24,10 @@ namespace Brirotro.TelneVia.Custom.Helpers
         return dictionary[CultureInfo.GetCultureInfo(key.TwoLetterISOLanguageName)];
       if (dictionary.ContainsKey(CultureInfo.GetCultureInfo("en")))
       {
-        DictionaryExtensions.log.Warn(string.Format("Failed to find '{0}' key in the given dictionary, falling back to 'en'...", (object) key));
+        DictionaryExtensions.log.Warn(string.Format("Failed to find '{0}' key in the given dictionary, falling back to 'en'...", key));
         return dictionary[CultureInfo.GetCultureInfo("en")];
       }
-      DictionaryExtensions.log.Warn(string.Format("Failed to find '{0}' or another suitable key in the given dictionary, returning a random entry....", (object) key));
+      DictionaryExtensions.log.Warn(string.Format("Failed to find '{0}' or another suitable key in the given dictionary, returning a random entry....", key));
       return dictionary.First<KeyValuePair<CultureInfo, string>>().Value;
     }
   }
