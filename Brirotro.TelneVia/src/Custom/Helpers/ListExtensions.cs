@@ -15,7 +15,7 @@ namespace Brirotro.TelneVia.Custom.Helpers
     public static List<string> ToLower(this List<string> list)
     {
       ListExtensions.log.Trace("Converting list content to lower case...");
-      return list.ConvertAll<string>((System.Converter<string, string>) (entry => entry.ToLower()));
+      return list.ConvertAll<string>(entry => entry.ToLower());
     }
 
     public static string ToDelimitedString(this List<string> list, string delimiter)
@@ -24,23 +24,23 @@ namespace Brirotro.TelneVia.Custom.Helpers
       Args.AsRequired<List<string>>(list, nameof (list));
       Args.AsRequired<string>(delimiter, nameof (delimiter));
       StringBuilder stringBuilder = new StringBuilder();
-      foreach (string str in list)
+      foreach (string entry in list)
       {
-        ListExtensions.log.Trace("Appending " + str + delimiter + "...");
-        stringBuilder.Append(str);
+        ListExtensions.log.Trace("Appending " + entry + delimiter + "...");
+        stringBuilder.Append(entry);
         stringBuilder.Append(delimiter);
       }
       return stringBuilder.ToString();
     }
 
-    public static string GetDelimitedList(this ObservableCollection<AttachmentObj> list, char delimited)
+    public static string GetDelimitedList(this ObservableCollection<AttachmentObj> list, char delimiter)
     {
       ListExtensions.log.Trace("Converting list to string with delimiter...");
       StringBuilder stringBuilder = new StringBuilder();
       foreach (AttachmentObj attachmentObj in list)
       {
-        ListExtensions.log.Trace(string.Format("Appending {0}{1}...", (object) attachmentObj, (object) delimited));
-        stringBuilder.Append(attachmentObj.FilePath + delimited.ToString());
+        ListExtensions.log.Trace(string.Format("Appending {0}{1}...", attachmentObj, delimiter));
+        stringBuilder.Append(attachmentObj.FilePath + delimiter.ToString());
       }
       return stringBuilder.ToString();
     }
