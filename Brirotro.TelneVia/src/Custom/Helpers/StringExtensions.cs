@@ -15,10 +15,10 @@ namespace Brirotro.TelneVia.Custom.Helpers
       StringExtensions.log.Trace("Getting list from delimited string...");
       Args.AsRequiredAndNotEmpty(delimitedString, nameof (delimitedString));
       Args.AsRequiredAndNotEmpty(delimiter, nameof (delimiter));
-      return ((IEnumerable<string>) delimitedString.Split(new string[1]
+      return delimitedString.Split(new string[1]
       {
         delimiter
-      }, StringSplitOptions.RemoveEmptyEntries)).ToList<string>();
+      }, StringSplitOptions.RemoveEmptyEntries).ToList<string>();
     }
 
     internal static string NullIfEmpty(this string s)
@@ -26,7 +26,7 @@ namespace Brirotro.TelneVia.Custom.Helpers
       StringExtensions.log.Trace("Checking if string is null or empty and returns null or the string...");
       if (!string.IsNullOrEmpty(s))
         return s;
-      return (string) null;
+      return null;
     }
   }
 }
