@@ -23,20 +23,20 @@ namespace Brirotro.TelneVia.Custom.Helpers
       try
       {
         MailItemExtensions.log.Trace("Trying to access mail header '" + key + "'...");
-        object property = mail.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/string/{00020386-0000-0000-C000-000000000046}/" + key);
+        object property = mail.PropertyAccessor.GetProperty(MimeHeaderSchemaName + key);
         MailItemExtensions.log.Trace(string.Format("Header result: {0}", property));
         return (dynamic) property;
       }
       catch (System.Runtime.InteropServices.COMException)
       {
-        return (string) null;
+        return null;
       }
     }
 
     public static void MarkAsSensitiveInformation(this MSOutlook.MailItem mailItem)
     {
       MailItemExtensions.log.Trace("Marking the Outlook mail item for 'sensitive data'...");
-      EmailDataHelper.AddCS4OPROPS(mailItem, "CS4OPROPS-SensitiveInformation", (object) true);
+      EmailDataHelper.AddCS4OPROPS(mailItem, "CS4OPROPS-SensitiveInformation", true);
     }
 
     public static bool HasSensitiveInformation(this MSOutlook.MailItem mailItem)
