@@ -17,7 +17,7 @@ namespace Brirotro.TelneVia.Custom.Helpers
       TransferUploadInfoObj transferUploadInfoObj,
       Cryptshare.API.Client client)
     {
-      WindowPreProcessingResult preProcessingResult = new WindowPreProcessingResult(transferUploadInfoObj, transferUploadInfoObj.ErrorStatus.ErroredFiles, transferUploadInfoObj.ErrorStatus.AllFilesRemoved, transferUploadInfoObj.ErrorStatus.State == UploadErrorState.Resumed, (Action) (() => PreprocessingFileDialogHelper.CancelDeferredTransferMails(transferUploadInfoObj, client)), null, (Action) (() => PreprocessingFileDialogHelper.ProcessDeferredTransferMails(transferUploadInfoObj)));
+      WindowPreProcessingResult preProcessingResult = new WindowPreProcessingResult(transferUploadInfoObj, transferUploadInfoObj.ErrorStatus.ErroredFiles, transferUploadInfoObj.ErrorStatus.AllFilesRemoved, transferUploadInfoObj.ErrorStatus.State == UploadErrorState.Resumed, () => PreprocessingFileDialogHelper.CancelDeferredTransferMails(transferUploadInfoObj, client), null, () => PreprocessingFileDialogHelper.ProcessDeferredTransferMails(transferUploadInfoObj));
       preProcessingResult.ShowDialog();
     }
 
@@ -45,9 +45,9 @@ namespace Brirotro.TelneVia.Custom.Helpers
     private static void SendDeferredTransferMails(TransferUploadInfoObj transferUploadInfoObj)
     {
       PreprocessingFileDialogHelper.log.Debug("Sending deferred transfer emails...");
-      RDOMail rdoMail = (RDOMail) null;
-      RDOFolder folder = (RDOFolder) null;
-      Microsoft.Office.Interop.Outlook.NameSpace nameSpace = (Microsoft.Office.Interop.Outlook.NameSpace) null;
+      RDOMail rdoMail = null;
+      RDOFolder folder = null;
+      Microsoft.Office.Interop.Outlook.NameSpace nameSpace = null;
       try
       {
         folder = RedemptionHelper.GetRDOSession().GetDefaultFolder(rdoDefaultFolders.olFolderOutbox);
@@ -74,7 +74,7 @@ namespace Brirotro.TelneVia.Custom.Helpers
       finally
       {
         if (nameSpace != null)
-          System.Runtime.InteropServices.Marshal.ReleaseComObject((object) nameSpace);
+          System.Runtime.InteropServices.Marshal.ReleaseComObject(nameSpace);
         if (folder != null)
           System.Runtime.InteropServices.Marshal.ReleaseComObject(folder);
         if (rdoMail != null)
@@ -85,8 +85,8 @@ namespace Brirotro.TelneVia.Custom.Helpers
     private static void ImportSenderNotification(TransferUploadInfoObj transferUploadInfoObj)
     {
       PreprocessingFileDialogHelper.log.Debug("Importing sender notification into the sender's sent items...");
-      RDOMail rdoMail = (RDOMail) null;
-      RDOFolder folder = (RDOFolder) null;
+      RDOMail rdoMail = null;
+      RDOFolder folder = null;
       try
       {
         string path = Path.Combine(transferUploadInfoObj.PendingEmailLocation, "sent-items", "sender-notification.msg");
