@@ -22,7 +22,7 @@ namespace Brirotro.TelneVia.Custom.Helpers
           VersionInfo._windows = "Unknown Windows Version";
           try
           {
-            VersionInfo._windows = Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion", "ProductName", (object) VersionInfo._windows).ToString();
+            VersionInfo._windows = Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion", "ProductName", VersionInfo._windows).ToString();
           }
           catch (Exception ex)
           {
