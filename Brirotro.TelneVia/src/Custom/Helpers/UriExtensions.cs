@@ -39,9 +39,9 @@ namespace Brirotro.TelneVia.Custom.Helpers
     public static Uri Append(this Uri uri, string relativePath)
     {
       _logger.Trace("Adding path to URI (" + relativePath + ")...");
-      Uri uri1 = uri.AbsoluteUri.EndsWith("/") ? uri : new Uri(uri.AbsoluteUri + "/");
+      Uri baseUri = uri.AbsoluteUri.EndsWith("/") ? uri : new Uri(uri.AbsoluteUri + "/");
       string relativeUri = relativePath.StartsWith("/") ? relativePath.Substring(1) : relativePath;
-      return new Uri(uri1, relativeUri);
+      return new Uri(baseUri, relativeUri);
     }
   }
 }
