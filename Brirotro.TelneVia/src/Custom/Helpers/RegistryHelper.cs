@@ -12,20 +12,20 @@ namespace Brirotro.TelneVia.Custom.Helpers
         {
             data = default;
 
-            using (RegistryKey localMachine = RegistryKey.OpenRemoteBaseKey(hive, string.Empty))
+            using (RegistryKey hiveKey = RegistryKey.OpenRemoteBaseKey(hive, string.Empty))
             {
-                if (localMachine == null) return false;
+                if (hiveKey == null) return false;
 
-                using (RegistryKey machineKey = localMachine.OpenSubKey(key, RegistryKeyPermissionCheck.ReadSubTree))
+                using (RegistryKey subKey = hiveKey.OpenSubKey(key, RegistryKeyPermissionCheck.ReadSubTree))
                 {
-                    if (machineKey == null) return false;
+                    if (subKey == null) return false;
 
-                    if (machineKey.GetValue(value) == null) return false;
+                    if (subKey.GetValue(value) == null) return false;
 
-                    RegistryValueKind registryValueKind = machineKey.GetValueKind(value);
+                    RegistryValueKind registryValueKind = subKey.GetValueKind(value);
                     if (registryValueKind != kind) return false;
 
-                    object rawValue = machineKey.GetValue(value);
+                    object rawValue = subKey.GetValue(value);
                     if (rawValue == null) return false;
 
                     data = (T) Convert.ChangeType(rawValue, typeof(T), CultureInfo.InvariantCulture);
