@@ -505,7 +505,7 @@ namespace Brirotro.TelneVia.Custom.Helpers
           return recipientAddressResult;
         }
 
-        if ((int)addrEntry.AddressEntryUserType == 0 || addrEntry.AddressEntryUserType == OlAddressEntryUserType.olExchangeRemoteUserAddressEntry)
+        if (addrEntry.AddressEntryUserType == OlAddressEntryUserType.olExchangeUserAddressEntry || addrEntry.AddressEntryUserType == OlAddressEntryUserType.olExchangeRemoteUserAddressEntry)
         {
           ExchangeUser exchangeUser = addrEntry?.GetExchangeUser();
           if (exchangeUser == null)
