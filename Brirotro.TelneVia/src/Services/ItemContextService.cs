@@ -50,10 +50,10 @@ namespace Brirotro.TelneVia.Services {
                     SenderSmtpAddress = _lastSelectedMailItem.SenderEmailAddress;
                 } else {
                     _logger.Debug($"'{_lastSelectedMailItem.SenderEmailAddress}' ist not a valid SMTP address. Trying to resolve via the Outlook Object Model...");
-                    var smtpAddsess = ResolveAddressHelper.GetSMTPAddressViaOutlookObjectModel(_lastSelectedMailItem.SenderEmailAddress);
+                    var smtpAddress = ResolveAddressHelper.GetSMTPAddressViaOutlookObjectModel(_lastSelectedMailItem.SenderEmailAddress);
 
-                    if (StringHelper.IsValidSmtpAddress(smtpAddsess)) {
-                        SenderSmtpAddress = smtpAddsess;
+                    if (StringHelper.IsValidSmtpAddress(smtpAddress)) {
+                        SenderSmtpAddress = smtpAddress;
                     } else {
                         throw new ArgumentException($"The {nameof(_lastSelectedMailItem)} sender address '{_lastSelectedMailItem.SenderEmailAddress}' could could not be resolved.");
                     }
