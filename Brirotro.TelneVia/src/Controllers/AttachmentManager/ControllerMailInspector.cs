@@ -266,7 +266,7 @@ namespace Brirotro.TelneVia.Controllers.AttachmentManager
             bw.RunWorkerAsync();
         }
 
-        private bool SetSidePaneVisibility(bool changeVisibility, InspectorSubpaneHost form, Outlook.Inspector olINspector) {
+        private bool SetSidePaneVisibility(bool changeVisibility, InspectorSubpaneHost form, Outlook.Inspector olInspector) {
 
             log.Info("Setting Attachment-Manager visibility...");
             if (!changeVisibility)
@@ -311,7 +311,7 @@ namespace Brirotro.TelneVia.Controllers.AttachmentManager
                     return true;
                 }
 
-                ControllerTransferDialogStatic.ShowTransferDialog(olINspector, form, _accSetObj);
+                ControllerTransferDialogStatic.ShowTransferDialog(olInspector, form, _accSetObj);
 
             }
             return true;
@@ -454,7 +454,7 @@ namespace Brirotro.TelneVia.Controllers.AttachmentManager
                         log.Debug("Creating new object of WindowZipDialog...");
                         var zipDialog = new WindowZipDialog(hitFileSizeThreashold);
                         log.Debug("Showing WindowZipDialog...");
-                        zipCancleResult = (bool?)zipDialog.ShowDialog();
+                        zipCancleResult = zipDialog.ShowDialog();
                         zipCancleResult = zipDialog.WasCanceld ? null : zipCancleResult;
                         log.Trace($"Result of {nameof(WindowZipDialog)} to zip content is {zipCancleResult}.");
                         zipRootName = zipDialog.tbZipName.Text;
@@ -724,8 +724,8 @@ namespace Brirotro.TelneVia.Controllers.AttachmentManager
         /// <summary>
         /// Icondition specific
         /// </summary>
-        /// <param name="conDel"></param>
-        public void AddCloseCondition(ICondition conDel)
+        /// <param name="condition"></param>
+        public void AddCloseCondition(ICondition condition)
         {
             log.Info("Adding close condition...");
             if (CloseConditionList == null)
@@ -733,7 +733,7 @@ namespace Brirotro.TelneVia.Controllers.AttachmentManager
                 log.Debug("Creating new close condition list...");
                 CloseConditionList = new List<ICondition>();
             }
-            CloseConditionList.Add(conDel);
+            CloseConditionList.Add(condition);
         }
         public void RemoveCloseCondition(Type conditionType)
         {
@@ -753,8 +753,8 @@ namespace Brirotro.TelneVia.Controllers.AttachmentManager
         /// <summary>
         /// Start conditions
         /// </summary>
-        /// <param name="conDel"></param>
-        public void AddStartCondition(ICondition conDel)
+        /// <param name="condition"></param>
+        public void AddStartCondition(ICondition condition)
         {
             log.Info("Adding start condition...");
             if (StartConditionList == null)
@@ -762,7 +762,7 @@ namespace Brirotro.TelneVia.Controllers.AttachmentManager
                 log.Debug("Creating new start condition list...");
                 StartConditionList = new List<ICondition>();
             }
-            StartConditionList.Add(conDel);
+            StartConditionList.Add(condition);
         }
         public void RemoveStartCondition(Type conditionType)
         {
