@@ -322,19 +322,19 @@ namespace Brirotro.TelneVia.Controllers.EmailClasssification
 
             if (emailClaPolObj.AllowedStandardPasswordModes != null && classificationObj.PasswordModeClassificationIntermediate != null)
             {
-                var userObj = emailClaPolObj.AllowedStandardPasswordModes.ToList();
-                foreach(var pass in userObj.ToList())
+                var passwordModes = emailClaPolObj.AllowedStandardPasswordModes.ToList();
+                foreach(var mode in passwordModes.ToList())
                 {
-                    if(!classificationObj.PasswordModeClassificationIntermediate.Contains(pass))
+                    if(!classificationObj.PasswordModeClassificationIntermediate.Contains(mode))
                     {
-                        userObj.Remove(pass);
+                        passwordModes.Remove(mode);
                     }
                 }
-                emailClaPolObj.AllowedStandardPasswordModes = userObj.ToArray();
+                emailClaPolObj.AllowedStandardPasswordModes = passwordModes.ToArray();
 
-                for(int i = 0; i < userObj.Count; i++)
+                for(int i = 0; i < passwordModes.Count; i++)
                 {
-                    log.Trace($"AllowedStandardPasswordModes #{i+1}: {userObj[i]}");
+                    log.Trace($"AllowedStandardPasswordModes #{i+1}: {passwordModes[i]}");
                 }
             }
 
@@ -485,7 +485,7 @@ namespace Brirotro.TelneVia.Controllers.EmailClasssification
                 }
             }
 
-            var black_and_white = (blackList).Concat(blacklist_match).ToList().ToList();
+            var black_and_white = blackList.Concat(blacklist_match).ToList();
 
             foreach (string entry in recipients)
             {
