@@ -121,9 +121,8 @@ namespace Brirotro.TelneVia.Controllers.SettingsDialog
             var versionInformation = assemblyVersion[1] + "." + assemblyVersion[2];
             var recipientMail = PersistentDataModelUserSettings.Instance.ActiveUserAccount.EMailAddress;
 
-            var accessor = "Unknown";
             var exchangeOnline = "'Exchange Online' OR 'On-Premise'? PLEASE FILL IN AND/OR ASK YOUR EXCHANGE ADMINISTRATOR";
-            var remoteAccessed = accessor;
+            var remoteAccessed = "Unknown";
             var recipientMailIsExchange = false;
             var cachedMode = false;
 
@@ -135,11 +134,11 @@ namespace Brirotro.TelneVia.Controllers.SettingsDialog
                     cachedMode = exStore.IsCached;
                 }
 
-                foreach (RDOAccount rdo in rdoSession.Accounts)
+                foreach (RDOAccount account in rdoSession.Accounts)
                 {
-                    if (rdo.Name.Equals(recipientMail, StringComparison.OrdinalIgnoreCase))
+                    if (account.Name.Equals(recipientMail, StringComparison.OrdinalIgnoreCase))
                     {
-                        recipientMailIsExchange = rdo.IsExchange;
+                        recipientMailIsExchange = account.IsExchange;
                         break;
                     }
                 }
@@ -164,7 +163,7 @@ namespace Brirotro.TelneVia.Controllers.SettingsDialog
                 ControllerExceptionsStatic.ProcessException(ex);
             }
 
-            var isParserEmSp = recipientMailIsExchange ? "Yes - <em style=\"color:red\">>" + exchangeOnline + "<</em>" : "No";
+            var exchangeText = recipientMailIsExchange ? "Yes - <em style=\"color:red\">>" + exchangeOnline + "<</em>" : "No";
             var isStoreCached = cachedMode ? "Yes" : "No";
 
 
@@ -177,7 +176,7 @@ namespace Brirotro.TelneVia.Controllers.SettingsDialog
                 versionInformation, //1
                 AddinModule.CurrentInstance.OutlookApp.Version, //2
                 OSVersionInfo.VersionString, //3
-                isParserEmSp, //4
+                exchangeText, //4
                 isStoreCached, //5
                 remoteAccessed); //6
 
@@ -189,7 +188,7 @@ namespace Brirotro.TelneVia.Controllers.SettingsDialog
             {
                 rdoMail.Save();
                 MessageBox.Show(
-                    $"{string.Format(LanguageDictionary.Current.Translate<string>("SupportMailInDraftMsg", "Text"), rdoMail.Subject)}",
+                    string.Format(LanguageDictionary.Current.Translate<string>("SupportMailInDraftMsg", "Text"), rdoMail.Subject),
                     LanguageDictionary.Current.Translate<string>("NoteMsgBox", "Text"), MessageBoxButton.OK,
                     MessageBoxImage.Asterisk);
             }
@@ -370,10 +369,10 @@ namespace Brirotro.TelneVia.Controllers.SettingsDialog
 
                 _logger.Info("Reading original transfer history ...");
 
-                XmlSerializer x = new XmlSerializer(typeof(DynamicDataModelTransferManagerList));
+                XmlSerializer serializer = new XmlSerializer(typeof(DynamicDataModelTransferManagerList));
                 using (System.IO.FileStream fs = new FileStream(fullFilename, FileMode.Open, FileAccess.Read))
                 {
-                    transferHistory = x.Deserialize(fs) as DynamicDataModelTransferManagerList;
+                    transferHistory = serializer.Deserialize(fs) as DynamicDataModelTransferManagerList;
                 }
 
                 // remove passwords if exist
@@ -392,7 +391,7 @@ namespace Brirotro.TelneVia.Controllers.SettingsDialog
                     tempFileName = fullFilename.Replace(".xml", "_pass_removed.xml");
                     using (System.IO.FileStream fs = new FileStream(tempFileName, FileMode.Create, FileAccess.Write))
                     {
-                        x.Serialize(fs, transferHistory);
+                        serializer.Serialize(fs, transferHistory);
                     }
 
                     return true;
