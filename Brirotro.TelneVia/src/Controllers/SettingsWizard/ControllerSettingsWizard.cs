@@ -159,22 +159,22 @@ namespace Brirotro.TelneVia.Controllers.SettingsWizard
         /// Try to use stores to gather user credentials.
         /// </summary>
         /// <param name="accSetObj">The acc set obj.</param>
-        /// <param name="rdoExMailStore">The exchange user.</param>
-        private static void TryToUseStoresToGatherUserCredentials(AccountSettingsObj accSetObj, Microsoft.Office.Interop.Outlook.ExchangeUser rdoExMailStore)
+        /// <param name="exchangeUser">The exchange user.</param>
+        private static void TryToUseStoresToGatherUserCredentials(AccountSettingsObj accSetObj, Microsoft.Office.Interop.Outlook.ExchangeUser exchangeUser)
         {
-            if (accSetObj.FirstName == "*" && !string.IsNullOrEmpty(rdoExMailStore.FirstName))
+            if (accSetObj.FirstName == "*" && !string.IsNullOrEmpty(exchangeUser.FirstName))
             {
-                accSetObj.FirstName = rdoExMailStore.FirstName;
+                accSetObj.FirstName = exchangeUser.FirstName;
             }
 
-            if (accSetObj.LastName == "*" && !string.IsNullOrEmpty(rdoExMailStore.LastName))
+            if (accSetObj.LastName == "*" && !string.IsNullOrEmpty(exchangeUser.LastName))
             {
-                accSetObj.LastName = rdoExMailStore.LastName;
+                accSetObj.LastName = exchangeUser.LastName;
             }
 
-            if (accSetObj.SenderPhone == "*" && !string.IsNullOrEmpty(rdoExMailStore.BusinessTelephoneNumber))
+            if (accSetObj.SenderPhone == "*" && !string.IsNullOrEmpty(exchangeUser.BusinessTelephoneNumber))
             {
-                accSetObj.SenderPhone = rdoExMailStore.BusinessTelephoneNumber;
+                accSetObj.SenderPhone = exchangeUser.BusinessTelephoneNumber;
             }
         }
 
