@@ -94,12 +94,12 @@ namespace Brirotro.TelneVia.Controllers.TransferDialog
 
         private void DeactivateSelectedListboxItemsAlso()
         {
-            foreach (AttachmentObj attac in _winTransDia.DynamicDataModelTransferDialog.Attachments)
+            foreach (AttachmentObj attachment in _winTransDia.DynamicDataModelTransferDialog.Attachments)
             {
-                if (attac.IsSelected)
+                if (attachment.IsSelected)
                 {
-                    attac.IsActive = !attac.IsActive;
-                    _logger.Trace($"Change active status from selected attachment {attac.FileName} from {!attac.IsActive} to {attac.IsActive}.");
+                    attachment.IsActive = !attachment.IsActive;
+                    _logger.Trace($"Change active status from selected attachment {attachment.FileName} from {!attachment.IsActive} to {attachment.IsActive}.");
                 }
             }
         }
@@ -107,7 +107,7 @@ namespace Brirotro.TelneVia.Controllers.TransferDialog
         public void DetermineTransferSize()
         {
             bool attachExists = false;
-            double resultTS = 0;
+            double transferSize = 0;
 
             if (_winTransDia.DynamicDataModelTransferDialog.Attachments.Count > 0)
             {
@@ -115,7 +115,7 @@ namespace Brirotro.TelneVia.Controllers.TransferDialog
                 {
                     if (attObj.IsActive)
                     {
-                        resultTS = resultTS + (attObj.FileSize / 1024d / 1024d);
+                        transferSize = transferSize + (attObj.FileSize / 1024d / 1024d);
                         attachExists = true;
                     }
                 }
@@ -128,8 +128,8 @@ namespace Brirotro.TelneVia.Controllers.TransferDialog
                     _dynDaModel.EncyptedMsgForced = false;
                 }
             }
-            _logger.Debug($"Determine transfer size from attachments. Result: {resultTS}");
-            _winTransDia.ControllerViewAttachments.CalculateFileDeletion(resultTS);
+            _logger.Debug($"Determine transfer size from attachments. Result: {transferSize}");
+            _winTransDia.ControllerViewAttachments.CalculateFileDeletion(transferSize);
         }
     }
 }
