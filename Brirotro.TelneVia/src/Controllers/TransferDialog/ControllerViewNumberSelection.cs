@@ -34,10 +34,10 @@ namespace Brirotro.TelneVia.Controllers.TransferDialog
                     return;
                 }
 
-                var t = numberSelectionView.DataContext as List<RecipientAddressBookEntryWrapperObj>;
-                if (t != null)
+                var entries = numberSelectionView.DataContext as List<RecipientAddressBookEntryWrapperObj>;
+                if (entries != null)
                 {
-                    numberSelectionView.cbMarkAll.IsChecked = t.All(x => x.IsSelected);
+                    numberSelectionView.cbMarkAll.IsChecked = entries.All(x => x.IsSelected);
                 }
             }
             else if (sender is ViewNumberSelection)
@@ -48,10 +48,10 @@ namespace Brirotro.TelneVia.Controllers.TransferDialog
                     return;
                 }
 
-                var t = numberSelectionView.DataContext as List<RecipientAddressBookEntryWrapperObj>;
-                if (t != null)
+                var entries = numberSelectionView.DataContext as List<RecipientAddressBookEntryWrapperObj>;
+                if (entries != null)
                 {
-                    foreach (var item in t)
+                    foreach (var item in entries)
                     {
                         item.IsSelected = (bool)(numberSelectionView.cbMarkAll.IsChecked);
                     }
