@@ -31,11 +31,11 @@ namespace Brirotro.TelneVia.Controllers.TransferDialog
             _declinedRecipients = _winTransDia.DynamicDataModelTransferDialog.DeclinedRecipientList;
         }
 
-        public void ChangeItemSelectedStatus(RecipientObj attachment)
+        public void ChangeItemSelectedStatus(RecipientObj recipient)
         {
-            if (attachment != null)
+            if (recipient != null)
             {
-                attachment.IsMarkedForDeletion = !attachment.IsMarkedForDeletion;
+                recipient.IsMarkedForDeletion = !recipient.IsMarkedForDeletion;
             }
         }
 
