@@ -172,24 +172,24 @@ namespace Brirotro.TelneVia.Custom.Main
                 if (wrapper.FailedEmailAddresses != null && wrapper.FailedEmailAddresses.Count > 0)
                 {
                     log.Trace("SMTP-addresses NOT accepted:");
-                    foreach (string add in wrapper.FailedEmailAddresses)
+                    foreach (string failedAddress in wrapper.FailedEmailAddresses)
                     {
-                        log.Trace("{0}", add);
-                        _recipients.RemoveAll(x => x.Equals(add, StringComparison.OrdinalIgnoreCase));
+                        log.Trace("{0}", failedAddress);
+                        _recipients.RemoveAll(x => x.Equals(failedAddress, StringComparison.OrdinalIgnoreCase));
                     }
-                    foreach (string declRecipients in wrapper.FailedEmailAddresses)
+                    foreach (string declinedRecipient in wrapper.FailedEmailAddresses)
                     {
-                        DynamicDataModelTransferDialog.DeclinedRecipientList.Add(new RecipientObj(declRecipients));
-                        _recipientsTypeObj.RecipientsTO.RemoveAll(x => x.Equals(declRecipients, StringComparison.OrdinalIgnoreCase));
-                        _recipientsTypeObj.RecipientsCC.RemoveAll(x => x.Equals(declRecipients, StringComparison.OrdinalIgnoreCase));
-                        _recipientsTypeObj.RecipientsBCC.RemoveAll(x => x.Equals(declRecipients, StringComparison.OrdinalIgnoreCase));
+                        DynamicDataModelTransferDialog.DeclinedRecipientList.Add(new RecipientObj(declinedRecipient));
+                        _recipientsTypeObj.RecipientsTO.RemoveAll(x => x.Equals(declinedRecipient, StringComparison.OrdinalIgnoreCase));
+                        _recipientsTypeObj.RecipientsCC.RemoveAll(x => x.Equals(declinedRecipient, StringComparison.OrdinalIgnoreCase));
+                        _recipientsTypeObj.RecipientsBCC.RemoveAll(x => x.Equals(declinedRecipient, StringComparison.OrdinalIgnoreCase));
                     }
                 }
                 log.Trace("SMTP-addresses accepted:");
-                foreach (string str in _recipients)
+                foreach (string recipient in _recipients)
                 {
-                    log.Trace("{0}", str);
-                    DynamicDataModelTransferDialog.AcceptedRecipientList.Add(new RecipientObj(str));
+                    log.Trace("{0}", recipient);
+                    DynamicDataModelTransferDialog.AcceptedRecipientList.Add(new RecipientObj(recipient));
                 }
                 if (_recipients.Count > 0 && wrapper.FailedEmailAddresses != null && wrapper.FailedEmailAddresses.Count > 0)
                 {
@@ -201,9 +201,9 @@ namespace Brirotro.TelneVia.Custom.Main
                 else if (_recipients.Count <= 0)
                 {
                     string declinedStr = "";
-                    foreach (string add in wrapper.FailedEmailAddresses ?? new string[0])
+                    foreach (string failedAddress in wrapper.FailedEmailAddresses ?? new string[0])
                     {
-                        declinedStr = declinedStr + "\n" + add;
+                        declinedStr = declinedStr + "\n" + failedAddress;
                     }
 
                     log.Trace("Finished request policy from server after found no recipients.");
@@ -286,10 +286,10 @@ namespace Brirotro.TelneVia.Custom.Main
             }
         }
 
-        internal void SetUserQuickConnectionState(WrapperPolicyObj prEclObj)
+        internal void SetUserQuickConnectionState(WrapperPolicyObj policy)
         {
             this.log.Trace("Start to set user quick connection state...");
-            if (prEclObj.QuickMode == 0 && !prEclObj.QuickModeChangeable)
+            if (policy.QuickMode == 0 && !policy.QuickModeChangeable)
                 return;
             this.DynamicDataModelTransferDialog.QuickConnectionUserStates = ControllerServerIOStatic.CheckQuickConnectionStates(ControllerServerIOStatic.GenerateClient(this.AccSettingsObj), this._recipients);
             this.TransUplInfObj.PureQuickTransfer = this.DynamicDataModelTransferDialog.QuickConnectionUserStates.All<KeyValuePair<string, QuickConnectionState>>((Func<KeyValuePair<string, QuickConnectionState>, bool>)(x => x.Value == 0));
@@ -342,12 +342,11 @@ namespace Brirotro.TelneVia.Custom.Main
             {
                 log.Warn(exc);
                 TransUplInfObj.RecipientListAddressBookEntries.Clear();
-                foreach (string str in this._recipients)
+                foreach (string recipient in this._recipients)
                 {
-                    RecipientAddressBookEntryWrapperObj recipientAddressBookEntryWrapperObj1 = new RecipientAddressBookEntryWrapperObj();
-                    recipientAddressBookEntryWrapperObj1.SmtpAddress = str;
-                    RecipientAddressBookEntryWrapperObj recipientAddressBookEntryWrapperObj2 = recipientAddressBookEntryWrapperObj1;
-                    this.TransUplInfObj.RecipientListAddressBookEntries.Add(recipientAddressBookEntryWrapperObj2);
+                    RecipientAddressBookEntryWrapperObj recipientAddressBookEntry = new RecipientAddressBookEntryWrapperObj();
+                    recipientAddressBookEntry.SmtpAddress = recipient;
+                    this.TransUplInfObj.RecipientListAddressBookEntries.Add(recipientAddressBookEntry);
                 }
                 this._winTransDia.DynamicDataModelTransferDialog.RecipientListAddressBookEntryReference = this.TransUplInfObj.RecipientListAddressBookEntries;
             }
@@ -422,13 +421,13 @@ namespace Brirotro.TelneVia.Custom.Main
                 inspector = this._inspector;
                 item = inspector.CurrentItem as MailItem;
                 item.Save();
-                List<string> stringList;
-                if ((stringList = EmailDataHelper.HasOutlookMailNonEmbeddedAttachments(item)).Count > 0)
+                List<string> nonEmbeddedAttachmentNames;
+                if ((nonEmbeddedAttachmentNames = EmailDataHelper.HasOutlookMailNonEmbeddedAttachments(item)).Count > 0)
                 {
                     this.log.Trace("Attachment were not deleted! Show warning box and return.");
                     StringBuilder stringBuilder = new StringBuilder();
-                    foreach (string str in stringList)
-                        stringBuilder.Append(str + "\n");
+                    foreach (string attachmentName in nonEmbeddedAttachmentNames)
+                        stringBuilder.Append(attachmentName + "\n");
                     if (MessageBox.Show(string.Format(LanguageDictionary.Current.Translate<string>("SomeAttachmentsWereNotDeletedMsg", "Text"), (object)stringBuilder), LanguageDictionary.Current.Translate<string>("WarningMsgBox", "Text"), MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.No)
                         return;
                 }
@@ -458,11 +457,11 @@ namespace Brirotro.TelneVia.Custom.Main
                 }
                 this._rdoMail = RedemptionHelper.GetRDOmailFromOutlookMail(item, null);
                 this.log.Debug("Checking for delegate usage...");
-                string mailAddress1;
-                if (string.IsNullOrEmpty(mailAddress1 = EmailDataHelper.ExtractSentOnBehalfSmtpAddress(this._rdoMail)))
+                string senderAddress;
+                if (string.IsNullOrEmpty(senderAddress = EmailDataHelper.ExtractSentOnBehalfSmtpAddress(this._rdoMail)))
                 {
                     this.log.Debug("Checking for sender email address, because there was no delegate user found...");
-                    mailAddress1 = EmailDataHelper.ExtractSenderSmtpAddress(item);
+                    senderAddress = EmailDataHelper.ExtractSenderSmtpAddress(item);
                 }
                 if (!string.IsNullOrEmpty(item.SentOnBehalfOfName))
                 {
@@ -480,13 +479,13 @@ namespace Brirotro.TelneVia.Custom.Main
                 this.TransUplInfObj.DraftMessageEntryID = item.EntryID;
                 this._originalMailItemId = item.EntryID;
                 if (string.IsNullOrEmpty(this._rdoMail.SenderEmailAddress))
-                    this._rdoMail.SenderEmailAddress = mailAddress1;
-                if (mailAddress1.IsValidSmtpAddress())
-                    this.TransUplInfObj.SenderSmtpAddress = mailAddress1;
+                    this._rdoMail.SenderEmailAddress = senderAddress;
+                if (senderAddress.IsValidSmtpAddress())
+                    this.TransUplInfObj.SenderSmtpAddress = senderAddress;
                 else
                     this.TransUplInfObj.SenderSmtpAddress = this._senderEmail;
                 this.TransUplInfObj.SentOnBehalfSmtpAddress = EmailDataHelper.ExtractSentOnBehalfSmtpAddress(this._rdoMail);
-                this.log.Trace("Sender SMTP address: {0}", (object)mailAddress1);
+                this.log.Trace("Sender SMTP address: {0}", (object)senderAddress);
                 this.log.Trace("Encrypted message activated: {0}", (object)this._transSettingsObj.EncryptMessage);
                 if (this._transSettingsObj.EncryptMessage)
                 {
@@ -498,7 +497,7 @@ namespace Brirotro.TelneVia.Custom.Main
                             DelegationType? onBehalfDelegationType = this.AccSettingsObj.SendOnBehalfDelegationType;
                             type = onBehalfDelegationType.HasValue ? onBehalfDelegationType.GetValueOrDefault() : DelegationType.SendOnBehalfOf;
                         }
-                        RDOMail rdoMail = ConfidentialMessageHelper.CreateConfidentialMessage(RedemptionHelper.GetDefaultFolderFromSmtpAddress(mailAddress1, rdoDefaultFolders.olFolderDrafts), this._rdoMail, type, this.TransUplInfObj, this._transSettingsObj, attachmentList, PersistentDataModelUserSettings.Instance.UserAccounts);
+                        RDOMail rdoMail = ConfidentialMessageHelper.CreateConfidentialMessage(RedemptionHelper.GetDefaultFolderFromSmtpAddress(senderAddress, rdoDefaultFolders.olFolderDrafts), this._rdoMail, type, this.TransUplInfObj, this._transSettingsObj, attachmentList, PersistentDataModelUserSettings.Instance.UserAccounts);
                         attachmentList.Add(new AttachmentObj(RedemptionHelper.SaveEmlToTemp(rdoMail, this._transSettingsObj)));
                         RedemptionHelper.DeleteMailItem(rdoMail.EntryID);
                     }
@@ -509,14 +508,14 @@ namespace Brirotro.TelneVia.Custom.Main
                     }
                 }
                 this.WpfSubpaneHost.DynamicModelAttachmentManager.IsSent = true;
-                List<string> stringList1 = new List<string>();
+                List<string> recipientAddresses = new List<string>();
                 foreach (RecipientObj recipient in (Collection<RecipientObj>)recipientsList)
                 {
-                    if (!stringList1.Contains(recipient.EmailAddress))
-                        stringList1.Add(recipient.EmailAddress);
+                    if (!recipientAddresses.Contains(recipient.EmailAddress))
+                        recipientAddresses.Add(recipient.EmailAddress);
                 }
                 this.log.Trace("Start to active attachment list ...");
-                List<string> stringList2 = new List<string>();
+                List<string> filePaths = new List<string>();
                 foreach (AttachmentObj attachment in (Collection<AttachmentObj>)attachmentList)
                 {
                     if (attachment.IsActive)
@@ -526,36 +525,36 @@ namespace Brirotro.TelneVia.Custom.Main
                         this.TransUplInfObj.FileListUpdate.Add(attachment.FileName, fileInfoObj);
                         this._bytesTotal += attachment.FileSize;
                         this.log.Trace("{0}", attachment.FilePath);
-                        stringList2.Add(attachment.FilePath);
+                        filePaths.Add(attachment.FilePath);
                     }
                 }
-                int num1 = DynamicDataModelSettings.Instance.GetDictValue<int>(this._senderEmail, "keepOutgoingAttachmentSizePrompt");
-                int num2 = DynamicDataModelSettings.Instance.GetDictValue<int>(this._senderEmail, "keepOutgoingAttachmentSizeMax");
+                int promptSizeMb = DynamicDataModelSettings.Instance.GetDictValue<int>(this._senderEmail, "keepOutgoingAttachmentSizePrompt");
+                int maxSizeMb = DynamicDataModelSettings.Instance.GetDictValue<int>(this._senderEmail, "keepOutgoingAttachmentSizeMax");
                 this._transSettingsObj.AddAttachmentToSentItem = true;
-                if (num2 != -1)
+                if (maxSizeMb != -1)
                 {
-                    double num3 = this._bytesTotal / 1024.0 / 1024.0;
-                    if ((double)num2 < num3)
+                    double attachmentSizeMb = this._bytesTotal / 1024.0 / 1024.0;
+                    if ((double)maxSizeMb < attachmentSizeMb)
                     {
-                        this.log.Trace(string.Format("Attachments are to big ({0} MB). Skip attachements...", (object)num3));
+                        this.log.Trace(string.Format("Attachments are to big ({0} MB). Skip attachements...", (object)attachmentSizeMb));
                         if (!PersistentDataModelUserSettings.Instance.SuppressSentSizeWarning)
-                            MessageBox.Show(string.Format(LanguageDictionary.Current.Translate<string>("AttachmentManagerImportOversize", "Text"), (object)num3.ToString("0.0"), (object)num2.ToString("0.0")), LanguageDictionary.Current.Translate<string>("NoteMsgBox", "Text"), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                            MessageBox.Show(string.Format(LanguageDictionary.Current.Translate<string>("AttachmentManagerImportOversize", "Text"), (object)attachmentSizeMb.ToString("0.0"), (object)maxSizeMb.ToString("0.0")), LanguageDictionary.Current.Translate<string>("NoteMsgBox", "Text"), MessageBoxButton.OK, MessageBoxImage.Asterisk);
                         this._transSettingsObj.AddAttachmentToSentItem = false;
                     }
-                    else if (num1 != -1 && (double)num1 < num3)
+                    else if (promptSizeMb != -1 && (double)promptSizeMb < attachmentSizeMb)
                     {
-                        this.log.Trace(string.Format("Attachments are bigger then promt size (promtSize: {0} MB | size: {1} MB). Skip attachements...", (object)num1, (object)num3));
-                        if (MessageBox.Show(string.Format(LanguageDictionary.Current.Translate<string>("AttachmentManagerImportPromtsize", "Text"), (object)num3.ToString("0.0")), LanguageDictionary.Current.Translate<string>("NoteMsgBox", "Text"), MessageBoxButton.YesNo, MessageBoxImage.Asterisk) == MessageBoxResult.No)
+                        this.log.Trace(string.Format("Attachments are bigger then promt size (promtSize: {0} MB | size: {1} MB). Skip attachements...", (object)promptSizeMb, (object)attachmentSizeMb));
+                        if (MessageBox.Show(string.Format(LanguageDictionary.Current.Translate<string>("AttachmentManagerImportPromtsize", "Text"), (object)attachmentSizeMb.ToString("0.0")), LanguageDictionary.Current.Translate<string>("NoteMsgBox", "Text"), MessageBoxButton.YesNo, MessageBoxImage.Asterisk) == MessageBoxResult.No)
                             this._transSettingsObj.AddAttachmentToSentItem = false;
                     }
                 }
-                else if (num1 != -1)
+                else if (promptSizeMb != -1)
                 {
-                    double num3 = this._bytesTotal / 1024.0 / 1024.0;
-                    if ((double)num1 < num3)
+                    double attachmentSizeMb = this._bytesTotal / 1024.0 / 1024.0;
+                    if ((double)promptSizeMb < attachmentSizeMb)
                     {
-                        this.log.Trace(string.Format("Attachments are bigger then promt size (promtSize: {0} MB | size: {1} MB). Skip attachements...", (object)num1, (object)num3));
-                        if (MessageBox.Show(string.Format(LanguageDictionary.Current.Translate<string>("AttachmentManagerImportPromtsize", "Text"), (object)num3.ToString("0.0")), LanguageDictionary.Current.Translate<string>("NoteMsgBox", "Text"), MessageBoxButton.YesNo, MessageBoxImage.Asterisk) == MessageBoxResult.No)
+                        this.log.Trace(string.Format("Attachments are bigger then promt size (promtSize: {0} MB | size: {1} MB). Skip attachements...", (object)promptSizeMb, (object)attachmentSizeMb));
+                        if (MessageBox.Show(string.Format(LanguageDictionary.Current.Translate<string>("AttachmentManagerImportPromtsize", "Text"), (object)attachmentSizeMb.ToString("0.0")), LanguageDictionary.Current.Translate<string>("NoteMsgBox", "Text"), MessageBoxButton.YesNo, MessageBoxImage.Asterisk) == MessageBoxResult.No)
                             this._transSettingsObj.AddAttachmentToSentItem = false;
                     }
                 }
@@ -583,16 +582,16 @@ namespace Brirotro.TelneVia.Custom.Main
                 this.log.Trace("Show zip content: {0}", (object)this._transSettingsObj.ShowZipContent);
                 this.log.Trace("Password mode: {0}", this._transSettingsObj.PasswordOption.ToString());
                 IList<Cryptshare.API.Recipient> recipients = new List<Cryptshare.API.Recipient>();
-                foreach (string mailAddress2 in stringList1)
+                foreach (string recipientAddress in recipientAddresses)
                 {
-                    this.TransUplInfObj.QuickEnabledRecipients.Add(mailAddress2, (bool)viewTransSettings.tbQuickActivated.IsChecked);
-                    recipients.Add(new Cryptshare.API.Recipient(mailAddress2, (bool)viewTransSettings.tbQuickActivated.IsChecked));
+                    this.TransUplInfObj.QuickEnabledRecipients.Add(recipientAddress, (bool)viewTransSettings.tbQuickActivated.IsChecked);
+                    recipients.Add(new Cryptshare.API.Recipient(recipientAddress, (bool)viewTransSettings.tbQuickActivated.IsChecked));
                 }
                 transfer.Recipients = recipients;
                 transfer.SenderName = this._senderName;
                 transfer.SenderPhone = this._senderPhone;
                 transfer.InformAboutDownload = this._transSettingsObj.NotifyAboutDownload;
-                transfer.Files = (ICollection<string>)stringList2;
+                transfer.Files = (ICollection<string>)filePaths;
                 transfer.RecipientLanguage = CultureInfo.CreateSpecificCulture(this._transSettingsObj.RecipientLang);
                 transfer.SendEmails = false;
                 transfer.ShowFilenames = this._transSettingsObj.ShowNameOfAttachments;
@@ -899,10 +898,10 @@ namespace Brirotro.TelneVia.Custom.Main
                 {
                     foreach (var mapping in smtpMappings)
                     {
-                        var obj = TransUplInfObj.RecipientListAddressBookEntries.FirstOrDefault(x => x.SmtpAddress.Equals(mapping.Value, StringComparison.CurrentCultureIgnoreCase));
-                        if (obj != null)
+                        var addressBookEntry = TransUplInfObj.RecipientListAddressBookEntries.FirstOrDefault(x => x.SmtpAddress.Equals(mapping.Value, StringComparison.CurrentCultureIgnoreCase));
+                        if (addressBookEntry != null)
                         {
-                            obj.TransferID = mapping.Key;
+                            addressBookEntry.TransferID = mapping.Key;
                         }
                     }
                     var errorResultList = ControllerSmsGatewayStatic.InitiateSmsSending(this.TransUplInfObj, this.AccSettingsObj, this.WpfSubpaneHost, this._transSettingsObj);
