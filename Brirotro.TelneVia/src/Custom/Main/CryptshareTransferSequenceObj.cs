@@ -109,8 +109,8 @@ namespace Brirotro.TelneVia.Custom.Main
             _recipients = recipients.AllRecipients;
             _recipientsTypeObj = recipients;
 
-            _connection = new CS4OutlookConnection(new WebServiceUri((string)_host));
-            _client = new Cryptshare.API.Client((string.IsNullOrEmpty(AccSettingsObj.ResponsibleOutlookAccountSMTP) ? _senderEmail : AccSettingsObj.ResponsibleOutlookAccountSMTP), CultureInfo.GetCultureInfo(PersistentDataModelUserSettings.Instance.UILanguage), (CryptshareConnection)_connection, PersistentDataModelUserSettings.Instance.ClientStoreLocation, ProtectionScope.CurrentUser);
+            _connection = new CS4OutlookConnection(new WebServiceUri(_host));
+            _client = new Cryptshare.API.Client((string.IsNullOrEmpty(AccSettingsObj.ResponsibleOutlookAccountSMTP) ? _senderEmail : AccSettingsObj.ResponsibleOutlookAccountSMTP), CultureInfo.GetCultureInfo(PersistentDataModelUserSettings.Instance.UILanguage), _connection, PersistentDataModelUserSettings.Instance.ClientStoreLocation, ProtectionScope.CurrentUser);
 
             TransUplInfObj = new TransferUploadInfoObj(Guid.NewGuid().ToString());
             CheckPolicyRequirements();
@@ -125,8 +125,7 @@ namespace Brirotro.TelneVia.Custom.Main
 
         internal bool CheckQuickRecoveryRequiredState(Cryptshare.API.IClient client)
         {
-            var searchResult = client.CheckVerification();
-            return searchResult.ActivationRequired;
+            return client.CheckVerification().ActivationRequired;
         }
 
         private void CheckPolicyRequirements()
@@ -236,24 +235,24 @@ namespace Brirotro.TelneVia.Custom.Main
                 if (DynamicDataModelTransferDialog.Attachments.Count <= 0 && !allowConfidentialMessage && !forceConfidentialMessage)
                 {
                     log.Trace("Finished request policy from server after found no attachments and .");
-                    _winTransDia.Dispatcher.Invoke((Action)(() => {
+                    _winTransDia.Dispatcher.Invoke(() => {
                         System.Windows.MessageBox.Show(_winTransDia, LanguageDictionary.Current.Translate<string>("EncMsgCanNotBeForcedMsg", "Text"), LanguageDictionary.Current.Translate<string>("NoteMsgBox", "Text"), MessageBoxButton.OK, MessageBoxImage.None);
                         _winTransDia.Close();
-                    }));
+                    });
                     return;
                 }
 
                 foreach (AttachmentObj attachmentObj in DynamicDataModelTransferDialog.Attachments)
                 {
                     this.log.Trace("Start to calculate attachment size ...");
-                    this.DynamicDataModelTransferDialog.CurrentTransferSize += (double)attachmentObj.FileSize / 1024.0 / 1024.0;
-                    this.log.Trace("Finished to calculate attachment size ({0} MB)", (object)this.DynamicDataModelTransferDialog.CurrentTransferSize);
+                    this.DynamicDataModelTransferDialog.CurrentTransferSize += attachmentObj.FileSize / 1024.0 / 1024.0;
+                    this.log.Trace("Finished to calculate attachment size ({0} MB)", this.DynamicDataModelTransferDialog.CurrentTransferSize);
                     attachmentObj.IsActive = true;
                 }
                 if (policy != null)
                 {
                     this.DynamicDataModelTransferDialog.AllowedTransferSize = wrapper.TransferLimit;
-                    this.log.Trace("Max. transfer size allowed: {0} MB", (object)this.DynamicDataModelTransferDialog.AllowedTransferSize);
+                    this.log.Trace("Max. transfer size allowed: {0} MB", this.DynamicDataModelTransferDialog.AllowedTransferSize);
                 }
                 this.SetUserQuickConnectionState(wrapper);
                 this.DynamicDataModelTransferDialog.CircularProgressBarIsVisible = false;
@@ -276,7 +275,7 @@ namespace Brirotro.TelneVia.Custom.Main
                 }
                 else
                 {
-                    this.WpfSubpaneHost.Dispatcher.BeginInvoke((Action)(() => ControllerExceptionsStatic.ProcessException((Exception)ex, LanguageDictionary.Current.Translate<string>("ExceptionDescriptionCheckAcceptedAddresses", "Text"))));
+                    this.WpfSubpaneHost.Dispatcher.BeginInvoke((Action)(() => ControllerExceptionsStatic.ProcessException(ex, LanguageDictionary.Current.Translate<string>("ExceptionDescriptionCheckAcceptedAddresses", "Text"))));
                 }
             }
             catch (Exception ex)
@@ -292,7 +291,7 @@ namespace Brirotro.TelneVia.Custom.Main
             if (policy.QuickMode == 0 && !policy.QuickModeChangeable)
                 return;
             this.DynamicDataModelTransferDialog.QuickConnectionUserStates = ControllerServerIOStatic.CheckQuickConnectionStates(ControllerServerIOStatic.GenerateClient(this.AccSettingsObj), this._recipients);
-            this.TransUplInfObj.PureQuickTransfer = this.DynamicDataModelTransferDialog.QuickConnectionUserStates.All<KeyValuePair<string, QuickConnectionState>>((Func<KeyValuePair<string, QuickConnectionState>, bool>)(x => x.Value == 0));
+            this.TransUplInfObj.PureQuickTransfer = this.DynamicDataModelTransferDialog.QuickConnectionUserStates.All(x => x.Value == 0);
         }
 
         private void GatherRecipientAddressBookEntries()
@@ -413,13 +412,11 @@ namespace Brirotro.TelneVia.Custom.Main
             this._transSettingsObj.ShowZipContent = (bool)this._viewTransSettings.cbShowZipContent.IsChecked;
             this._transSettingsObj.PasswordOption = PersistentDataModelUserSettings.Instance.LastTransferSettings.PasswordOption;
             this._transSettingsObj.SendPasswordViaSmsGateway = (!this.TransUplInfObj.QuickTransfer || !this.TransUplInfObj.PureQuickTransfer) && (bool)this._viewTransSettings.viewPasswordInput.cbUseSmsGatewayGeneratedPassword.IsChecked;
-            Inspector inspector = (Inspector)null;
-            MailItem item = (MailItem)null;
-            UserProperty userProperty = (UserProperty)null;
+            MailItem item = null;
+            UserProperty userProperty = null;
             try
             {
-                inspector = this._inspector;
-                item = inspector.CurrentItem as MailItem;
+                item = this._inspector.CurrentItem as MailItem;
                 item.Save();
                 List<string> nonEmbeddedAttachmentNames;
                 if ((nonEmbeddedAttachmentNames = EmailDataHelper.HasOutlookMailNonEmbeddedAttachments(item)).Count > 0)
@@ -428,7 +425,7 @@ namespace Brirotro.TelneVia.Custom.Main
                     StringBuilder stringBuilder = new StringBuilder();
                     foreach (string attachmentName in nonEmbeddedAttachmentNames)
                         stringBuilder.Append(attachmentName + "\n");
-                    if (MessageBox.Show(string.Format(LanguageDictionary.Current.Translate<string>("SomeAttachmentsWereNotDeletedMsg", "Text"), (object)stringBuilder), LanguageDictionary.Current.Translate<string>("WarningMsgBox", "Text"), MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.No)
+                    if (MessageBox.Show(string.Format(LanguageDictionary.Current.Translate<string>("SomeAttachmentsWereNotDeletedMsg", "Text"), stringBuilder), LanguageDictionary.Current.Translate<string>("WarningMsgBox", "Text"), MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.No)
                         return;
                 }
                 string cancelId;
@@ -485,8 +482,8 @@ namespace Brirotro.TelneVia.Custom.Main
                 else
                     this.TransUplInfObj.SenderSmtpAddress = this._senderEmail;
                 this.TransUplInfObj.SentOnBehalfSmtpAddress = EmailDataHelper.ExtractSentOnBehalfSmtpAddress(this._rdoMail);
-                this.log.Trace("Sender SMTP address: {0}", (object)senderAddress);
-                this.log.Trace("Encrypted message activated: {0}", (object)this._transSettingsObj.EncryptMessage);
+                this.log.Trace("Sender SMTP address: {0}", senderAddress);
+                this.log.Trace("Encrypted message activated: {0}", this._transSettingsObj.EncryptMessage);
                 if (this._transSettingsObj.EncryptMessage)
                 {
                     try
@@ -494,8 +491,7 @@ namespace Brirotro.TelneVia.Custom.Main
                         DelegationType type = DelegationType.None;
                         if (!string.IsNullOrEmpty(this.TransUplInfObj.SentOnBehalfSmtpAddress))
                         {
-                            DelegationType? onBehalfDelegationType = this.AccSettingsObj.SendOnBehalfDelegationType;
-                            type = onBehalfDelegationType.HasValue ? onBehalfDelegationType.GetValueOrDefault() : DelegationType.SendOnBehalfOf;
+                            type = this.AccSettingsObj.SendOnBehalfDelegationType ?? DelegationType.SendOnBehalfOf;
                         }
                         RDOMail rdoMail = ConfidentialMessageHelper.CreateConfidentialMessage(RedemptionHelper.GetDefaultFolderFromSmtpAddress(senderAddress, rdoDefaultFolders.olFolderDrafts), this._rdoMail, type, this.TransUplInfObj, this._transSettingsObj, attachmentList, PersistentDataModelUserSettings.Instance.UserAccounts);
                         attachmentList.Add(new AttachmentObj(RedemptionHelper.SaveEmlToTemp(rdoMail, this._transSettingsObj)));
@@ -509,14 +505,14 @@ namespace Brirotro.TelneVia.Custom.Main
                 }
                 this.WpfSubpaneHost.DynamicModelAttachmentManager.IsSent = true;
                 List<string> recipientAddresses = new List<string>();
-                foreach (RecipientObj recipient in (Collection<RecipientObj>)recipientsList)
+                foreach (RecipientObj recipient in recipientsList)
                 {
                     if (!recipientAddresses.Contains(recipient.EmailAddress))
                         recipientAddresses.Add(recipient.EmailAddress);
                 }
                 this.log.Trace("Start to active attachment list ...");
                 List<string> filePaths = new List<string>();
-                foreach (AttachmentObj attachment in (Collection<AttachmentObj>)attachmentList)
+                foreach (AttachmentObj attachment in attachmentList)
                 {
                     if (attachment.IsActive)
                     {
@@ -534,31 +530,31 @@ namespace Brirotro.TelneVia.Custom.Main
                 if (maxSizeMb != -1)
                 {
                     double attachmentSizeMb = this._bytesTotal / 1024.0 / 1024.0;
-                    if ((double)maxSizeMb < attachmentSizeMb)
+                    if (maxSizeMb < attachmentSizeMb)
                     {
-                        this.log.Trace(string.Format("Attachments are to big ({0} MB). Skip attachements...", (object)attachmentSizeMb));
+                        this.log.Trace(string.Format("Attachments are to big ({0} MB). Skip attachements...", attachmentSizeMb));
                         if (!PersistentDataModelUserSettings.Instance.SuppressSentSizeWarning)
-                            MessageBox.Show(string.Format(LanguageDictionary.Current.Translate<string>("AttachmentManagerImportOversize", "Text"), (object)attachmentSizeMb.ToString("0.0"), (object)maxSizeMb.ToString("0.0")), LanguageDictionary.Current.Translate<string>("NoteMsgBox", "Text"), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                            MessageBox.Show(string.Format(LanguageDictionary.Current.Translate<string>("AttachmentManagerImportOversize", "Text"), attachmentSizeMb.ToString("0.0"), maxSizeMb.ToString("0.0")), LanguageDictionary.Current.Translate<string>("NoteMsgBox", "Text"), MessageBoxButton.OK, MessageBoxImage.Asterisk);
                         this._transSettingsObj.AddAttachmentToSentItem = false;
                     }
-                    else if (promptSizeMb != -1 && (double)promptSizeMb < attachmentSizeMb)
+                    else if (promptSizeMb != -1 && promptSizeMb < attachmentSizeMb)
                     {
-                        this.log.Trace(string.Format("Attachments are bigger then promt size (promtSize: {0} MB | size: {1} MB). Skip attachements...", (object)promptSizeMb, (object)attachmentSizeMb));
-                        if (MessageBox.Show(string.Format(LanguageDictionary.Current.Translate<string>("AttachmentManagerImportPromtsize", "Text"), (object)attachmentSizeMb.ToString("0.0")), LanguageDictionary.Current.Translate<string>("NoteMsgBox", "Text"), MessageBoxButton.YesNo, MessageBoxImage.Asterisk) == MessageBoxResult.No)
+                        this.log.Trace(string.Format("Attachments are bigger then promt size (promtSize: {0} MB | size: {1} MB). Skip attachements...", promptSizeMb, attachmentSizeMb));
+                        if (MessageBox.Show(string.Format(LanguageDictionary.Current.Translate<string>("AttachmentManagerImportPromtsize", "Text"), attachmentSizeMb.ToString("0.0")), LanguageDictionary.Current.Translate<string>("NoteMsgBox", "Text"), MessageBoxButton.YesNo, MessageBoxImage.Asterisk) == MessageBoxResult.No)
                             this._transSettingsObj.AddAttachmentToSentItem = false;
                     }
                 }
                 else if (promptSizeMb != -1)
                 {
                     double attachmentSizeMb = this._bytesTotal / 1024.0 / 1024.0;
-                    if ((double)promptSizeMb < attachmentSizeMb)
+                    if (promptSizeMb < attachmentSizeMb)
                     {
-                        this.log.Trace(string.Format("Attachments are bigger then promt size (promtSize: {0} MB | size: {1} MB). Skip attachements...", (object)promptSizeMb, (object)attachmentSizeMb));
-                        if (MessageBox.Show(string.Format(LanguageDictionary.Current.Translate<string>("AttachmentManagerImportPromtsize", "Text"), (object)attachmentSizeMb.ToString("0.0")), LanguageDictionary.Current.Translate<string>("NoteMsgBox", "Text"), MessageBoxButton.YesNo, MessageBoxImage.Asterisk) == MessageBoxResult.No)
+                        this.log.Trace(string.Format("Attachments are bigger then promt size (promtSize: {0} MB | size: {1} MB). Skip attachements...", promptSizeMb, attachmentSizeMb));
+                        if (MessageBox.Show(string.Format(LanguageDictionary.Current.Translate<string>("AttachmentManagerImportPromtsize", "Text"), attachmentSizeMb.ToString("0.0")), LanguageDictionary.Current.Translate<string>("NoteMsgBox", "Text"), MessageBoxButton.YesNo, MessageBoxImage.Asterisk) == MessageBoxResult.No)
                             this._transSettingsObj.AddAttachmentToSentItem = false;
                     }
                 }
-                this.log.Trace("Add attachment to sent item: {0}", (object)this._transSettingsObj.AddAttachmentToSentItem);
+                this.log.Trace("Add attachment to sent item: {0}", this._transSettingsObj.AddAttachmentToSentItem);
                 this.log.Trace("Started to show transfermanager ...");
                 ControllerTransferManagerStatic.ShowTransManager(1, false);
                 this.log.Trace("Finished to show transfermanager.");
@@ -566,20 +562,20 @@ namespace Brirotro.TelneVia.Custom.Main
                 DynamicDataModelTransferManagerList.Instance.ListOfUploads.Insert(0, this.TransUplInfObj);
                 this.log.Trace("Finished to add upload item to list of uploads.");
                 this.TransUplInfObj.SentDateStart = DateTime.Now;
-                this.log.Trace<DateTime>("Sent date: {0}", this.TransUplInfObj.SentDateStart);
+                this.log.Trace("Sent date: {0}", this.TransUplInfObj.SentDateStart);
                 this.TransUplInfObj.InProgress = true;
                 this.TransUplInfObj.AvailableToDate = this._transSettingsObj.DateRetentionPeriod;
                 this.TransUplInfObj.ClientReference = this._client;
                 this.TransUplInfObj.ServerUrl = this._client.ServerUrl;
                 this.TransUplInfObj.TransferPasswordIsNotLogged = !DynamicDataModelSettings.Instance.GetDictValue<bool>(this._senderEmail, "storePasswords");
                 Cryptshare.API.Transfer transfer = new Cryptshare.API.Transfer();
-                this.log.Trace("Sender name: {0}", (object)this._senderName);
-                this.log.Trace("Sender phone: {0}", (object)this._senderPhone);
-                this.log.Trace("Notify about download: {0}", (object)this._transSettingsObj.NotifyAboutDownload);
-                this.log.Trace<DateTime>("Expiration date: {0}", this._transSettingsObj.DateRetentionPeriod);
-                this.log.Trace("Recipient language: {0}", (object)this._transSettingsObj.RecipientLang);
-                this.log.Trace("Show name of attachments: {0}", (object)this._transSettingsObj.ShowNameOfAttachments);
-                this.log.Trace("Show zip content: {0}", (object)this._transSettingsObj.ShowZipContent);
+                this.log.Trace("Sender name: {0}", this._senderName);
+                this.log.Trace("Sender phone: {0}", this._senderPhone);
+                this.log.Trace("Notify about download: {0}", this._transSettingsObj.NotifyAboutDownload);
+                this.log.Trace("Expiration date: {0}", this._transSettingsObj.DateRetentionPeriod);
+                this.log.Trace("Recipient language: {0}", this._transSettingsObj.RecipientLang);
+                this.log.Trace("Show name of attachments: {0}", this._transSettingsObj.ShowNameOfAttachments);
+                this.log.Trace("Show zip content: {0}", this._transSettingsObj.ShowZipContent);
                 this.log.Trace("Password mode: {0}", this._transSettingsObj.PasswordOption.ToString());
                 IList<Cryptshare.API.Recipient> recipients = new List<Cryptshare.API.Recipient>();
                 foreach (string recipientAddress in recipientAddresses)
@@ -591,14 +587,13 @@ namespace Brirotro.TelneVia.Custom.Main
                 transfer.SenderName = this._senderName;
                 transfer.SenderPhone = this._senderPhone;
                 transfer.InformAboutDownload = this._transSettingsObj.NotifyAboutDownload;
-                transfer.Files = (ICollection<string>)filePaths;
+                transfer.Files = filePaths;
                 transfer.RecipientLanguage = CultureInfo.CreateSpecificCulture(this._transSettingsObj.RecipientLang);
                 transfer.SendEmails = false;
                 transfer.ShowFilenames = this._transSettingsObj.ShowNameOfAttachments;
                 ApplyClassificationLogDetailsAndHeader(transfer, item);
-                DateTime dateTime = TimeHelper.CalculateTimeDifferenceOfServerAndClient(this._transSettingsObj.DateRetentionPeriod, ControllerServerIOStatic.GetServerTime(ControllerServerIOStatic.GenerateClient(AccSettingsObj)), DateTime.Now);
-                transfer.ExpirationDate = dateTime;
-                this.log.Trace<DateTime>("Expiration date after server client time zone validation: {0}", transfer.ExpirationDate);
+                transfer.ExpirationDate = TimeHelper.CalculateTimeDifferenceOfServerAndClient(this._transSettingsObj.DateRetentionPeriod, ControllerServerIOStatic.GetServerTime(ControllerServerIOStatic.GenerateClient(AccSettingsObj)), DateTime.Now);
+                this.log.Trace("Expiration date after server client time zone validation: {0}", transfer.ExpirationDate);
                 if (this._transSettingsObj.EncryptMessage)
                 {
                     transfer.ConfidentialMessage = item.Body;
@@ -628,7 +623,7 @@ namespace Brirotro.TelneVia.Custom.Main
                 }
                 this.log.Trace("Finished start upload background-worker.");
                 this.TransUplInfObj.ShowNoPasswordHint = false;
-                if (this._transSettingsObj.PasswordOption == PasswordOptions.Generated || this.DynamicDataModelTransferDialog.QuickConnectionUserStates != null && this.DynamicDataModelTransferDialog.QuickConnectionUserStates.All<KeyValuePair<string, QuickConnectionState>>((Func<KeyValuePair<string, QuickConnectionState>, bool>)(x => x.Value == 0)) && this.TransUplInfObj.QuickEnabledRecipients.All<KeyValuePair<string, bool>>((Func<KeyValuePair<string, bool>, bool>)(x => x.Value)))
+                if (this._transSettingsObj.PasswordOption == PasswordOptions.Generated || this.DynamicDataModelTransferDialog.QuickConnectionUserStates != null && this.DynamicDataModelTransferDialog.QuickConnectionUserStates.All(x => x.Value == 0) && this.TransUplInfObj.QuickEnabledRecipients.All(x => x.Value))
                 {
                     transfer.PasswordMode = PasswordMode.Generated;
                     transfer.Password = viewTransSettings.DynamicDataModelPasswordInput.ServerGeneratedPassword;
@@ -640,7 +635,7 @@ namespace Brirotro.TelneVia.Custom.Main
                         transfer.Password = this.GetServerGeneratedPassword();
                     }
 
-                    this.TransUplInfObj.PasswordBased = new bool?(true);
+                    this.TransUplInfObj.PasswordBased = true;
                 }
                 else if (this._transSettingsObj.PasswordOption == PasswordOptions.SendWithoutPassword)
                 {
@@ -650,7 +645,7 @@ namespace Brirotro.TelneVia.Custom.Main
                         this.TransUplInfObj.TransferPasswordIsNotLogged = true;
                         this.TransUplInfObj.ShowNoPasswordHint = true;
                     }
-                    this.TransUplInfObj.PasswordBased = new bool?(false);
+                    this.TransUplInfObj.PasswordBased = false;
                 }
                 else if (this._transSettingsObj.PasswordOption == PasswordOptions.Own)
                 {
@@ -694,12 +689,12 @@ namespace Brirotro.TelneVia.Custom.Main
                     this._winTransDia.Close();
                     item.Close(OlInspectorClose.olSave);
                     if (item != null)
-                        Marshal.ReleaseComObject((object)item);
+                        Marshal.ReleaseComObject(item);
                 }));
                 if (userProperty != null)
-                    Marshal.ReleaseComObject((object)userProperty);
+                    Marshal.ReleaseComObject(userProperty);
                 if (this._inspector != null)
-                    Marshal.ReleaseComObject((object)this._inspector);
+                    Marshal.ReleaseComObject(this._inspector);
             }
         }
 
@@ -837,7 +832,7 @@ namespace Brirotro.TelneVia.Custom.Main
                         {
                             Custom.Helpers.PreprocessingFileDialogHelper.ShowPreprocessingRemovedFilesDialog(TransUplInfObj, _client);
                             Microsoft.Office.Interop.Outlook.Explorer objExplorer = AddinModule.CurrentInstance.OutlookApp.ActiveExplorer();
-                            Brirotro.TelneVia.Views.TransferManager.ExplorerSubpaneHost explorerSubpaneHost = (object)AddinModule.CurrentInstance.adxOlFormsCollection_mailExplorer.GetForm(objExplorer) as Brirotro.TelneVia.Views.TransferManager.ExplorerSubpaneHost;
+                            Brirotro.TelneVia.Views.TransferManager.ExplorerSubpaneHost explorerSubpaneHost = AddinModule.CurrentInstance.adxOlFormsCollection_mailExplorer.GetForm(objExplorer) as Brirotro.TelneVia.Views.TransferManager.ExplorerSubpaneHost;
                             Controllers.TransferManager.ControllerTransferManagerStatic.OpenUploadProgressItemByTransferId(TransUplInfObj.TrackingId, explorerSubpaneHost.WPFSubpaneHostExplorer);
                         }));
 
@@ -865,8 +860,8 @@ namespace Brirotro.TelneVia.Custom.Main
                 this.TransUplInfObj.SuccessSent = true;
                 this.TransUplInfObj.SentDateStop = DateTime.Now;
                 this.TransUplInfObj.SentDateDuration = (this.TransUplInfObj.SentDateStop - this.TransUplInfObj.SentDateStart).TotalSeconds.ToString("00.00");
-                this.log.Trace<DateTime>("Upload finished date: {0}", this.TransUplInfObj.SentDateStop);
-                this.log.Trace("Upload duration: {0}", (object)this.TransUplInfObj.SentDateDuration);
+                this.log.Trace("Upload finished date: {0}", this.TransUplInfObj.SentDateStop);
+                this.log.Trace("Upload duration: {0}", this.TransUplInfObj.SentDateDuration);
                 ControllerSystemIOStatic.SaveTransferHistory();
                 EmailDataHelper.RemoveCS4OPROPS(this.TransUplInfObj.DraftMessageEntryID);
                 this.log.Trace("Finished to upload complete callback.");
@@ -918,12 +913,12 @@ namespace Brirotro.TelneVia.Custom.Main
             catch (Exception ex)
             {
                 this.log.Error(ex, "Failed to upload completed callback!");
-                this.WpfSubpaneHost.Dispatcher.BeginInvoke((Action)(() => ControllerExceptionsStatic.ProcessException(ex, (string)null)));
+                this.WpfSubpaneHost.Dispatcher.BeginInvoke((Action)(() => ControllerExceptionsStatic.ProcessException(ex, null)));
             }
             finally
             {
                 if (this._rdoMail != null)
-                    Marshal.ReleaseComObject((object)this._rdoMail);
+                    Marshal.ReleaseComObject(this._rdoMail);
             }
         }
 
@@ -933,23 +928,23 @@ namespace Brirotro.TelneVia.Custom.Main
             this.log.Error(exception, "Failed to upload interrupted callback!");
             this.WpfSubpaneHost.Dispatcher.BeginInvoke((Action)(() => this.log.Warn(exception, "Failed to upload. Was cancelled or interrupted!")));
             if (!this.TransUplInfObj.Canceled) // not the user's cancel (ControllerUploadManagerStatic.StopUpload)
-                this.WpfSubpaneHost.Dispatcher.BeginInvoke((Action)(() => ControllerExceptionsStatic.ProcessException(exception, (string)null)));
+                this.WpfSubpaneHost.Dispatcher.BeginInvoke((Action)(() => ControllerExceptionsStatic.ProcessException(exception, null)));
             this.TransUplInfObj.InProgress = false;
             this.TransUplInfObj.Canceled = true;
             DynamicDataModelTransferManagerList.Instance.ListOfUploadClients.Remove(TransUplInfObj.DraftMessageEntryID);
             if (this._rdoMail != null)
-                Marshal.ReleaseComObject((object)this._rdoMail);
+                Marshal.ReleaseComObject(this._rdoMail);
         }
 
         internal IDictionary<string, IDictionary<string, string>> PrepareUrlMappings(
           IDictionary<string, string> urlMappings,
           IDictionary<string, string> smtpMappings)
         {
-            Dictionary<string, IDictionary<string, string>> dictionary = new Dictionary<string, IDictionary<string, string>>((IEqualityComparer<string>)StringComparer.OrdinalIgnoreCase);
+            Dictionary<string, IDictionary<string, string>> dictionary = new Dictionary<string, IDictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
             try
             {
-                foreach (KeyValuePair<string, string> urlMapping in (IEnumerable<KeyValuePair<string, string>>)urlMappings)
-                    dictionary.Add(smtpMappings[urlMapping.Key], (IDictionary<string, string>)new Dictionary<string, string>()
+                foreach (KeyValuePair<string, string> urlMapping in urlMappings)
+                    dictionary.Add(smtpMappings[urlMapping.Key], new Dictionary<string, string>()
           {
             {
               "metaid",
@@ -963,9 +958,9 @@ namespace Brirotro.TelneVia.Custom.Main
             }
             catch (Exception ex)
             {
-                ControllerExceptionsStatic.ProcessException(ex, (string)null);
+                ControllerExceptionsStatic.ProcessException(ex, null);
             }
-            return (IDictionary<string, IDictionary<string, string>>)dictionary;
+            return dictionary;
         }
     }
 }
