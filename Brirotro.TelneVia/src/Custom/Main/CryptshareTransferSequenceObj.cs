@@ -288,10 +288,10 @@ namespace Brirotro.TelneVia.Custom.Main
         internal void SetUserQuickConnectionState(WrapperPolicyObj policy)
         {
             this.log.Trace("Start to set user quick connection state...");
-            if (policy.QuickMode == 0 && !policy.QuickModeChangeable)
+            if (policy.QuickMode == QuickMode.Off && !policy.QuickModeChangeable)
                 return;
             this.DynamicDataModelTransferDialog.QuickConnectionUserStates = ControllerServerIOStatic.CheckQuickConnectionStates(ControllerServerIOStatic.GenerateClient(this.AccSettingsObj), this._recipients);
-            this.TransUplInfObj.PureQuickTransfer = this.DynamicDataModelTransferDialog.QuickConnectionUserStates.All(x => x.Value == 0);
+            this.TransUplInfObj.PureQuickTransfer = this.DynamicDataModelTransferDialog.QuickConnectionUserStates.All(x => x.Value == QuickConnectionState.Established);
         }
 
         private void GatherRecipientAddressBookEntries()
@@ -623,7 +623,7 @@ namespace Brirotro.TelneVia.Custom.Main
                 }
                 this.log.Trace("Finished start upload background-worker.");
                 this.TransUplInfObj.ShowNoPasswordHint = false;
-                if (this._transSettingsObj.PasswordOption == PasswordOptions.Generated || this.DynamicDataModelTransferDialog.QuickConnectionUserStates != null && this.DynamicDataModelTransferDialog.QuickConnectionUserStates.All(x => x.Value == 0) && this.TransUplInfObj.QuickEnabledRecipients.All(x => x.Value))
+                if (this._transSettingsObj.PasswordOption == PasswordOptions.Generated || this.DynamicDataModelTransferDialog.QuickConnectionUserStates != null && this.DynamicDataModelTransferDialog.QuickConnectionUserStates.All(x => x.Value == QuickConnectionState.Established) && this.TransUplInfObj.QuickEnabledRecipients.All(x => x.Value))
                 {
                     transfer.PasswordMode = PasswordMode.Generated;
                     transfer.Password = viewTransSettings.DynamicDataModelPasswordInput.ServerGeneratedPassword;
