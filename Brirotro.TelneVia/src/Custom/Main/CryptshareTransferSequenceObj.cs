@@ -305,7 +305,7 @@ namespace Brirotro.TelneVia.Custom.Main
             {
                 if (_inspector.CurrentItem is MailItem)
                 {
-                    foreach (AddressEntry addressEntry in EmailDataHelper.GetAllRecipientAddressEntriesFormOutlookMail(_inspector.CurrentItem as MailItem).Select(x => x.Item2).ToList())
+                    foreach (AddressEntry addressEntry in EmailDataHelper.GetAllRecipientAddressEntriesFromOutlookMail(_inspector.CurrentItem as MailItem).Select(x => x.Item2).ToList())
                     {
                         RecipientAddressResult summary = ResolveAddressHelper.GetSummaryOfAllAddressBookEntriesBySmtpAddress(addressEntry);
 

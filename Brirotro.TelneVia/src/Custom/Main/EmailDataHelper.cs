@@ -295,9 +295,9 @@ namespace Brirotro.TelneVia.Custom.Main {
             string mailBody = "";
             try {
                 folderPath = Path.GetDirectoryName(filePaths[0]);
-                string crystshareUriPath = "path:";
+                string cryptshareUriPath = "path:";
                 log.Debug("File path: " + folderPath);
-                string cryptshareUriFolderPath = "cryptshare:" + crystshareUriPath + HttpUtility.UrlEncode(folderPath);
+                string cryptshareUriFolderPath = "cryptshare:" + cryptshareUriPath + HttpUtility.UrlEncode(folderPath);
                 log.Debug("Folder path as Cryptshare URI: " + cryptshareUriFolderPath);
                 if (folderPath.Contains(controllers.ApplicationPathController.GetAppDataLocalTempPath())) {
                     SaveMappingIdIntoTmpFolder(folderPath, mailItemId);
@@ -312,10 +312,10 @@ namespace Brirotro.TelneVia.Custom.Main {
                 htmlReplacement = _htmlFolderPathElement;
                 log.Debug("Filling the file list...");
                 foreach (string filePath in filePaths) {
-                    string cyptshareUriFilePath = "cryptshare:" + crystshareUriPath + HttpUtility.UrlEncode(filePath);
-                    log.Trace("File path as Cryptshare URI: " + cyptshareUriFilePath);
+                    string cryptshareUriFilePath = "cryptshare:" + cryptshareUriPath + HttpUtility.UrlEncode(filePath);
+                    log.Trace("File path as Cryptshare URI: " + cryptshareUriFilePath);
                     fileListElements += _htmlFolderBulletPointElement
-                        .Replace(HTML_FILE_PATH_REPLACEMENT, PersistentDataModelUserSettings.Instance.TrustDownloadedFiles ? cyptshareUriFilePath : filePath)
+                        .Replace(HTML_FILE_PATH_REPLACEMENT, PersistentDataModelUserSettings.Instance.TrustDownloadedFiles ? cryptshareUriFilePath : filePath)
                         .Replace(HTML_FILE_NAME_REPLACEMENT, Path.GetFileName(filePath));
                 }
                 log.Debug("Doing replacements...");
@@ -470,7 +470,7 @@ namespace Brirotro.TelneVia.Custom.Main {
                 string pattern = @"<img.+?src=[\""'](.+?)[\""'].*?>";
                 log.Trace("Patter is: " + pattern);
                 MatchCollection matches = Regex.Matches(htmlBody, pattern);
-                string entryID = EncryptionHelper.GetHashCode(olMailItem.EntryID);
+                string hashedEntryId = EncryptionHelper.GetHashCode(olMailItem.EntryID);
                 int counter = 1;
                 if (matches.Count > 0) {
                     foreach (Match match in matches) {
@@ -508,10 +508,10 @@ namespace Brirotro.TelneVia.Custom.Main {
                             foreach (Microsoft.Office.Interop.Outlook.Attachment attachement in attachments) {
                                 if (entry.Contains(attachement.FileName)) {
                                     log.Trace("Saving " + attachement.FileName + " to folder...");
-                                    if (!Directory.Exists(path + "\\" + entryID) && olMailItem.Attachments.Count > 0) {
-                                        Directory.CreateDirectory(path + "\\" + entryID);
+                                    if (!Directory.Exists(path + "\\" + hashedEntryId) && olMailItem.Attachments.Count > 0) {
+                                        Directory.CreateDirectory(path + "\\" + hashedEntryId);
                                     }
-                                    path += entryID + "\\" + attachement.FileName;
+                                    path += hashedEntryId + "\\" + attachement.FileName;
                                     attachement.SaveAsFile(path);
                                     break;
                                 }
@@ -743,11 +743,11 @@ namespace Brirotro.TelneVia.Custom.Main {
 
         public static List<Tuple<int, string>> GetListOfRecipient(MailItem olMailItem) {
             log.Info("Determining list of recipients of Outlook mail item...");
-            var listOfAdrdess = new List<Tuple<int, string>>();
+            var listOfAddresses = new List<Tuple<int, string>>();
             if (olMailItem == null) {
                 throw new ArgumentException("The Outlook mail object reference is null.");
             }
-            var olAddressEntries = GetAllRecipientAddressEntriesFormOutlookMail(olMailItem);
+            var olAddressEntries = GetAllRecipientAddressEntriesFromOutlookMail(olMailItem);
             foreach (var olAddressEntryTuple in olAddressEntries) {
                 try {
                     if (olAddressEntryTuple != null) {
@@ -757,14 +757,14 @@ namespace Brirotro.TelneVia.Custom.Main {
                             }
                             if (StringHelper.IsValidSmtpAddress(olAddressEntryTuple.Item2.Address)) {
                                 log.Trace(olAddressEntryTuple.Item2.Address + " is valid SMTP address and will be added to the result list.");
-                                listOfAdrdess.Add(new Tuple<int, string>(olAddressEntryTuple.Item1, olAddressEntryTuple.Item2.Address));
+                                listOfAddresses.Add(new Tuple<int, string>(olAddressEntryTuple.Item1, olAddressEntryTuple.Item2.Address));
                                 continue;
                             }
                             log.Trace(olAddressEntryTuple.Item2.Address + " is NOT valid SMTP. Trying to get SMTP address via Exchange user...");
                             try {
                                 var exUser = olAddressEntryTuple.Item2.GetExchangeUser();
                                 if (exUser != null) {
-                                    listOfAdrdess.Add(new Tuple<int, string>(olAddressEntryTuple.Item1, exUser.PrimarySmtpAddress));
+                                    listOfAddresses.Add(new Tuple<int, string>(olAddressEntryTuple.Item1, exUser.PrimarySmtpAddress));
                                     Marshal.ReleaseComObject(exUser);
                                 } else {
                                     throw new Exception("The recipient address from " + olAddressEntryTuple.Item2.Name + " could not be resolved correct. The process has been aborted.");
@@ -774,7 +774,7 @@ namespace Brirotro.TelneVia.Custom.Main {
                                 throw new Exception("The recipient address from " + olAddressEntryTuple.Item2.Name + " could not be resolved correct. The process has been aborted.");
                             }
                         }
-                        listOfAdrdess.Add(new Tuple<int, string>(olAddressEntryTuple.Item1, olAddressEntryTuple.Item2.Name));
+                        listOfAddresses.Add(new Tuple<int, string>(olAddressEntryTuple.Item1, olAddressEntryTuple.Item2.Name));
                     }
                 } finally {
                     if (olAddressEntryTuple?.Item2 != null) {
@@ -782,7 +782,7 @@ namespace Brirotro.TelneVia.Custom.Main {
                     }
                 }
             }
-            return listOfAdrdess;
+            return listOfAddresses;
         }
 
         public static void RemoveListOfRecipient(Microsoft.Office.Interop.Outlook.MailItem olMailItem, List<Tuple<int, string>> listOfRecipients) {
@@ -827,7 +827,7 @@ namespace Brirotro.TelneVia.Custom.Main {
         /// Gets a list of strings from a Outlook.MailItem object
         /// </summary>
         /// <returns>A list of TO/CC/BCC recipients of an Outlook mail</returns>
-        public static List<Tuple<int, Microsoft.Office.Interop.Outlook.AddressEntry>> GetAllRecipientAddressEntriesFormOutlookMail(MailItem olMailItem) {
+        public static List<Tuple<int, Microsoft.Office.Interop.Outlook.AddressEntry>> GetAllRecipientAddressEntriesFromOutlookMail(MailItem olMailItem) {
             log.Info("Gathering all recipient addresses from Outlook mail item...");
             if(olMailItem == null) {
                 throw new ArgumentException("Outlook mail item is null, address entry gathering skipped.");
