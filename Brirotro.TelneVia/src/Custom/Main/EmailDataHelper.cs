@@ -336,7 +336,7 @@ namespace Brirotro.TelneVia.Custom.Main {
                     log.Debug("Mail has HTML format. Replacements will be done in HTML.");
                     htmlReplacement = htmlReplacement
                         .Replace(HTML_TEXT_LINK_REPLACEMENT, Tomers.WPF.Localization.LanguageDictionary.Current.Translate<string>("FileLinkLinkTextReplacement", "Text"));
-                    if (!mail.HTMLBody.ToString().Contains(htmlReplacement)) {
+                    if (!mail.HTMLBody.Contains(htmlReplacement)) {
                         if (mailBody.Contains("</body>")) {
                             mail.HTMLBody = mailBody.Replace("</body>", htmlReplacement + "</body>");
                         } else {
@@ -348,7 +348,7 @@ namespace Brirotro.TelneVia.Custom.Main {
                     htmlReplacement = htmlReplacement
                         .Replace(HTML_TEXT_LINK_REPLACEMENT, "(" + (PersistentDataModelUserSettings.Instance.TrustLocalDirectories ? cryptshareUriFolderPath : folderPath) + ")");
                     var plainBodyReplacement = HtmlParser.HtmlToPlainText(htmlReplacement);
-                    if (!mail.Body.ToString().Contains(plainBodyReplacement)) {
+                    if (!mail.Body.Contains(plainBodyReplacement)) {
                         mail.Body += plainBodyReplacement;
                     }
                 }
@@ -370,7 +370,7 @@ namespace Brirotro.TelneVia.Custom.Main {
             var currentUsedSmtpAddress = "";
             try {
                 log.Trace("Trying to get the active Inspector...");
-                inspector = AddinModule.CurrentInstance.OutlookApp.ActiveInspector() as Inspector;
+                inspector = AddinModule.CurrentInstance.OutlookApp.ActiveInspector();
                 mailItem = inspector.CurrentItem as MailItem;
                 string sentOnBehalfEmailAddress = GetSentOnBehalfEmailAddress(mailItem);
                 currentUsedSmtpAddress = ExtractFromSmtpAddress(mailItem, PersistentDataModelUserSettings.Instance.AvailableOutlookAccounts, RedemptionHelper.GetStandardAccountSMTPAddress(), sentOnBehalfEmailAddress, getResponsibleAccount, PersistentDataModelUserSettings.Instance.UseDefaultEmailAccountOnly);
@@ -631,7 +631,7 @@ namespace Brirotro.TelneVia.Custom.Main {
         public static string ExtractBodyContent(string body, int bodyFormat) {
             log.Info("Extracting body content out of email...");
             string result = "";
-            if (bodyFormat == 2) { //html
+            if (bodyFormat == (int)rdoBodyFormat.olFormatHTML) {
                 log.Debug("Extracting HTML body...");
                 Match bodyContentMatch = bodyContentRegex.Match(body);
                 if (bodyContentMatch.Success) {
@@ -639,10 +639,10 @@ namespace Brirotro.TelneVia.Custom.Main {
                     result = RemoveTags(result, "a", autoSigAnchorRegex);
                     result = RemoveTags(result, "span", autoSigSpanRegex);
                 }
-            } else if (bodyFormat == 1) { //plain
+            } else if (bodyFormat == (int)rdoBodyFormat.olFormatPlain) {
                 log.Debug("Extracting plain body...");
                 result = body;
-            } else if (bodyFormat == 3) { //rtf
+            } else if (bodyFormat == (int)rdoBodyFormat.olFormatRichText) {
                 throw new NotSupportedException("RTF body format is not supported.");
             }
             return result;
@@ -680,7 +680,7 @@ namespace Brirotro.TelneVia.Custom.Main {
 
         public static string ExtractHeadContent(string body, int bodyFormat) {
             log.Info("Extracting header content...");
-            if (bodyFormat != 2) {//html
+            if (bodyFormat != (int)rdoBodyFormat.olFormatHTML) {
                 log.Warn("Because the body format is not HTML, the operation will be aborted.");
                 return null;
             }
