@@ -23,6 +23,7 @@ using System.Runtime.Caching;
 using MethodTimeLogger;
 using Tomers.WPF.Localization;
 using System.Web;
+using Redemption;
 
 namespace Brirotro.TelneVia.Custom.Main
 {
@@ -98,7 +99,7 @@ namespace Brirotro.TelneVia.Custom.Main
                 ControllerServerIOStatic.GetMailTemplateFromServer(
                     ControllerServerIOStatic.GenerateClient(accSettingsObj),
                     "recipient",
-                    bodyFormat == 1 ? EmailFormat.PlainText : EmailFormat.HTML,
+                    bodyFormat == (int)rdoBodyFormat.olFormatPlain ? EmailFormat.PlainText : EmailFormat.HTML,
                     transSetObj.RecipientLang,
                     templateArgs), body, bodyFormat, transSetObj);
         }
@@ -298,7 +299,7 @@ namespace Brirotro.TelneVia.Custom.Main
             return ReplaceClientReplacements(ControllerServerIOStatic.GetMailTemplateFromServer(
                 ControllerServerIOStatic.GenerateClient(accSetObj),
                 "sender",
-                bodyFormat == 1 ? EmailFormat.PlainText : EmailFormat.HTML,
+                bodyFormat == (int)rdoBodyFormat.olFormatPlain ? EmailFormat.PlainText : EmailFormat.HTML,
                 PersistentDataModelUserSettings.Instance.UILanguage,
                 templateArgs), body, bodyFormat, transSetObj, isSentItemTemplate: true);
         }
@@ -311,8 +312,8 @@ namespace Brirotro.TelneVia.Custom.Main
             var msg = EmailDataHelper.ExtractBodyContent(body, bodyFormat);
 
             // show placeholder if feature hide encrypted content in sent item is enabled
-            var settings = PersistentDataModelUserSettings.Instance.HideConfidentialContentInSentMail;
-            if (settings && isSentItemTemplate && transSetObj.EncryptMessage)
+            var hideConfidentialContent = PersistentDataModelUserSettings.Instance.HideConfidentialContentInSentMail;
+            if (hideConfidentialContent && isSentItemTemplate && transSetObj.EncryptMessage)
             {
                 var currentCulture = LanguageContext.Instance.Culture.ToString();
                 try
@@ -340,7 +341,7 @@ namespace Brirotro.TelneVia.Custom.Main
                 {
                     switch (bodyFormat)
                     {
-                        case 1:
+                        case (int)rdoBodyFormat.olFormatPlain:
                             {
                                 var tempClassString = transSetObj.TransferClassification.Label + ": " + transSetObj.TransferClassification.DescriptionText;
 
@@ -350,7 +351,7 @@ namespace Brirotro.TelneVia.Custom.Main
                                 tempItem = tempItem.Replace(CLIENT_CLASSIFICATION_REPLACEMENT, tempClassString);
                                 break;
                             }
-                        case 2:
+                        case (int)rdoBodyFormat.olFormatHTML:
                             tempItem = ReplaceClassificationReplacements(tempItem.Replace(CLIENT_CLASSIFICATION_REPLACEMENT, ControllerEmailClassificationStatic.GetClassificationHtmlSnippet()), transSetObj.TransferClassification);
                             break;
                     }
@@ -408,7 +409,7 @@ namespace Brirotro.TelneVia.Custom.Main
             if (urlMappings.ContainsKey(recipientAddress))
             {
                 // Replace $linkref
-                if (bodyFormat == 1)
+                if (bodyFormat == (int)rdoBodyFormat.olFormatPlain)
                 {
                     result = result.Replace("$linkref", "<" + urlMappings[recipientAddress]["url"] + ">");
                 }
