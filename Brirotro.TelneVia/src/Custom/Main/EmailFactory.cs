@@ -50,7 +50,7 @@ namespace Brirotro.TelneVia.Custom.Main
 
                     originalMailItem = EmailDataHelper.GetMailItemById(mailItemId);
                     _logger.Trace("Get original mail by entry ID {0}", mailItemId);
-                    var originalEmail = originalMailItem?.Subject ?? "";
+                    var originalSubject = originalMailItem?.Subject ?? "";
 
                     if (originalMailItem != null)
                     {
@@ -161,7 +161,7 @@ namespace Brirotro.TelneVia.Custom.Main
                         {
                             foreach (var recipient in recipients.RecipientsTO.ToArray())
                             {
-                                if (GenerateEmailsFromOriginal(originalRdoMail, recipient, TemplateFactoryServer.GenerateRecipientTemplate(recipient, urlMappings, templates, originalRdoMail.BodyFormat, transUploadInfoObj), transSettingsObj, 1, urlMappings, transUploadInfoObj))
+                                if (GenerateEmailsFromOriginal(originalRdoMail, recipient, TemplateFactoryServer.GenerateRecipientTemplate(recipient, urlMappings, templates, originalRdoMail.BodyFormat, transUploadInfoObj), transSettingsObj, (int)rdoMailRecipientType.olTo, urlMappings, transUploadInfoObj))
                                 {
                                     hasError = true;
                                     break;
@@ -172,7 +172,7 @@ namespace Brirotro.TelneVia.Custom.Main
                             {
                                 foreach (var recipient in recipients.RecipientsCC.ToArray())
                                 {
-                                    if (GenerateEmailsFromOriginal(originalRdoMail, recipient, TemplateFactoryServer.GenerateRecipientTemplate(recipient, urlMappings, templates, originalRdoMail.BodyFormat, transUploadInfoObj), transSettingsObj, 2, urlMappings, transUploadInfoObj))
+                                    if (GenerateEmailsFromOriginal(originalRdoMail, recipient, TemplateFactoryServer.GenerateRecipientTemplate(recipient, urlMappings, templates, originalRdoMail.BodyFormat, transUploadInfoObj), transSettingsObj, (int)rdoMailRecipientType.olCC, urlMappings, transUploadInfoObj))
                                     {
                                         hasError = true;
                                         break;
@@ -184,7 +184,7 @@ namespace Brirotro.TelneVia.Custom.Main
                             {
                                 foreach (var recipient in recipients.RecipientsBCC.ToArray())
                                 {
-                                    if (GenerateEmailsFromOriginal(originalRdoMail, recipient, TemplateFactoryServer.GenerateRecipientTemplate(recipient, urlMappings, templates, originalRdoMail.BodyFormat, transUploadInfoObj), transSettingsObj, 3, urlMappings, transUploadInfoObj))
+                                    if (GenerateEmailsFromOriginal(originalRdoMail, recipient, TemplateFactoryServer.GenerateRecipientTemplate(recipient, urlMappings, templates, originalRdoMail.BodyFormat, transUploadInfoObj), transSettingsObj, (int)rdoMailRecipientType.olBCC, urlMappings, transUploadInfoObj))
                                     {
                                         hasError = true;
                                         break;
@@ -195,7 +195,7 @@ namespace Brirotro.TelneVia.Custom.Main
 
                         if (!hasError)
                         {
-                            transUploadInfoObj.SentMessageEntryID = SaveMailToSentFolder(originalRdoMail, recipients, transSettingsObj.DateRetentionPeriod, finalAttList, transSettingsObj.RecipientLang, transSettingsObj, accSettingsObj, transUploadInfoObj, embAttResultList, originalEmail);
+                            transUploadInfoObj.SentMessageEntryID = SaveMailToSentFolder(originalRdoMail, recipients, transSettingsObj.DateRetentionPeriod, finalAttList, transSettingsObj.RecipientLang, transSettingsObj, accSettingsObj, transUploadInfoObj, embAttResultList, originalSubject);
 
                             ControllerSystemIOStatic.SaveTransferHistory();
 
@@ -396,8 +396,8 @@ namespace Brirotro.TelneVia.Custom.Main
                         var pendingNotificationSendingLocation = Path.Combine(transUplInfoObj.PendingEmailLocation, "recipient-notifications");
 
                         Directory.CreateDirectory(pendingNotificationSendingLocation);
-                        string recipientNotificationLoci = Path.Combine(pendingNotificationSendingLocation, $"{rdoMailCopy.Recipients.GetFirst().SMTPAddress.GetHashCode()}.msg");
-                        rdoMailCopy.SaveAs(recipientNotificationLoci);
+                        string recipientNotificationPath = Path.Combine(pendingNotificationSendingLocation, $"{rdoMailCopy.Recipients.GetFirst().SMTPAddress.GetHashCode()}.msg");
+                        rdoMailCopy.SaveAs(recipientNotificationPath);
                         rdoMailCopy.Delete();
                         transUplInfoObj.UpdateViews();
                     }
@@ -458,7 +458,7 @@ namespace Brirotro.TelneVia.Custom.Main
                 if (session != null)
 					Marshal.ReleaseComObject(session);
 
-				mailItem = currentFolder.Items.Add((object)"IPM.Note");
+				mailItem = currentFolder.Items.Add("IPM.Note");
 
                 oldRecipients = originalRdoMail.Recipients;
                 mailItem.Recipients.Clear();
@@ -584,8 +584,8 @@ namespace Brirotro.TelneVia.Custom.Main
                         var pendingSentItemSaveLocation = Path.Combine(transUplInfoObj.PendingEmailLocation, "sent-items");
 
                         Directory.CreateDirectory(pendingSentItemSaveLocation);
-                        string notificationSenderLoci = Path.Combine(pendingSentItemSaveLocation, "sender-notification.msg");
-                        mailItem.SaveAs(notificationSenderLoci);
+                        string senderNotificationPath = Path.Combine(pendingSentItemSaveLocation, "sender-notification.msg");
+                        mailItem.SaveAs(senderNotificationPath);
                         mailItem.Delete();
                     }
                 }
