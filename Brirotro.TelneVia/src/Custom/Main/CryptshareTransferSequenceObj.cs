@@ -413,7 +413,6 @@ namespace Brirotro.TelneVia.Custom.Main
             this._transSettingsObj.PasswordOption = PersistentDataModelUserSettings.Instance.LastTransferSettings.PasswordOption;
             this._transSettingsObj.SendPasswordViaSmsGateway = (!this.TransUplInfObj.QuickTransfer || !this.TransUplInfObj.PureQuickTransfer) && (bool)this._viewTransSettings.viewPasswordInput.cbUseSmsGatewayGeneratedPassword.IsChecked;
             MailItem item = null;
-            UserProperty userProperty = null;
             try
             {
                 item = this._inspector.CurrentItem as MailItem;
@@ -691,8 +690,6 @@ namespace Brirotro.TelneVia.Custom.Main
                     if (item != null)
                         Marshal.ReleaseComObject(item);
                 }));
-                if (userProperty != null)
-                    Marshal.ReleaseComObject(userProperty);
                 if (this._inspector != null)
                     Marshal.ReleaseComObject(this._inspector);
             }
