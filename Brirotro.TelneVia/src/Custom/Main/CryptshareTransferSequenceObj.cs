@@ -109,8 +109,8 @@ namespace Brirotro.TelneVia.Custom.Main
             _recipients = recipients.AllRecipients;
             _recipientsTypeObj = recipients;
 
-            _connection = new CS4OutlookConnection(new WebServiceUri((string)_host));
-            _client = new Cryptshare.API.Client((string.IsNullOrEmpty(AccSettingsObj.ResponsibleOutlookAccountSMTP) ? _senderEmail : AccSettingsObj.ResponsibleOutlookAccountSMTP), CultureInfo.GetCultureInfo(PersistentDataModelUserSettings.Instance.UILanguage), (CryptshareConnection)_connection, PersistentDataModelUserSettings.Instance.ClientStoreLocation, ProtectionScope.CurrentUser);
+            _connection = new CS4OutlookConnection(new WebServiceUri(_host));
+            _client = new Cryptshare.API.Client((string.IsNullOrEmpty(AccSettingsObj.ResponsibleOutlookAccountSMTP) ? _senderEmail : AccSettingsObj.ResponsibleOutlookAccountSMTP), CultureInfo.GetCultureInfo(PersistentDataModelUserSettings.Instance.UILanguage), _connection, PersistentDataModelUserSettings.Instance.ClientStoreLocation, ProtectionScope.CurrentUser);
 
             TransUplInfObj = new TransferUploadInfoObj(Guid.NewGuid().ToString());
             CheckPolicyRequirements();
@@ -125,8 +125,7 @@ namespace Brirotro.TelneVia.Custom.Main
 
         internal bool CheckQuickRecoveryRequiredState(Cryptshare.API.IClient client)
         {
-            var searchResult = client.CheckVerification();
-            return searchResult.ActivationRequired;
+            return client.CheckVerification().ActivationRequired;
         }
 
         private void CheckPolicyRequirements()
@@ -172,24 +171,24 @@ namespace Brirotro.TelneVia.Custom.Main
                 if (wrapper.FailedEmailAddresses != null && wrapper.FailedEmailAddresses.Count > 0)
                 {
                     log.Trace("SMTP-addresses NOT accepted:");
-                    foreach (string add in wrapper.FailedEmailAddresses)
+                    foreach (string failedAddress in wrapper.FailedEmailAddresses)
                     {
-                        log.Trace("{0}", add);
-                        _recipients.RemoveAll(x => x.Equals(add, StringComparison.OrdinalIgnoreCase));
+                        log.Trace("{0}", failedAddress);
+                        _recipients.RemoveAll(x => x.Equals(failedAddress, StringComparison.OrdinalIgnoreCase));
                     }
-                    foreach (string declRecipients in wrapper.FailedEmailAddresses)
+                    foreach (string declinedRecipient in wrapper.FailedEmailAddresses)
                     {
-                        DynamicDataModelTransferDialog.DeclinedRecipientList.Add(new RecipientObj(declRecipients));
-                        _recipientsTypeObj.RecipientsTO.RemoveAll(x => x.Equals(declRecipients, StringComparison.OrdinalIgnoreCase));
-                        _recipientsTypeObj.RecipientsCC.RemoveAll(x => x.Equals(declRecipients, StringComparison.OrdinalIgnoreCase));
-                        _recipientsTypeObj.RecipientsBCC.RemoveAll(x => x.Equals(declRecipients, StringComparison.OrdinalIgnoreCase));
+                        DynamicDataModelTransferDialog.DeclinedRecipientList.Add(new RecipientObj(declinedRecipient));
+                        _recipientsTypeObj.RecipientsTO.RemoveAll(x => x.Equals(declinedRecipient, StringComparison.OrdinalIgnoreCase));
+                        _recipientsTypeObj.RecipientsCC.RemoveAll(x => x.Equals(declinedRecipient, StringComparison.OrdinalIgnoreCase));
+                        _recipientsTypeObj.RecipientsBCC.RemoveAll(x => x.Equals(declinedRecipient, StringComparison.OrdinalIgnoreCase));
                     }
                 }
                 log.Trace("SMTP-addresses accepted:");
-                foreach (string str in _recipients)
+                foreach (string recipient in _recipients)
                 {
-                    log.Trace("{0}", str);
-                    DynamicDataModelTransferDialog.AcceptedRecipientList.Add(new RecipientObj(str));
+                    log.Trace("{0}", recipient);
+                    DynamicDataModelTransferDialog.AcceptedRecipientList.Add(new RecipientObj(recipient));
                 }
                 if (_recipients.Count > 0 && wrapper.FailedEmailAddresses != null && wrapper.FailedEmailAddresses.Count > 0)
                 {
@@ -201,9 +200,9 @@ namespace Brirotro.TelneVia.Custom.Main
                 else if (_recipients.Count <= 0)
                 {
                     string declinedStr = "";
-                    foreach (string add in wrapper.FailedEmailAddresses ?? new string[0])
+                    foreach (string failedAddress in wrapper.FailedEmailAddresses ?? new string[0])
                     {
-                        declinedStr = declinedStr + "\n" + add;
+                        declinedStr = declinedStr + "\n" + failedAddress;
                     }
 
                     log.Trace("Finished request policy from server after found no recipients.");
@@ -236,24 +235,24 @@ namespace Brirotro.TelneVia.Custom.Main
                 if (DynamicDataModelTransferDialog.Attachments.Count <= 0 && !allowConfidentialMessage && !forceConfidentialMessage)
                 {
                     log.Trace("Finished request policy from server after found no attachments and .");
-                    _winTransDia.Dispatcher.Invoke((Action)(() => {
+                    _winTransDia.Dispatcher.Invoke(() => {
                         System.Windows.MessageBox.Show(_winTransDia, LanguageDictionary.Current.Translate<string>("EncMsgCanNotBeForcedMsg", "Text"), LanguageDictionary.Current.Translate<string>("NoteMsgBox", "Text"), MessageBoxButton.OK, MessageBoxImage.None);
                         _winTransDia.Close();
-                    }));
+                    });
                     return;
                 }
 
                 foreach (AttachmentObj attachmentObj in DynamicDataModelTransferDialog.Attachments)
                 {
                     this.log.Trace("Start to calculate attachment size ...");
-                    this.DynamicDataModelTransferDialog.CurrentTransferSize += (double)attachmentObj.FileSize / 1024.0 / 1024.0;
-                    this.log.Trace("Finished to calculate attachment size ({0} MB)", (object)this.DynamicDataModelTransferDialog.CurrentTransferSize);
+                    this.DynamicDataModelTransferDialog.CurrentTransferSize += attachmentObj.FileSize / 1024.0 / 1024.0;
+                    this.log.Trace("Finished to calculate attachment size ({0} MB)", this.DynamicDataModelTransferDialog.CurrentTransferSize);
                     attachmentObj.IsActive = true;
                 }
                 if (policy != null)
                 {
                     this.DynamicDataModelTransferDialog.AllowedTransferSize = wrapper.TransferLimit;
-                    this.log.Trace("Max. transfer size allowed: {0} MB", (object)this.DynamicDataModelTransferDialog.AllowedTransferSize);
+                    this.log.Trace("Max. transfer size allowed: {0} MB", this.DynamicDataModelTransferDialog.AllowedTransferSize);
                 }
                 this.SetUserQuickConnectionState(wrapper);
                 this.DynamicDataModelTransferDialog.CircularProgressBarIsVisible = false;
@@ -276,7 +275,7 @@ namespace Brirotro.TelneVia.Custom.Main
                 }
                 else
                 {
-                    this.WpfSubpaneHost.Dispatcher.BeginInvoke((Action)(() => ControllerExceptionsStatic.ProcessException((Exception)ex, LanguageDictionary.Current.Translate<string>("ExceptionDescriptionCheckAcceptedAddresses", "Text"))));
+                    this.WpfSubpaneHost.Dispatcher.BeginInvoke((Action)(() => ControllerExceptionsStatic.ProcessException(ex, LanguageDictionary.Current.Translate<string>("ExceptionDescriptionCheckAcceptedAddresses", "Text"))));
                 }
             }
             catch (Exception ex)
@@ -286,13 +285,13 @@ namespace Brirotro.TelneVia.Custom.Main
             }
         }
 
-        internal void SetUserQuickConnectionState(WrapperPolicyObj prEclObj)
+        internal void SetUserQuickConnectionState(WrapperPolicyObj policy)
         {
             this.log.Trace("Start to set user quick connection state...");
-            if (prEclObj.QuickMode == 0 && !prEclObj.QuickModeChangeable)
+            if (policy.QuickMode == QuickMode.Off && !policy.QuickModeChangeable)
                 return;
             this.DynamicDataModelTransferDialog.QuickConnectionUserStates = ControllerServerIOStatic.CheckQuickConnectionStates(ControllerServerIOStatic.GenerateClient(this.AccSettingsObj), this._recipients);
-            this.TransUplInfObj.PureQuickTransfer = this.DynamicDataModelTransferDialog.QuickConnectionUserStates.All<KeyValuePair<string, QuickConnectionState>>((Func<KeyValuePair<string, QuickConnectionState>, bool>)(x => x.Value == 0));
+            this.TransUplInfObj.PureQuickTransfer = this.DynamicDataModelTransferDialog.QuickConnectionUserStates.All(x => x.Value == QuickConnectionState.Established);
         }
 
         private void GatherRecipientAddressBookEntries()
@@ -306,7 +305,7 @@ namespace Brirotro.TelneVia.Custom.Main
             {
                 if (_inspector.CurrentItem is MailItem)
                 {
-                    foreach (AddressEntry addressEntry in EmailDataHelper.GetAllRecipientAddressEntriesFormOutlookMail(_inspector.CurrentItem as MailItem).Select(x => x.Item2).ToList())
+                    foreach (AddressEntry addressEntry in EmailDataHelper.GetAllRecipientAddressEntriesFromOutlookMail(_inspector.CurrentItem as MailItem).Select(x => x.Item2).ToList())
                     {
                         RecipientAddressResult summary = ResolveAddressHelper.GetSummaryOfAllAddressBookEntriesBySmtpAddress(addressEntry);
 
@@ -342,12 +341,11 @@ namespace Brirotro.TelneVia.Custom.Main
             {
                 log.Warn(exc);
                 TransUplInfObj.RecipientListAddressBookEntries.Clear();
-                foreach (string str in this._recipients)
+                foreach (string recipient in this._recipients)
                 {
-                    RecipientAddressBookEntryWrapperObj recipientAddressBookEntryWrapperObj1 = new RecipientAddressBookEntryWrapperObj();
-                    recipientAddressBookEntryWrapperObj1.SmtpAddress = str;
-                    RecipientAddressBookEntryWrapperObj recipientAddressBookEntryWrapperObj2 = recipientAddressBookEntryWrapperObj1;
-                    this.TransUplInfObj.RecipientListAddressBookEntries.Add(recipientAddressBookEntryWrapperObj2);
+                    RecipientAddressBookEntryWrapperObj recipientAddressBookEntry = new RecipientAddressBookEntryWrapperObj();
+                    recipientAddressBookEntry.SmtpAddress = recipient;
+                    this.TransUplInfObj.RecipientListAddressBookEntries.Add(recipientAddressBookEntry);
                 }
                 this._winTransDia.DynamicDataModelTransferDialog.RecipientListAddressBookEntryReference = this.TransUplInfObj.RecipientListAddressBookEntries;
             }
@@ -414,22 +412,19 @@ namespace Brirotro.TelneVia.Custom.Main
             this._transSettingsObj.ShowZipContent = (bool)this._viewTransSettings.cbShowZipContent.IsChecked;
             this._transSettingsObj.PasswordOption = PersistentDataModelUserSettings.Instance.LastTransferSettings.PasswordOption;
             this._transSettingsObj.SendPasswordViaSmsGateway = (!this.TransUplInfObj.QuickTransfer || !this.TransUplInfObj.PureQuickTransfer) && (bool)this._viewTransSettings.viewPasswordInput.cbUseSmsGatewayGeneratedPassword.IsChecked;
-            Inspector inspector = (Inspector)null;
-            MailItem item = (MailItem)null;
-            UserProperty userProperty = (UserProperty)null;
+            MailItem item = null;
             try
             {
-                inspector = this._inspector;
-                item = inspector.CurrentItem as MailItem;
+                item = this._inspector.CurrentItem as MailItem;
                 item.Save();
-                List<string> stringList;
-                if ((stringList = EmailDataHelper.HasOutlookMailNonEmbeddedAttachments(item)).Count > 0)
+                List<string> nonEmbeddedAttachmentNames;
+                if ((nonEmbeddedAttachmentNames = EmailDataHelper.HasOutlookMailNonEmbeddedAttachments(item)).Count > 0)
                 {
                     this.log.Trace("Attachment were not deleted! Show warning box and return.");
                     StringBuilder stringBuilder = new StringBuilder();
-                    foreach (string str in stringList)
-                        stringBuilder.Append(str + "\n");
-                    if (MessageBox.Show(string.Format(LanguageDictionary.Current.Translate<string>("SomeAttachmentsWereNotDeletedMsg", "Text"), (object)stringBuilder), LanguageDictionary.Current.Translate<string>("WarningMsgBox", "Text"), MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.No)
+                    foreach (string attachmentName in nonEmbeddedAttachmentNames)
+                        stringBuilder.Append(attachmentName + "\n");
+                    if (MessageBox.Show(string.Format(LanguageDictionary.Current.Translate<string>("SomeAttachmentsWereNotDeletedMsg", "Text"), stringBuilder), LanguageDictionary.Current.Translate<string>("WarningMsgBox", "Text"), MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.No)
                         return;
                 }
                 string cancelId;
@@ -458,11 +453,11 @@ namespace Brirotro.TelneVia.Custom.Main
                 }
                 this._rdoMail = RedemptionHelper.GetRDOmailFromOutlookMail(item, null);
                 this.log.Debug("Checking for delegate usage...");
-                string mailAddress1;
-                if (string.IsNullOrEmpty(mailAddress1 = EmailDataHelper.ExtractSentOnBehalfSmtpAddress(this._rdoMail)))
+                string senderAddress;
+                if (string.IsNullOrEmpty(senderAddress = EmailDataHelper.ExtractSentOnBehalfSmtpAddress(this._rdoMail)))
                 {
                     this.log.Debug("Checking for sender email address, because there was no delegate user found...");
-                    mailAddress1 = EmailDataHelper.ExtractSenderSmtpAddress(item);
+                    senderAddress = EmailDataHelper.ExtractSenderSmtpAddress(item);
                 }
                 if (!string.IsNullOrEmpty(item.SentOnBehalfOfName))
                 {
@@ -480,14 +475,14 @@ namespace Brirotro.TelneVia.Custom.Main
                 this.TransUplInfObj.DraftMessageEntryID = item.EntryID;
                 this._originalMailItemId = item.EntryID;
                 if (string.IsNullOrEmpty(this._rdoMail.SenderEmailAddress))
-                    this._rdoMail.SenderEmailAddress = mailAddress1;
-                if (mailAddress1.IsValidSmtpAddress())
-                    this.TransUplInfObj.SenderSmtpAddress = mailAddress1;
+                    this._rdoMail.SenderEmailAddress = senderAddress;
+                if (senderAddress.IsValidSmtpAddress())
+                    this.TransUplInfObj.SenderSmtpAddress = senderAddress;
                 else
                     this.TransUplInfObj.SenderSmtpAddress = this._senderEmail;
                 this.TransUplInfObj.SentOnBehalfSmtpAddress = EmailDataHelper.ExtractSentOnBehalfSmtpAddress(this._rdoMail);
-                this.log.Trace("Sender SMTP address: {0}", (object)mailAddress1);
-                this.log.Trace("Encrypted message activated: {0}", (object)this._transSettingsObj.EncryptMessage);
+                this.log.Trace("Sender SMTP address: {0}", senderAddress);
+                this.log.Trace("Encrypted message activated: {0}", this._transSettingsObj.EncryptMessage);
                 if (this._transSettingsObj.EncryptMessage)
                 {
                     try
@@ -495,10 +490,9 @@ namespace Brirotro.TelneVia.Custom.Main
                         DelegationType type = DelegationType.None;
                         if (!string.IsNullOrEmpty(this.TransUplInfObj.SentOnBehalfSmtpAddress))
                         {
-                            DelegationType? onBehalfDelegationType = this.AccSettingsObj.SendOnBehalfDelegationType;
-                            type = onBehalfDelegationType.HasValue ? onBehalfDelegationType.GetValueOrDefault() : DelegationType.SendOnBehalfOf;
+                            type = this.AccSettingsObj.SendOnBehalfDelegationType ?? DelegationType.SendOnBehalfOf;
                         }
-                        RDOMail rdoMail = ConfidentialMessageHelper.CreateConfidentialMessage(RedemptionHelper.GetDefaultFolderFromSmtpAddress(mailAddress1, rdoDefaultFolders.olFolderDrafts), this._rdoMail, type, this.TransUplInfObj, this._transSettingsObj, attachmentList, PersistentDataModelUserSettings.Instance.UserAccounts);
+                        RDOMail rdoMail = ConfidentialMessageHelper.CreateConfidentialMessage(RedemptionHelper.GetDefaultFolderFromSmtpAddress(senderAddress, rdoDefaultFolders.olFolderDrafts), this._rdoMail, type, this.TransUplInfObj, this._transSettingsObj, attachmentList, PersistentDataModelUserSettings.Instance.UserAccounts);
                         attachmentList.Add(new AttachmentObj(RedemptionHelper.SaveEmlToTemp(rdoMail, this._transSettingsObj)));
                         RedemptionHelper.DeleteMailItem(rdoMail.EntryID);
                     }
@@ -509,15 +503,15 @@ namespace Brirotro.TelneVia.Custom.Main
                     }
                 }
                 this.WpfSubpaneHost.DynamicModelAttachmentManager.IsSent = true;
-                List<string> stringList1 = new List<string>();
-                foreach (RecipientObj recipient in (Collection<RecipientObj>)recipientsList)
+                List<string> recipientAddresses = new List<string>();
+                foreach (RecipientObj recipient in recipientsList)
                 {
-                    if (!stringList1.Contains(recipient.EmailAddress))
-                        stringList1.Add(recipient.EmailAddress);
+                    if (!recipientAddresses.Contains(recipient.EmailAddress))
+                        recipientAddresses.Add(recipient.EmailAddress);
                 }
                 this.log.Trace("Start to active attachment list ...");
-                List<string> stringList2 = new List<string>();
-                foreach (AttachmentObj attachment in (Collection<AttachmentObj>)attachmentList)
+                List<string> filePaths = new List<string>();
+                foreach (AttachmentObj attachment in attachmentList)
                 {
                     if (attachment.IsActive)
                     {
@@ -526,40 +520,40 @@ namespace Brirotro.TelneVia.Custom.Main
                         this.TransUplInfObj.FileListUpdate.Add(attachment.FileName, fileInfoObj);
                         this._bytesTotal += attachment.FileSize;
                         this.log.Trace("{0}", attachment.FilePath);
-                        stringList2.Add(attachment.FilePath);
+                        filePaths.Add(attachment.FilePath);
                     }
                 }
-                int num1 = DynamicDataModelSettings.Instance.GetDictValue<int>(this._senderEmail, "keepOutgoingAttachmentSizePrompt");
-                int num2 = DynamicDataModelSettings.Instance.GetDictValue<int>(this._senderEmail, "keepOutgoingAttachmentSizeMax");
+                int promptSizeMb = DynamicDataModelSettings.Instance.GetDictValue<int>(this._senderEmail, "keepOutgoingAttachmentSizePrompt");
+                int maxSizeMb = DynamicDataModelSettings.Instance.GetDictValue<int>(this._senderEmail, "keepOutgoingAttachmentSizeMax");
                 this._transSettingsObj.AddAttachmentToSentItem = true;
-                if (num2 != -1)
+                if (maxSizeMb != -1)
                 {
-                    double num3 = this._bytesTotal / 1024.0 / 1024.0;
-                    if ((double)num2 < num3)
+                    double attachmentSizeMb = this._bytesTotal / 1024.0 / 1024.0;
+                    if (maxSizeMb < attachmentSizeMb)
                     {
-                        this.log.Trace(string.Format("Attachments are to big ({0} MB). Skip attachements...", (object)num3));
+                        this.log.Trace(string.Format("Attachments are to big ({0} MB). Skip attachements...", attachmentSizeMb));
                         if (!PersistentDataModelUserSettings.Instance.SuppressSentSizeWarning)
-                            MessageBox.Show(string.Format(LanguageDictionary.Current.Translate<string>("AttachmentManagerImportOversize", "Text"), (object)num3.ToString("0.0"), (object)num2.ToString("0.0")), LanguageDictionary.Current.Translate<string>("NoteMsgBox", "Text"), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                            MessageBox.Show(string.Format(LanguageDictionary.Current.Translate<string>("AttachmentManagerImportOversize", "Text"), attachmentSizeMb.ToString("0.0"), maxSizeMb.ToString("0.0")), LanguageDictionary.Current.Translate<string>("NoteMsgBox", "Text"), MessageBoxButton.OK, MessageBoxImage.Asterisk);
                         this._transSettingsObj.AddAttachmentToSentItem = false;
                     }
-                    else if (num1 != -1 && (double)num1 < num3)
+                    else if (promptSizeMb != -1 && promptSizeMb < attachmentSizeMb)
                     {
-                        this.log.Trace(string.Format("Attachments are bigger then promt size (promtSize: {0} MB | size: {1} MB). Skip attachements...", (object)num1, (object)num3));
-                        if (MessageBox.Show(string.Format(LanguageDictionary.Current.Translate<string>("AttachmentManagerImportPromtsize", "Text"), (object)num3.ToString("0.0")), LanguageDictionary.Current.Translate<string>("NoteMsgBox", "Text"), MessageBoxButton.YesNo, MessageBoxImage.Asterisk) == MessageBoxResult.No)
+                        this.log.Trace(string.Format("Attachments are bigger then promt size (promtSize: {0} MB | size: {1} MB). Skip attachements...", promptSizeMb, attachmentSizeMb));
+                        if (MessageBox.Show(string.Format(LanguageDictionary.Current.Translate<string>("AttachmentManagerImportPromtsize", "Text"), attachmentSizeMb.ToString("0.0")), LanguageDictionary.Current.Translate<string>("NoteMsgBox", "Text"), MessageBoxButton.YesNo, MessageBoxImage.Asterisk) == MessageBoxResult.No)
                             this._transSettingsObj.AddAttachmentToSentItem = false;
                     }
                 }
-                else if (num1 != -1)
+                else if (promptSizeMb != -1)
                 {
-                    double num3 = this._bytesTotal / 1024.0 / 1024.0;
-                    if ((double)num1 < num3)
+                    double attachmentSizeMb = this._bytesTotal / 1024.0 / 1024.0;
+                    if (promptSizeMb < attachmentSizeMb)
                     {
-                        this.log.Trace(string.Format("Attachments are bigger then promt size (promtSize: {0} MB | size: {1} MB). Skip attachements...", (object)num1, (object)num3));
-                        if (MessageBox.Show(string.Format(LanguageDictionary.Current.Translate<string>("AttachmentManagerImportPromtsize", "Text"), (object)num3.ToString("0.0")), LanguageDictionary.Current.Translate<string>("NoteMsgBox", "Text"), MessageBoxButton.YesNo, MessageBoxImage.Asterisk) == MessageBoxResult.No)
+                        this.log.Trace(string.Format("Attachments are bigger then promt size (promtSize: {0} MB | size: {1} MB). Skip attachements...", promptSizeMb, attachmentSizeMb));
+                        if (MessageBox.Show(string.Format(LanguageDictionary.Current.Translate<string>("AttachmentManagerImportPromtsize", "Text"), attachmentSizeMb.ToString("0.0")), LanguageDictionary.Current.Translate<string>("NoteMsgBox", "Text"), MessageBoxButton.YesNo, MessageBoxImage.Asterisk) == MessageBoxResult.No)
                             this._transSettingsObj.AddAttachmentToSentItem = false;
                     }
                 }
-                this.log.Trace("Add attachment to sent item: {0}", (object)this._transSettingsObj.AddAttachmentToSentItem);
+                this.log.Trace("Add attachment to sent item: {0}", this._transSettingsObj.AddAttachmentToSentItem);
                 this.log.Trace("Started to show transfermanager ...");
                 ControllerTransferManagerStatic.ShowTransManager(1, false);
                 this.log.Trace("Finished to show transfermanager.");
@@ -567,39 +561,38 @@ namespace Brirotro.TelneVia.Custom.Main
                 DynamicDataModelTransferManagerList.Instance.ListOfUploads.Insert(0, this.TransUplInfObj);
                 this.log.Trace("Finished to add upload item to list of uploads.");
                 this.TransUplInfObj.SentDateStart = DateTime.Now;
-                this.log.Trace<DateTime>("Sent date: {0}", this.TransUplInfObj.SentDateStart);
+                this.log.Trace("Sent date: {0}", this.TransUplInfObj.SentDateStart);
                 this.TransUplInfObj.InProgress = true;
                 this.TransUplInfObj.AvailableToDate = this._transSettingsObj.DateRetentionPeriod;
                 this.TransUplInfObj.ClientReference = this._client;
                 this.TransUplInfObj.ServerUrl = this._client.ServerUrl;
                 this.TransUplInfObj.TransferPasswordIsNotLogged = !DynamicDataModelSettings.Instance.GetDictValue<bool>(this._senderEmail, "storePasswords");
                 Cryptshare.API.Transfer transfer = new Cryptshare.API.Transfer();
-                this.log.Trace("Sender name: {0}", (object)this._senderName);
-                this.log.Trace("Sender phone: {0}", (object)this._senderPhone);
-                this.log.Trace("Notify about download: {0}", (object)this._transSettingsObj.NotifyAboutDownload);
-                this.log.Trace<DateTime>("Expiration date: {0}", this._transSettingsObj.DateRetentionPeriod);
-                this.log.Trace("Recipient language: {0}", (object)this._transSettingsObj.RecipientLang);
-                this.log.Trace("Show name of attachments: {0}", (object)this._transSettingsObj.ShowNameOfAttachments);
-                this.log.Trace("Show zip content: {0}", (object)this._transSettingsObj.ShowZipContent);
+                this.log.Trace("Sender name: {0}", this._senderName);
+                this.log.Trace("Sender phone: {0}", this._senderPhone);
+                this.log.Trace("Notify about download: {0}", this._transSettingsObj.NotifyAboutDownload);
+                this.log.Trace("Expiration date: {0}", this._transSettingsObj.DateRetentionPeriod);
+                this.log.Trace("Recipient language: {0}", this._transSettingsObj.RecipientLang);
+                this.log.Trace("Show name of attachments: {0}", this._transSettingsObj.ShowNameOfAttachments);
+                this.log.Trace("Show zip content: {0}", this._transSettingsObj.ShowZipContent);
                 this.log.Trace("Password mode: {0}", this._transSettingsObj.PasswordOption.ToString());
                 IList<Cryptshare.API.Recipient> recipients = new List<Cryptshare.API.Recipient>();
-                foreach (string mailAddress2 in stringList1)
+                foreach (string recipientAddress in recipientAddresses)
                 {
-                    this.TransUplInfObj.QuickEnabledRecipients.Add(mailAddress2, (bool)viewTransSettings.tbQuickActivated.IsChecked);
-                    recipients.Add(new Cryptshare.API.Recipient(mailAddress2, (bool)viewTransSettings.tbQuickActivated.IsChecked));
+                    this.TransUplInfObj.QuickEnabledRecipients.Add(recipientAddress, (bool)viewTransSettings.tbQuickActivated.IsChecked);
+                    recipients.Add(new Cryptshare.API.Recipient(recipientAddress, (bool)viewTransSettings.tbQuickActivated.IsChecked));
                 }
                 transfer.Recipients = recipients;
                 transfer.SenderName = this._senderName;
                 transfer.SenderPhone = this._senderPhone;
                 transfer.InformAboutDownload = this._transSettingsObj.NotifyAboutDownload;
-                transfer.Files = (ICollection<string>)stringList2;
+                transfer.Files = filePaths;
                 transfer.RecipientLanguage = CultureInfo.CreateSpecificCulture(this._transSettingsObj.RecipientLang);
                 transfer.SendEmails = false;
                 transfer.ShowFilenames = this._transSettingsObj.ShowNameOfAttachments;
                 ApplyClassificationLogDetailsAndHeader(transfer, item);
-                DateTime dateTime = TimeHelper.CalculateTimeDifferenceOfServerAndClient(this._transSettingsObj.DateRetentionPeriod, ControllerServerIOStatic.GetServerTime(ControllerServerIOStatic.GenerateClient(AccSettingsObj)), DateTime.Now);
-                transfer.ExpirationDate = dateTime;
-                this.log.Trace<DateTime>("Expiration date after server client time zone validation: {0}", transfer.ExpirationDate);
+                transfer.ExpirationDate = TimeHelper.CalculateTimeDifferenceOfServerAndClient(this._transSettingsObj.DateRetentionPeriod, ControllerServerIOStatic.GetServerTime(ControllerServerIOStatic.GenerateClient(AccSettingsObj)), DateTime.Now);
+                this.log.Trace("Expiration date after server client time zone validation: {0}", transfer.ExpirationDate);
                 if (this._transSettingsObj.EncryptMessage)
                 {
                     transfer.ConfidentialMessage = item.Body;
@@ -629,7 +622,7 @@ namespace Brirotro.TelneVia.Custom.Main
                 }
                 this.log.Trace("Finished start upload background-worker.");
                 this.TransUplInfObj.ShowNoPasswordHint = false;
-                if (this._transSettingsObj.PasswordOption == PasswordOptions.Generated || this.DynamicDataModelTransferDialog.QuickConnectionUserStates != null && this.DynamicDataModelTransferDialog.QuickConnectionUserStates.All<KeyValuePair<string, QuickConnectionState>>((Func<KeyValuePair<string, QuickConnectionState>, bool>)(x => x.Value == 0)) && this.TransUplInfObj.QuickEnabledRecipients.All<KeyValuePair<string, bool>>((Func<KeyValuePair<string, bool>, bool>)(x => x.Value)))
+                if (this._transSettingsObj.PasswordOption == PasswordOptions.Generated || this.DynamicDataModelTransferDialog.QuickConnectionUserStates != null && this.DynamicDataModelTransferDialog.QuickConnectionUserStates.All(x => x.Value == QuickConnectionState.Established) && this.TransUplInfObj.QuickEnabledRecipients.All(x => x.Value))
                 {
                     transfer.PasswordMode = PasswordMode.Generated;
                     transfer.Password = viewTransSettings.DynamicDataModelPasswordInput.ServerGeneratedPassword;
@@ -641,7 +634,7 @@ namespace Brirotro.TelneVia.Custom.Main
                         transfer.Password = this.GetServerGeneratedPassword();
                     }
 
-                    this.TransUplInfObj.PasswordBased = new bool?(true);
+                    this.TransUplInfObj.PasswordBased = true;
                 }
                 else if (this._transSettingsObj.PasswordOption == PasswordOptions.SendWithoutPassword)
                 {
@@ -651,7 +644,7 @@ namespace Brirotro.TelneVia.Custom.Main
                         this.TransUplInfObj.TransferPasswordIsNotLogged = true;
                         this.TransUplInfObj.ShowNoPasswordHint = true;
                     }
-                    this.TransUplInfObj.PasswordBased = new bool?(false);
+                    this.TransUplInfObj.PasswordBased = false;
                 }
                 else if (this._transSettingsObj.PasswordOption == PasswordOptions.Own)
                 {
@@ -695,12 +688,10 @@ namespace Brirotro.TelneVia.Custom.Main
                     this._winTransDia.Close();
                     item.Close(OlInspectorClose.olSave);
                     if (item != null)
-                        Marshal.ReleaseComObject((object)item);
+                        Marshal.ReleaseComObject(item);
                 }));
-                if (userProperty != null)
-                    Marshal.ReleaseComObject((object)userProperty);
                 if (this._inspector != null)
-                    Marshal.ReleaseComObject((object)this._inspector);
+                    Marshal.ReleaseComObject(this._inspector);
             }
         }
 
@@ -838,7 +829,7 @@ namespace Brirotro.TelneVia.Custom.Main
                         {
                             Custom.Helpers.PreprocessingFileDialogHelper.ShowPreprocessingRemovedFilesDialog(TransUplInfObj, _client);
                             Microsoft.Office.Interop.Outlook.Explorer objExplorer = AddinModule.CurrentInstance.OutlookApp.ActiveExplorer();
-                            Brirotro.TelneVia.Views.TransferManager.ExplorerSubpaneHost explorerSubpaneHost = (object)AddinModule.CurrentInstance.adxOlFormsCollection_mailExplorer.GetForm(objExplorer) as Brirotro.TelneVia.Views.TransferManager.ExplorerSubpaneHost;
+                            Brirotro.TelneVia.Views.TransferManager.ExplorerSubpaneHost explorerSubpaneHost = AddinModule.CurrentInstance.adxOlFormsCollection_mailExplorer.GetForm(objExplorer) as Brirotro.TelneVia.Views.TransferManager.ExplorerSubpaneHost;
                             Controllers.TransferManager.ControllerTransferManagerStatic.OpenUploadProgressItemByTransferId(TransUplInfObj.TrackingId, explorerSubpaneHost.WPFSubpaneHostExplorer);
                         }));
 
@@ -866,8 +857,8 @@ namespace Brirotro.TelneVia.Custom.Main
                 this.TransUplInfObj.SuccessSent = true;
                 this.TransUplInfObj.SentDateStop = DateTime.Now;
                 this.TransUplInfObj.SentDateDuration = (this.TransUplInfObj.SentDateStop - this.TransUplInfObj.SentDateStart).TotalSeconds.ToString("00.00");
-                this.log.Trace<DateTime>("Upload finished date: {0}", this.TransUplInfObj.SentDateStop);
-                this.log.Trace("Upload duration: {0}", (object)this.TransUplInfObj.SentDateDuration);
+                this.log.Trace("Upload finished date: {0}", this.TransUplInfObj.SentDateStop);
+                this.log.Trace("Upload duration: {0}", this.TransUplInfObj.SentDateDuration);
                 ControllerSystemIOStatic.SaveTransferHistory();
                 EmailDataHelper.RemoveCS4OPROPS(this.TransUplInfObj.DraftMessageEntryID);
                 this.log.Trace("Finished to upload complete callback.");
@@ -899,10 +890,10 @@ namespace Brirotro.TelneVia.Custom.Main
                 {
                     foreach (var mapping in smtpMappings)
                     {
-                        var obj = TransUplInfObj.RecipientListAddressBookEntries.FirstOrDefault(x => x.SmtpAddress.Equals(mapping.Value, StringComparison.CurrentCultureIgnoreCase));
-                        if (obj != null)
+                        var addressBookEntry = TransUplInfObj.RecipientListAddressBookEntries.FirstOrDefault(x => x.SmtpAddress.Equals(mapping.Value, StringComparison.CurrentCultureIgnoreCase));
+                        if (addressBookEntry != null)
                         {
-                            obj.TransferID = mapping.Key;
+                            addressBookEntry.TransferID = mapping.Key;
                         }
                     }
                     var errorResultList = ControllerSmsGatewayStatic.InitiateSmsSending(this.TransUplInfObj, this.AccSettingsObj, this.WpfSubpaneHost, this._transSettingsObj);
@@ -919,12 +910,12 @@ namespace Brirotro.TelneVia.Custom.Main
             catch (Exception ex)
             {
                 this.log.Error(ex, "Failed to upload completed callback!");
-                this.WpfSubpaneHost.Dispatcher.BeginInvoke((Action)(() => ControllerExceptionsStatic.ProcessException(ex, (string)null)));
+                this.WpfSubpaneHost.Dispatcher.BeginInvoke((Action)(() => ControllerExceptionsStatic.ProcessException(ex, null)));
             }
             finally
             {
                 if (this._rdoMail != null)
-                    Marshal.ReleaseComObject((object)this._rdoMail);
+                    Marshal.ReleaseComObject(this._rdoMail);
             }
         }
 
@@ -934,23 +925,23 @@ namespace Brirotro.TelneVia.Custom.Main
             this.log.Error(exception, "Failed to upload interrupted callback!");
             this.WpfSubpaneHost.Dispatcher.BeginInvoke((Action)(() => this.log.Warn(exception, "Failed to upload. Was cancelled or interrupted!")));
             if (!this.TransUplInfObj.Canceled) // not the user's cancel (ControllerUploadManagerStatic.StopUpload)
-                this.WpfSubpaneHost.Dispatcher.BeginInvoke((Action)(() => ControllerExceptionsStatic.ProcessException(exception, (string)null)));
+                this.WpfSubpaneHost.Dispatcher.BeginInvoke((Action)(() => ControllerExceptionsStatic.ProcessException(exception, null)));
             this.TransUplInfObj.InProgress = false;
             this.TransUplInfObj.Canceled = true;
             DynamicDataModelTransferManagerList.Instance.ListOfUploadClients.Remove(TransUplInfObj.DraftMessageEntryID);
             if (this._rdoMail != null)
-                Marshal.ReleaseComObject((object)this._rdoMail);
+                Marshal.ReleaseComObject(this._rdoMail);
         }
 
         internal IDictionary<string, IDictionary<string, string>> PrepareUrlMappings(
           IDictionary<string, string> urlMappings,
           IDictionary<string, string> smtpMappings)
         {
-            Dictionary<string, IDictionary<string, string>> dictionary = new Dictionary<string, IDictionary<string, string>>((IEqualityComparer<string>)StringComparer.OrdinalIgnoreCase);
+            Dictionary<string, IDictionary<string, string>> dictionary = new Dictionary<string, IDictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
             try
             {
-                foreach (KeyValuePair<string, string> urlMapping in (IEnumerable<KeyValuePair<string, string>>)urlMappings)
-                    dictionary.Add(smtpMappings[urlMapping.Key], (IDictionary<string, string>)new Dictionary<string, string>()
+                foreach (KeyValuePair<string, string> urlMapping in urlMappings)
+                    dictionary.Add(smtpMappings[urlMapping.Key], new Dictionary<string, string>()
           {
             {
               "metaid",
@@ -964,9 +955,9 @@ namespace Brirotro.TelneVia.Custom.Main
             }
             catch (Exception ex)
             {
-                ControllerExceptionsStatic.ProcessException(ex, (string)null);
+                ControllerExceptionsStatic.ProcessException(ex, null);
             }
-            return (IDictionary<string, IDictionary<string, string>>)dictionary;
+            return dictionary;
         }
     }
 }
