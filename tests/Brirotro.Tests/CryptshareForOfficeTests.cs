@@ -54,7 +54,7 @@ namespace Brirotro.Tests
             click.Start();
             var drafts = Path.Combine(_store, "Drafts");
             var waited = Stopwatch.StartNew();
-            while (!(Directory.Exists(drafts) && Directory.GetFiles(drafts).Any()) && waited.Elapsed.TotalSeconds < 60)
+            while (!(Directory.Exists(drafts) && Directory.GetFiles(drafts).Any(f => File.ReadAllText(f).Contains("CS4OPROPS"))) && waited.Elapsed.TotalSeconds < 60)
                 Thread.Sleep(200);
             Assert.False(addinModule.adxBackstageRegularButton1_sendWithCryptshare.Enabled);
             // VelneDor ends in Mono's refusal of Marshal.ReleaseComObject (its message box): end it here.
